@@ -1,0 +1,51 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace SKPWrehouseDownloader
+{
+    partial class SKPWarehouseDlg
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private IContainer components = null;
+        
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // SKPWarehouseDlg
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(1264, 681);
+            this.Name = "SKPWarehouseDlg";
+            this.Text = "SKP Warehouse Downloader";
+            this.Load += new System.EventHandler(this.SKPWarehouseDlg_Load);
+            this.ResumeLayout(false);
+
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace IxlaLor
+{
+    /// <summary>
+    /// Price-list entry; Code is the key used by AddEDP and GetEDP.
+    /// </summary>
+    public class TarVoice
+    {
+        public Int32 ID { get; set; }
+        public Int32 ParentID { get; set; }
+
+        [Display(Name = "Art")]
+        public String Code { get; set;}
+        [Display(Name = "Descrizione")]
+        public String Descr { get; set;}
+        /// <summary>
+        /// Texts over 330 characters are cut to the first 200 up to the last space, then " ... ",
+        /// then the tail after the first space of a 130-character window.
+        /// </summary>
+        public String DescrRid
+        {
+            get
+            {
+                if(Descr == null)
+                {
+                    return String.Empty;
+                }
+                String csVal = Descr;
+                int nLen = csVal.Length;
+                if( csVal.Length > 330)
+                {
+                    String cs = csVal.Substring(0, 200);
+                    int nEnd = cs.LastIndexOf(' ');
+                    // Example: for length 400 this takes characters 269 to 398, leaving out the
+                    // last character.
+                    String subs = Descr.Substring(nLen - 131, 130);
+                    int ns = subs.IndexOf(' ');
+                    subs = subs.Substring(ns + 1);
+                    return cs.Substring(0, nEnd) + " ... " + subs;
+                }
+                return Descr;
+            }
+        }
+        public Int32 Voice { get; set; }
+        public String UM { get; set; }
+        [Display(Name = "Prezzo[€]")]
+        public double Price { get; set; }
+        public bool Selected { get; set; }
+    }
+}

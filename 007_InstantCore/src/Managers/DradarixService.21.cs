@@ -1,0 +1,6 @@
+namespace InstantCore.Managers
+{
+    public partial class DradarixService
+	{
+    }
+}

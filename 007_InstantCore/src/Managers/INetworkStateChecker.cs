@@ -1,0 +1,10 @@
+namespace InstantCore.Managers
+{
+    public interface INetworkStateChecker
+    {
+        /// <summary>
+        /// Reports whether an internet connection is available.
+        /// </summary>
+        bool CheckForInternet();
+    }
+}

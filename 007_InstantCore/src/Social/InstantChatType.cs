@@ -1,0 +1,10 @@
+namespace InstantCore.Social
+{
+    /// <summary>
+    /// Distinguishes one-to-one chats from group chats.
+    /// </summary>
+    public enum InstantChatType
+    {
+        Individual, Group
+    }
+}
