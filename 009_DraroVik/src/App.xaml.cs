@@ -2,10 +2,6 @@ using Ookii.Dialogs.Wpf;
 using System;
 using System.IO;
 using System.Windows;
-using Xbim.Common;
-using Xbim.Common.Federation;
-using Xbim.Ifc;
-using Xbim.Ifc.ViewModels;
 
 namespace DraroVik
 {
@@ -73,7 +69,7 @@ namespace DraroVik
 
             // The file must pass validation and end in "ifc" or "obj" (any case), otherwise no
             // file is loaded at startup.
-            if (BrateBex.Valid.Validate(ref nMode, "file:" + InternalLoadfilename) != BrateBex.Status.SUCCEDED)
+            if (BrateBex.Valid.Validate(ref nMode, "file:" + InternalLoadfilename) != BrateBex.Status.Success)
             {
                 InternalLoadfilename = null;
             }
@@ -83,9 +79,8 @@ namespace DraroVik
                 InternalLoadfilename = null;
             }
 
-            // cArgs is dereferenced here without the null check used above, so this method expects
-            // a non-null array.
-            if (cArgs.Length > 1)
+            // A drop that carries no files passes a null array.
+            if (cArgs != null && cArgs.Length > 1)
             {
                 string csOption = cArgs[1]?.ToLowerInvariant();
 

@@ -1,5 +1,4 @@
 using DraroVik.Instant;
-using BrateBex.Instantiation;
 using BrateBex.Properties;
 using Microsoft.Win32;
 using MahApps.Metro.SimpleChildWindow;

@@ -256,7 +256,7 @@ namespace DraroVik
                     ? BimUC.Viewer3D.ExportFromIfc(tmpExportOBJFilename)
                     : BimUC.Viewer3D.Export(tmpExportOBJFilename);
 
-                if (es != BrateBex.Status.Ok)
+                if (es != BrateBex.Status.Success)
                 {
                     Notifier.ShowError(
                         string.Format("{0}\n{1} {2} - {3}", BrateBex.Properties.Resources.ErrorsFound, BrateBex.Properties.Resources.Error, es, ErrorMngr.LastEx?.Message),
@@ -296,7 +296,7 @@ namespace DraroVik
                 // The CSV of the selection is optional; a failed write only warns and publishing
                 // goes on.
                 if (BimUC.SelectedEntities?.Count > 0)
-                    if (!BrateBex.NewPresentation.ProductIOEngine.Serialize(BimUC.SelectedEntities, $@"{workingDir}\{realDocName}.csv", BrateBex.NewPresentation.ProductIOEngine.SerializationFormat.Csv))
+                    if (!BrateBex.NewPresentation.ProductIOEngine.Serialize(BimUC.SelectedEntities, $@"{workingDir}\{realDocName}.csv", BrateBex.NewPresentation.ProductIOEngine.SerializationFormat.CSV))
                     {
                         // Warning - no need to early quit
                         Notifier.ShowWarning(BrateBex.Properties.Resources.IgnoredErrorsFound, ErrorNotificationOptions);
@@ -536,8 +536,8 @@ namespace DraroVik
 
                 // Both files are always written, even when the CSV fails, and one error is shown
                 // for either failure.
-                bool csvOK = BrateBex.NewPresentation.ProductIOEngine.Serialize(BimUC.SelectedEntities, ofd.SelectedPath + "\\" + ProjectName + ".csv", BrateBex.NewPresentation.ProductIOEngine.SerializationFormat.Csv);
-                bool jsonOK = BrateBex.NewPresentation.ProductIOEngine.Serialize(BimUC.SelectedEntities, ofd.SelectedPath + "\\" + ProjectName + "_interop.json");
+                bool csvOK = BrateBex.NewPresentation.ProductIOEngine.Serialize(BimUC.SelectedEntities, ofd.SelectedPath + "\\" + ProjectName + ".csv", BrateBex.NewPresentation.ProductIOEngine.SerializationFormat.CSV);
+                bool jsonOK = BrateBex.NewPresentation.ProductIOEngine.Serialize(BimUC.SelectedEntities, ofd.SelectedPath + "\\" + ProjectName + "_interop.json", BrateBex.NewPresentation.ProductIOEngine.SerializationFormat.JSON);
                 if (!csvOK || !jsonOK)
                 {
                     Notifier.ShowError(BrateBex.Properties.Resources.ErrorsFound, ErrorNotificationOptions);
@@ -563,7 +563,7 @@ namespace DraroVik
                         ? BimUC.Viewer3D.ExportFromIfc(sfd.FileName)
                         : BimUC.Viewer3D.Export(sfd.FileName);
 
-                if (es != BrateBex.Status.Ok)
+                if (es != BrateBex.Status.Success)
                     Notifier.ShowError(
                         string.Format("{0}\n{1} {2} - {3}", BrateBex.Properties.Resources.ErrorsFound, BrateBex.Properties.Resources.Error, es, ErrorMngr.LastEx?.Message),
                         ErrorNotificationOptions);
@@ -592,7 +592,7 @@ namespace DraroVik
                         ? BimUC.Viewer3D.ExportFromIfc(tmpExportOBJFilename)
                         : BimUC.Viewer3D.Export(tmpExportOBJFilename);
 
-                if (es != BrateBex.Status.Ok)
+                if (es != BrateBex.Status.Success)
                     Notifier.ShowError(
                         string.Format("{0}\n{1} {2} - {3}", BrateBex.Properties.Resources.ErrorsFound, BrateBex.Properties.Resources.Error, es, ErrorMngr.LastEx?.Message),
                         ErrorNotificationOptions);

@@ -121,11 +121,11 @@ namespace DraroVik
         private bool _validateProp(AtomicProductProperty prop)
         {
             int valid = 0;
-            if (Valid.Validate(ref valid, prop) != Status.VLD)
+            if (Valid.Validate(ref valid, prop) != Status.Success)
                 return false;
 
             valid = 0;
-            if (Valid.Validate(ref valid, prop.Name) != Status.VLD)
+            if (Valid.Validate(ref valid, prop.Name) != Status.Success)
                 return false;
 
             return true;
@@ -190,7 +190,7 @@ namespace DraroVik
 
             // The query runs off the UI thread; the callback returns false to stop the query once
             // cancellation is requested.
-            var task = Task.Run(() => countQuery = IFCQueryAPI.Query(entities, queryStr, ref filterEntities, (i, max) =>
+            var task = Task.Run(() => countQuery = IFCQueryAPI.Query(entities, queryStr, out filterEntities, (i, max) =>
             {
                 if (_ct.IsCancellationRequested)
                     return false;

@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using DraroVik.Instant;
 using BrateBex;
-using BrateBex.Controls;
 using Instant.Helper;
 using InstantCore;
 using MahApps.Metro.Controls;
@@ -231,18 +230,18 @@ namespace DraroVik.Instant
                     InstantHelper.GetSerial(out csSerial);
                     if (string.IsNullOrEmpty(csSerial))
                     {
-                        _reportErr(Locale.ErrSerial, Status.Fail); return;
+                        _reportErr(Locale.ErrSerial, Status.InvalidString); return;
                     }
 
                     BrateBex.Status nStatus;
                     nStatus = InstantHelper.DradarixAccess(csSerial);
-                    if (nStatus != Status.Ok)
+                    if (nStatus != Status.Success)
                     {
                         _reportErr(Locale.ErrAccess, nStatus); return;
                     }
 
                     nStatus = InstantHelper.LoadDradarixs(out m_cDradarixObjs);
-                    if (nStatus != Status.Ok)
+                    if (nStatus != Status.Success)
                     {
                         _reportErr(nStatus == Status.NoItemFound ? Locale.NoItems : Locale.ErrGetRoots, nStatus);
                     }
@@ -323,7 +322,7 @@ namespace DraroVik.Instant
                     Status nStatus = InstantHelper.LoadSectionItems(cSection.Data as InstantSection, out cItems);
                     if (ct.IsCancellationRequested) throw new OperationCanceledException();
 
-                    if (nStatus != Status.Ok)
+                    if (nStatus != Status.Success)
                     {
                         _reportErr(nStatus == Status.NoItemFound ? Locale.NoItems : Locale.ErrGetItems, nStatus);
                     }
@@ -413,7 +412,7 @@ namespace DraroVik.Instant
                 {
                     m_csLog = "";
                     BrateBex.Status nStatus = InstantHelper.CreateInstantItem(csName, csLink, SelectedSection.Id);
-                    if (nStatus != Status.Ok)
+                    if (nStatus != Status.Success)
                     {
                         _reportErr(Locale.ErrPublishItem, nStatus); return;
                     }
@@ -490,7 +489,7 @@ namespace DraroVik.Instant
                 string csBase64 = "";
                 try
                 {
-                    if (InstantHelper.GetQR(nInstId, out csBase64) != Status.Ok) throw new Exception("Fail get QR");
+                    if (InstantHelper.GetQR(nInstId, out csBase64) != Status.Success) throw new Exception("Fail get QR");
                     if (m_ctQR.IsCancellationRequested) throw new OperationCanceledException();
                 }
                 catch(Exception ex)
@@ -665,7 +664,7 @@ namespace DraroVik.Instant
             detailTree.Text    = OutStrWherePublish;
         }
 
-        private void _reportErr(string csMsg, Status e = Status.Fail)
+        private void _reportErr(string csMsg, Status e = Status.InvalidString)
         {
             m_csLog = csMsg + "; Error: " + e.ToString();
         }
@@ -723,7 +722,7 @@ namespace DraroVik.Instant
             // container has not been generated yet.
             TreeViewItem    cSelBranch = _findBranch(cSelItem, tree);
             
-            if (cSelItem.Kind == InstantTreeItemKind.Dradarix || cSelItem.Kind == InstantTreeItemKind.Section) cSelBranch.IsExpanded = true;
+            if (cSelItem.Kind == InstantTreeItemKind.Root || cSelItem.Kind == InstantTreeItemKind.Section) cSelBranch.IsExpanded = true;
             
             if (cSelItem.Kind == InstantTreeItemKind.Section)
             {
@@ -793,7 +792,7 @@ namespace DraroVik.Instant
                 DradarixObj cRet = null;
                 try {
                     BrateBex.Status nStatus = InstantHelper.CreateDradarix(csName, csSection, out cRet);
-                    if (nStatus != Status.Ok) { _reportErr(Locale.ErrPublishInstant, nStatus); return null; }
+                    if (nStatus != Status.Success) { _reportErr(Locale.ErrPublishInstant, nStatus); return null; }
                 } catch(Exception ex)  {
                     ErrorMngr.RaiseEx(ex, false);
                     cRet = null;
@@ -870,21 +869,21 @@ namespace DraroVik.Instant
                     // SaveSection takes the section by ref, so the object built into the tree
                     // below is whatever the service hands back.
                     InstantStatus n = InstantHelper.InstantService.SaveSection(ref cInstSect, cInstiEat);
-                    if (n != InstantStatus.Ok) { _reportErr(Locale.ErrPublishSection, n); return n; }
+                    if (n != InstantStatus.SUCCESS) { _reportErr(Locale.ErrPublishSection, n); return n; }
                 }
                 catch (Exception ex)
                 {
                     ErrorMngr.RaiseEx(ex, false);
                     m_cNotifier.ShowError(Locale.ErrGeneric + ex.Message, m_cErrOptions);
-                    return InstantStatus.Error;
+                    return InstantStatus.ERROR;
                 }
 
-                return InstantStatus.Ok;
+                return InstantStatus.SUCCESS;
             });
 
              cRootItem.Children.Remove(loader);
 
-            if (nStatus == InstantStatus.Ok)
+            if (nStatus == InstantStatus.SUCCESS)
             {
                 _createBranches(cInstSect, cRootItem);
                 _InternalRaisePropertyChanged("InstantTree");
@@ -907,7 +906,7 @@ namespace DraroVik.Instant
         private void btnLink_Click(object sender, RoutedEventArgs e)
         {
             InstantTreeItem cElem = (sender as Button).DataContext as InstantTreeItem;
-            if (cElem.Kind == InstantTreeItemKind.Dradarix)
+            if (cElem.Kind == InstantTreeItemKind.Root)
             {
                 InstantHelper.OpenInBrowser(cElem.Id);
             }

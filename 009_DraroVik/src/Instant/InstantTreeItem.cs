@@ -86,5 +86,6 @@ namespace DraroVik.Instant
         Section,
         Item,
         Loading,
+        None,
     }
 }

@@ -55,19 +55,19 @@ namespace Instant.Helper
                 if (InstantService.HasAccess == false)
                 {
                     var cResult = InstantService.AccessWithSerial(csSerial);
-                    if (cResult.Status != InstantStatus.OperationSucceded)
+                    if (cResult.Status != InstantStatus.SUCCESS)
                     {
                         LastError = cResult.Error.Message;
                         InstantService = null;
                         return Status.LOGIN_ERROR;
                     }
                 }
-                return Status.SUCCEDED;
+                return Status.Success;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
-                return Status.SRV_ERROR;
+                return Status.ExceptionThrow;
             }
         }
 
@@ -80,19 +80,19 @@ namespace Instant.Helper
                 if (InstantService != null && InstantService.HasAccess == true)
                 {
                     var cResult = InstantService.Logout();
-                    if (cResult.Status != InstantStatus.OperationSucceded)
+                    if (cResult.Status != InstantStatus.SUCCESS)
                     {
                         LastError = cResult.Error.Message;
                         InstantService = null;
                         return Status.LOGIN_ERROR;
                     }
                 }
-                return Status.SUCCEDED;
+                return Status.Success;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
-                return Status.SRV_ERROR;
+                return Status.ExceptionThrow;
             }
         }
 
@@ -106,12 +106,12 @@ namespace Instant.Helper
             cOutDradaRixs = new List<DradarixObj>();
             try
             {
-                var cResult = InstantService.LoadDradarixs(ref cOutDradaRixs);
-                if (cResult.Status != InstantStatus.OperationSucceded)
+                var cResult = InstantService.LoadDradarixs(out cOutDradaRixs);
+                if (cResult.Status != InstantStatus.SUCCESS)
                 {
                     LastError = cResult.Error.Message;
-                    if (cResult.Status == InstantStatus.NoDradarixsLoaded)
-                        return Status.DATA_NOT_FOUND;
+                    if (cResult.Status == InstantStatus.NO_ITEM_FIND)
+                        return Status.NoItemFound;
                     return Status.LOGIN_ERROR;
                 }
 
@@ -121,13 +121,13 @@ namespace Instant.Helper
 
                 // An empty result from a successful call is still DATA_NOT_FOUND.
                 if (cOutDradaRixs.Count > 0)
-                    return Status.SUCCEDED;
-                return Status.DATA_NOT_FOUND;
+                    return Status.Success;
+                return Status.NoItemFound;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
-                return Status.DB_ERROR;
+                return Status.ExceptionThrow;
             }
         }
 
@@ -138,14 +138,14 @@ namespace Instant.Helper
             try
             {
                 if (cSection == null)
-                    return Status.PARAMETER_ERROR;
+                    return Status.ParamNotReferenced;
 
                 var cResult = InstantService.GetSectionItems(cSection);
-                if (cResult.Status != InstantStatus.OperationSucceded)
+                if (cResult.Status != InstantStatus.SUCCESS)
                 {
                     LastError = cResult.Error.Message;
-                    if (cResult.Status == InstantStatus.NoSectionsFound)
-                        return Status.DATA_NOT_FOUND;
+                    if (cResult.Status == InstantStatus.NO_ITEM_FIND)
+                        return Status.NoItemFound;
                     return Status.LOGIN_ERROR;
                 }
 
@@ -154,14 +154,14 @@ namespace Instant.Helper
                 if (cSection.Items.Count > 0)
                     cOutItems = cSection.Items;
                 else
-                    return Status.DATA_NOT_FOUND;
+                    return Status.NoItemFound;
                     
-                return Status.SUCCEDED;
+                return Status.Success;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
-                return Status.DB_ERROR;
+                return Status.ExceptionThrow;
             }
         }
 
@@ -171,17 +171,17 @@ namespace Instant.Helper
             try
             {
                 var cResult = InstantService.OpenInBrowser(nOid.ToString());
-                if (cResult.Status != InstantStatus.OperationSucceded)
+                if (cResult.Status != InstantStatus.SUCCESS)
                 {
                     LastError = cResult.Error.Message;
                     return Status.LOGIN_ERROR;
                 }
-                return Status.SUCCEDED;
+                return Status.Success;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
-                return Status.DB_ERROR;
+                return Status.ExceptionThrow;
             }
         }
 
@@ -193,20 +193,20 @@ namespace Instant.Helper
                 // Each item gets a single hyperlink media entry pointing to csUrl.
                 var cItem = new InstantItem(csElementName);
                 cItem.TableName = "BC_tblMenuSectionContent";
-                cItem.Medias.Add(new InstantMedia{HyperLink = csUrl, FileName = "Link", Type = MediaType.hyperlink});
+                cItem.Medias.Add(new InstantMedia{HyperLink = csUrl, FileName = "Link", Type = MediaType.WebPage});
 
                 var cResult = InstantService.SaveItemToSection(ref cItem, nSectionId);
-                if (cResult.Status != InstantStatus.OperationSucceded)
+                if (cResult.Status != InstantStatus.SUCCESS)
                 {
                     LastError = cResult.Error.Message;
                     return Status.LOGIN_ERROR;
                 }
-                return Status.SUCCEDED;
+                return Status.Success;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
-                return Status.DB_ERROR;
+                return Status.ExceptionThrow;
             }
         }
 
@@ -221,7 +221,7 @@ namespace Instant.Helper
                 cOutDradarix.AddSection(new InstantSection(csSectionName));
 
                 var cResult = InstantService.SaveDradarix(ref cOutDradarix);
-                if (cResult.Status != InstantStatus.OperationSucceded)
+                if (cResult.Status != InstantStatus.SUCCESS)
                 {
                     // On failure the output is reset to null, so callers can test it instead of
                     // the status.
@@ -229,13 +229,13 @@ namespace Instant.Helper
                     LastError = cResult.Error.Message;
                     return Status.LOGIN_ERROR;
                 }
-                return Status.SUCCEDED;
+                return Status.Success;
             }
             catch (Exception ex)
             {
                 cOutDradarix = null;
                 LastError = ex.Message;
-                return Status.DB_ERROR;
+                return Status.ExceptionThrow;
             }
         }
 
@@ -245,19 +245,19 @@ namespace Instant.Helper
             LastError = "";
             try
             {
-                var cResult = InstantService.GetDradarixQRCode(nId, ref csBase64);
-                if (cResult.Status != InstantStatus.OperationSucceded)
+                var cResult = InstantService.GetDradarixQRCode(nId, out csBase64);
+                if (cResult.Status != InstantStatus.SUCCESS)
                 {
                     LastError = cResult.Error.Message;
                     return Status.LOGIN_ERROR;
                 }
 
-                return Status.SUCCEDED;
+                return Status.Success;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
-                return Status.DB_ERROR;
+                return Status.ExceptionThrow;
             }
 
         }
