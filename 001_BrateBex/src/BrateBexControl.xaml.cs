@@ -34,6 +34,9 @@ namespace BrateBex
             InitializeComponent();
             // The tree gets the same viewer instance, so both work on the model shown here.
             properties.Viewer3D = Viewer3D;
+            viewer3d.SelectionChanged += viewer3d_SelectionChanged;
+            properties.FilterChanged += Properties_FilterChanged;
+            properties.CompareClicked += Properties_CompareClicked;
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ using Xbim.Ifc4.Kernel;
 using Xbim.IO;
 using BrateBex.NewPresentation.UserControls;
 using BrateBexModel = BrateBex.NewPresentation.Models.ProductEntity;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace BrateBex.NewPresentation
 {
@@ -31,9 +31,8 @@ namespace BrateBex.NewPresentation
                 // partly filled.
                 list.Clear();
 
-                // Matches on the ExpressType descriptor object being a T, not on the entity
-                // instance itself.
-                list.AddRange(ifc.Instances.Where(inst => inst.ExpressType is T).ToList());
+                // Matches on the entity instance being a T (a class or IFC interface).
+                list.AddRange(ifc.Instances.Where(inst => inst is T).ToList());
                 return list.Count;
             }
             catch (Exception ex)
@@ -77,9 +76,9 @@ namespace BrateBex.NewPresentation
                 // The query text is parsed by System.Linq.Dynamic, and data fills its @0, @1
                 // placeholders. Null data uses the overload without arguments.
                 if (data != null)
-                    outList = list?.Where(queryStr, data)?.ToList();
+                    outList = list?.AsQueryable().Where(queryStr, data)?.ToList();
                 else 
-                    outList = list?.Where(queryStr)?.ToList();
+                    outList = list?.AsQueryable().Where(queryStr)?.ToList();
             }
             catch (Exception ex)
             {

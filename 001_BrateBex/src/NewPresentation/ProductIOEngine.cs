@@ -69,8 +69,7 @@ namespace BrateBex.NewPresentation
 
         private static bool _serializeCSV(string filename, List<ProductEntity> products, bool multiFile = false)
         {
-            // Only the multi-file layout is written here; a plain CSV request falls through and
-            // returns false without creating any file.
+            // The multi-file layout is written here; a plain CSV request writes one file below.
             if (multiFile)
             {
                 var dirName = Path.GetDirectoryName(filename);
@@ -120,7 +119,7 @@ namespace BrateBex.NewPresentation
                 // True only when all five files were written.
                 return matResult && qtyResult && propsResult && typesResult && objectsResult;
             }
-            return false;
+            return _writeFileCSV(filename, csv => csv.WriteRecords(products));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using BrateBex.NewPresentation.Settings;
 using CsvHelper.Configuration.Attributes;
 using Newtonsoft.Json;
 using System;

@@ -117,7 +117,8 @@ namespace BrateBex.NewPresentation.UserControls
                 {
                     // When no IFC model is loaded, only the material file is copied, so fileName
                     // itself is not written by this branch.
-                    Utils.UVMapperUtils.GenerateUVForObj(tempName, fileName, 40);
+                    if (Utils.UVMapperUtils.GenerateUVForObj(tempName, fileName, 40) != 0)
+                        throw new Exception(Utils.UVMapperUtils.EXE_MAPPER_CLI + " failed on " + tempName);
                 }
 
                 // The .mtl produced next to the temporary OBJ is copied beside the target so the

@@ -1,7 +1,5 @@
 using BrateBex.NewPresentation.Models;
-using BrateBex.NewPresentation.Settings;
 using BrateBex.NewPresentation.UserControls;
-using BrateBex.NewPresentation.UserControls.ThreeDViewer;
 using BrateBex.Properties;
 using Newtonsoft.Json;
 using System;
