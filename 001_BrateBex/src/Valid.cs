@@ -14,6 +14,9 @@ namespace BrateBex
         InvalidArraySize,
         InvalidArrayEntry,
         ConstraintFail,
+        // Returned by 009's Instant helper: nothing found, and refused by the service.
+        NoItemFound,
+        LOGIN_ERROR,
 
         Exception = -1,
     }
