@@ -34,6 +34,16 @@ namespace RBInterface
         internal static Boolean IsConnected { get; private set; } = false;
 
         /// <summary>
+        /// Last error message of the service, shown by the login dialog
+        /// </summary>
+        internal static String ErrorStatus => m_csErrorStatus;
+
+        /// <summary>
+        /// Host and port of the service, {0} is the serial: set it to reach another server
+        /// </summary>
+        public static String ServiceHost { get; set; } = "{0}.bimhost.example:443";
+
+        /// <summary>
         /// Service description url
         /// </summary>
         /// <returns></returns>
@@ -41,7 +51,7 @@ namespace RBInterface
         {
             // Built from the serial in the current user's registry, so an empty or missing serial
             // gives a host name with no subdomain label.
-            return ("https://" + RBConnect.GetSerial()) + ".bimhost.example:443/realbim/services?wsdl";
+            return "https://" + String.Format(ServiceHost, RBConnect.GetSerial()) + "/realbim/services?wsdl";
         }
 
         /// <summary>
@@ -50,7 +60,7 @@ namespace RBInterface
         /// <returns></returns>
         internal static String GetUrl()
         {
-            return ("https://" + RBConnect.GetSerial()) + ".bimhost.example:443/realbim";
+            return "https://" + String.Format(ServiceHost, RBConnect.GetSerial()) + "/realbim";
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace RealBimInterface
 
             Cursor.Current = Cursors.WaitCursor;
 
-            // The service is updated first. The local list changes only after Success, so a failed
+            // The service is updated first. The local list changes only after eOk, so a failed
             // call leaves it untouched.
             if (RBInterface.RBConnect.AddDate(
                       RBDocument.SelectedProject.Oid,
@@ -93,7 +93,7 @@ namespace RealBimInterface
                       RBDocument.SelectedProject.CustomDates,
                       RBDocument.SelectedProject.CustomDatesLabel,
                       cAdd.DateLabel,
-                      cAdd.Date) != RBStatus.Success)
+                      cAdd.Date) != RBStatus.eOk)
             {
                 // The cursor is restored before the message box appears.
                 Cursor.Current = Cursors.Default;
@@ -103,6 +103,7 @@ namespace RealBimInterface
             }
 
             RBDocument.SelectedProject.CustomDates.Add(cAdd.Date);
+            RBDocument.SelectedProject.CustomDatesLabel.Add(cAdd.DateLabel);
 
             // Clearing and reassigning DataSource forces the ListBox to rebuild its items from the
             // changed list.
