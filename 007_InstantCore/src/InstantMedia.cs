@@ -54,7 +54,7 @@ namespace InstantCore
         public int PluginType { get; set; }
 
         [JsonIgnore, Ignore]
-        public object Options
+        public dynamic Options
         {
             get
             {
@@ -64,7 +64,7 @@ namespace InstantCore
                 {
                     try
                     {
-                        return JsonConvert.DeserializeObject(this.Note);
+                        return JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(this.Note);
                     }
                     catch
                     {

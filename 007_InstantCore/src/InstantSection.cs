@@ -4,7 +4,6 @@ using System.Dynamic;
 using System.IO;
 using InstantCore.Analytics;
 using InstantCore.Features;
-using InstantCore.Features.Location;
 using InstantCore.Workflow;
 using Newtonsoft.Json;
 

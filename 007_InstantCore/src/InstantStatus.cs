@@ -59,3 +59,17 @@ namespace InstantCore
         PRINTER_ERROR
     }
 }
+
+namespace InstantCore
+{
+    public static class InstantStatusExtensions
+    {
+        /// <summary>
+        /// True for SUCCESS only.
+        /// </summary>
+        public static bool Check(this InstantStatus status)
+        {
+            return status == InstantStatus.SUCCESS;
+        }
+    }
+}

@@ -23,16 +23,16 @@ namespace SQLiteNetExtensions.Extensions
             return list;
         }
 
-        public static T GetWithChildren<T>(this SQLiteConnection conn, object pk, bool recursive = false) where T : new()
+        public static T GetWithChildren<T>(this SQLiteConnection conn, object id, bool recursive = false) where T : new()
         {
-            T item = conn.Get<T>(pk);
+            T item = conn.Get<T>(id);
             Relations.Load(conn, item, recursive, new Dictionary<string, object>());
             return item;
         }
 
-        public static T FindWithChildren<T>(this SQLiteConnection conn, object pk, bool recursive = false) where T : new()
+        public static T FindWithChildren<T>(this SQLiteConnection conn, object id, bool recursive = false) where T : new()
         {
-            T item = conn.Find<T>(pk);
+            T item = conn.Find<T>(id);
             if (item != null) Relations.Load(conn, item, recursive, new Dictionary<string, object>());
             return item;
         }

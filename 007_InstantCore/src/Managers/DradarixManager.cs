@@ -12,14 +12,14 @@ using System.Threading.Tasks;
 
 namespace InstantCore.Managers
 {
-    public class DradarixManager
+    public partial class DradarixManager
     {
         #region CONSTANTS
         public const string WEB_SHARE_URL = "https://share.example/s?";
         #endregion
 
         #region REQUEST_PATHS
-        public class APICalls
+        public partial class APICalls
         {
             public const string Login = "Admin/Login/Login";
             public const string SearchDradarixs = "admin/MPConfigWeb/Menu/Search";
@@ -105,7 +105,7 @@ namespace InstantCore.Managers
             {
                 if (e.Dradarix == null || e.Object == null)
                     return;
-                string nameFolder = e.Dradarix.GetDradarixDirectoryPath(DradarixsFolder);
+                string nameFolder = e.Dradarix.GetColoredDirectory(DradarixsFolder);
                 if (!Directory.Exists(nameFolder))
                     Directory.CreateDirectory(nameFolder);
                 string path = string.Empty;
@@ -178,7 +178,7 @@ namespace InstantCore.Managers
             if (restResult.Status != InstantStatus.SUCCESS)
                 throw restResult.Error;
 
-            InstantResult cDradarixResult = DradarixObj.Create(cDradarix, Provider, restResult.Result.Menu);
+            InstantResult cDradarixResult = cDradarix.Create(Provider, restResult.Result.Menu);
             if (cDradarixResult.Status != InstantStatus.SUCCESS)
                 throw cDradarixResult.Error;
             cDradarix.TranslationEnabled = true;
@@ -276,7 +276,7 @@ namespace InstantCore.Managers
                 foreach (var prop in restResult.Result.Contents.items)
                 {
                     InstantItem item = new InstantItem();
-                    createResult = InstantItem.Create(item, prop);
+                    createResult = item.Create(prop);
                     if (createResult.Status != InstantStatus.SUCCESS)
                         throw createResult.Error;
                     
@@ -315,11 +315,11 @@ namespace InstantCore.Managers
                         {
                             MediaType cType = (MediaType)cMedia.MediaType;
                             InstantMedia instantMedia;
-                            createResult = InstantMedia.Create(instantMedia = new InstantMedia(), cMedia);
+                            createResult = (instantMedia = new InstantMedia()).Create(cMedia);
                             if (createResult.Status != InstantStatus.SUCCESS)
                                 throw createResult.Error;
                             medias.Add(instantMedia);
-                            if (cType == MediaType.jpg && !foundThumbnail)
+                            if (cType == MediaType.Image && !foundThumbnail)
                             {
                                 foundThumbnail = true;
                                 item.Thumbnail = new InstantMedia
@@ -719,7 +719,7 @@ namespace InstantCore.Managers
                 foreach (var cMenu in restResult.Result.SearchResult)
                 {
                     InstantDescriptor desc = new InstantDescriptor();
-                    InstantStatus createStatus = InstantDescriptor.Create(desc, InstantProvider.Master, cMenu);
+                    InstantStatus createStatus = desc.Create(InstantProvider.Master, cMenu);
                     if (createStatus != InstantStatus.SUCCESS || desc.SplashScreen == null)
                         continue;
                     dradarixs.Add(desc);
@@ -756,7 +756,7 @@ namespace InstantCore.Managers
                 foreach (var prop in restResult.Result.Contents.items)
                 {
                     InstantItem item = new InstantItem();
-                    InstantResult itemCreateResult = InstantItem.Create(item, prop);
+                    InstantResult itemCreateResult = item.Create(prop);
                     if (itemCreateResult.Status != InstantStatus.SUCCESS)
                         throw itemCreateResult.Error;
                     string itemDir = item.GetColoredDirectory(coloredDir);
@@ -780,7 +780,7 @@ namespace InstantCore.Managers
                             };
                             item.Medias.Add(instantMedia);
 
-                            if (cType == MediaType.jpg && !foundThumbnail)
+                            if (cType == MediaType.Image && !foundThumbnail)
                             {
                                 foundThumbnail = true;
                                 item.Thumbnail = instantMedia;

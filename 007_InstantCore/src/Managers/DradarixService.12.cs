@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using InstantCore.Search;
-using InstantCore.Security;
 using InstantCore.Social;
 using InstantCore.Support;
 using Newtonsoft.Json;
@@ -84,10 +83,10 @@ namespace InstantCore.Managers
                 }
 
                 RestResult restResult;
-                // Only RestStatus.OK counts as success here; any other transport status becomes a
+                // Only InstantStatus.SUCCESS counts as success here; any other transport status becomes a
                 // failure with the REST error attached.
                 if (_restManager.Get(APICalls.DeleteListing(listingOid), ResultType.JSON, out restResult)
-                    != RestStatus.OK)
+                    != InstantStatus.SUCCESS)
                 {
                     InstantError.Throw("OPERATION_ERROR", restResult.Error);
                 }
@@ -122,7 +121,7 @@ namespace InstantCore.Managers
                 var s = JsonConvert.SerializeObject(comment.BuildModel());
 
                 RestResult restResult;
-                if (_restManager.PostJSON("admin/MPDradarixWeb/Comment/SaveComment", s, ResultType.JSON, out restResult) != RestStatus.OK)
+                if (_restManager.PostJSON("admin/MPDradarixWeb/Comment/SaveComment", s, ResultType.JSON, out restResult) != InstantStatus.SUCCESS)
                 {
                     InstantError.Throw("SERVER_ERROR", restResult.Error);
                 }

@@ -62,7 +62,7 @@ namespace InstantCore.Managers
                         InstantChat item;
                         // Entries that Create rejects are skipped silently, so the list can hold
                         // fewer items than the server sent.
-                        if (InstantChat.Create(typeof(InstantChat), kvp, out item) == InstantStatus.SUCCESS)
+                        if (InstantChat.Create(kvp, out item) == InstantStatus.SUCCESS)
                         {
                             chats.Add(item);
                         }
@@ -181,7 +181,7 @@ namespace InstantCore.Managers
                     {
                         InstantMessage item = null;
                         // Here Create returns the item, and null means the entry was rejected.
-                        item = InstantMessage.Create(typeof(InstantMessage), kvp);
+                        item = InstantMessage.Create(kvp);
                         if (item != null)
                         {
                             chatMessages.Add(item);

@@ -1,4 +1,3 @@
-using InstantCore.Entities.VMModels;
 using InstantCore.Social;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using InstantCore.MQTT;
 using InstantCore.Search;
 using InstantCore.Search.Models;
 using InstantCore.Support;

@@ -291,7 +291,7 @@ namespace InstantCore.Managers
                 // relative path.
                 string url = _restManager.BaseUrl + APICalls.GetDradarixQR(dradarixId);
 
-                InstantStatus requestState = _restManager.Get(url, ResultType.JSON, out RestResult restResult, withJson: false);
+                InstantStatus requestState = _restManager.Get(url, ResultType.JSON, out RestResult restResult, bKeepAlive: false);
 
                 if (requestState != InstantStatus.SUCCESS)
                 {

@@ -1,7 +1,3 @@
-using InstantApiCore.Providers;
-using InstantApiCore.Support;
-using InstantCore.API.Requests;
-using InstantCore.API.Responses;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Collections.Generic;

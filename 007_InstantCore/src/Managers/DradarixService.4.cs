@@ -1,11 +1,9 @@
 using System;
-using InstantCore.Exceptions;
 using Newtonsoft.Json;
-using VisitorNameSpace;
 using Newtonsoft.Json.Linq;
-using InstantCore.Collections;
-using InstantCore.isHTTPTransport;
 using System.Security.Principal;
+
+using RestResultCode = InstantCore.Managers.InstantError;
 
 namespace InstantCore.Managers
 {

@@ -1,6 +1,5 @@
 using SQLite;
 using Newtonsoft.Json;
-using InstantCore.Model;
 
 namespace InstantCore.Managers
 {

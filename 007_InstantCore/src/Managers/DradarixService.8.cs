@@ -1,14 +1,12 @@
-using InstantCore.Data;
-using InstantCore.Data.Models;
-using InstantCore.MessageBroker;
 using InstantCore.Search;
 using InstantCore.Search.Models;
 using InstantCore.Support;
-using InstantCore.Support.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
+
+using OperationResult = InstantCore.InstantStatus;
 
 namespace InstantCore.Managers
 {

@@ -137,10 +137,10 @@ namespace InstantCore.Managers
             // while offline are fetched, and delivery states are refreshed.
             switch (e.State)
             {
-                case ConnectionState.ESTABLISHED:
+                case MQTTConnectionState.Connected:
                     if (GetActiveChat(out var chat) == InstantStatus.SUCCESS)
                     {
-                        if (chat.Type == InstantChat.Typology.Individual)
+                        if (chat.Type == InstantChatType.Individual)
                         {
                             // Without an account for the chat's provider the whole reconnect
                             // sequence is skipped, including SendOnline.
@@ -369,7 +369,7 @@ namespace InstantCore.Managers
                 // key.
                 if (chat.Oid == 0)
                 {
-                    if (chat.Type == InstantChat.Typology.Individual)
+                    if (chat.Type == InstantChatType.Individual)
                     {
                         chat.Oid = resolveDBId("Chats");
                     } //else let db do his job creating id
@@ -758,7 +758,7 @@ namespace InstantCore.Managers
             // changes, including ActiveChat.
             switch (chat.Type)
             {
-                case InstantChat.Typology.Individual:
+                case InstantChatType.Individual:
                     InstantUser interlocutor = chat.GetInterlocutor(currentUser);
                     if (isActive)
                     {
@@ -828,7 +828,7 @@ namespace InstantCore.Managers
             if (status != InstantStatus.SUCCESS)
                 return InstantStatus.FAILED;
 
-            if (chat.Type == InstantChat.Typology.Individual)
+            if (chat.Type == InstantChatType.Individual)
             {
                 message.SetReceiver(chat.GetInterlocutor(currentAccess));
             }

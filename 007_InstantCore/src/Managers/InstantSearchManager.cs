@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Instantly.Database;
 using InstantCore.Support;
 using InstantCore.Features;
 using InstantCore.Search.Models;

@@ -1,4 +1,3 @@
-using InstantCore.Entities.DatabaseObjects;
 using MQTTnet;
 using MQTTnet.Client;
 using MQTTnet.Client.Connecting;

@@ -1,4 +1,3 @@
-using InstantCore.Events;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

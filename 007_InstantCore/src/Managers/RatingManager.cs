@@ -129,7 +129,7 @@ namespace InstantCore.Managers
         /// </summary>
         public void SendRating(RatingTimer timer)
         {
-            if (analytics.SendRating(timer) == InstantAnalyticsManager.SendStatus.SUCCESS)
+            if (analytics.SendRating(timer) == InstantStatus.SUCCESS)
             {
                 DB.Delete(timer);
             }

@@ -1,4 +1,3 @@
-using InstantCore.Entities.DatabaseObjects;
 using System;
 
 namespace InstantCore.Managers
@@ -8,7 +7,7 @@ namespace InstantCore.Managers
         private Exception _error;
 
         public InstantStatus Status { get; set; }
-        public object Result { get; set; }
+        public dynamic Result { get; set; }
         /// <summary>
         /// Never returns null; with no error set it returns a new exception with an empty message.
         /// </summary>

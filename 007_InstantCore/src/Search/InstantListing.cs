@@ -4,7 +4,6 @@ using SQLite;
 using SQLiteNetExtensions.Attributes;
 using InstantCore.Support;
 using System.Linq;
-using InstantCore.Localization;
 using System.ComponentModel;
 using InstantCore.Social;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using InstantCore.Controllers;
 using InstantCore.Features;
 using System;
 using System.Collections.Generic;

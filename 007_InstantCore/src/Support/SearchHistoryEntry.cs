@@ -19,4 +19,14 @@ namespace InstantCore.Support
         }
     }
 
+    public class InstantListingSearchHistoryEntry : SearchHistoryEntry
+    {
+    }
+
+    /// <summary>
+    /// A form field made by an InstantFieldPresenter.
+    /// </summary>
+    public interface IFormField
+    {
+    }
 }

@@ -36,7 +36,7 @@ namespace InstantCore.Workflow
             InstantResult result = new InstantResult();
             try
             {
-                if (Type == ActionType.Get)
+                if (Type == ActionType.GetRequest)
                 {
                     string csQuery = buildGetRequest(@params);
                     RESTManager manager = new RESTManager();
