@@ -260,7 +260,7 @@ namespace IxlaLor
                 //Import EDP
                 int nNewHandle;
                 // Calc runs after all nodes are loaded so totals reflect every attached movement;
-                // NewHandle is then set to the last ID read from any element.
+                // NewHandle is then set to the largest ID held.
                 LoadChildNodes(cWbsMng, xDoc, out nNewHandle);
                 cWbsMng.Calc();
                 cWbsMng.NewHandle = nNewHandle;
@@ -327,8 +327,8 @@ namespace IxlaLor
         private void LoadChildNodes(WbsManager cWbsMng, XmlDocument xDoc, out int nNewHandle)
         {
 
-            // nNewHandle is overwritten by each ID attribute read, so at the end it holds the ID
-            // of the last element parsed, not the largest.
+            // nNewHandle is overwritten by each ID attribute read; at the end it is raised to the
+            // largest WBS or cost line ID.
             nNewHandle = 0;
             // These values persist across elements of the same kind; a missing child element
             // leaves the previous element's value in place.
@@ -848,6 +848,13 @@ namespace IxlaLor
 
 
                 }
+            }
+            // The next handle follows the largest WBS or cost line ID held, not only the last read.
+            foreach (WbsItem cWbs in cWbsMng.WbsItems)
+            {
+                nNewHandle = Math.Max(nNewHandle, cWbs.ID);
+                foreach (MovItem cMov in cWbs.MovItems)
+                    nNewHandle = Math.Max(nNewHandle, cMov.ID);
             }
         }
 

@@ -71,7 +71,8 @@ namespace IxlaLor
 
             // This check prevents a row with all factors empty from showing 1, which CalcProduct
             // would return.
-            if (MisPU.Check() == false && MisLU.Check() == false && MisAL.Check() == false && MisLA.Check() == false)
+            // Every factor is checked (no short-circuit): Check puts an "@" variable's value in place.
+            if (MisPU.Check() == false & MisLU.Check() == false & MisAL.Check() == false & MisLA.Check() == false)
             {
                 MisPD.Value = 0;
                 MisPD.ValueSt = "";

@@ -245,6 +245,8 @@ namespace IxlaLor
                     this.WbsItems.Add(cWbs);
                     // Cost line IDs get the same offset as their node.
                     cWbs.Reframe(nHandle);
+                    // Lines point at the stored price entry of their code, which AddEDP keeps.
+                    foreach (MovItem cMov in cWbs.MovItems) cMov.EdpVoice = AddEDP(cMov.EdpVoice);
                 }
                 // Advances the local counter by one past the other project's counter so later
                 // handles stay above all shifted IDs.
@@ -279,6 +281,7 @@ namespace IxlaLor
                     foreach(MovItem cMov in cWbs.MovItems)
                     {
                         cMov.Wbs = cCurWbs;
+                        cMov.EdpVoice = AddEDP(cMov.EdpVoice);
                         cCurWbs.MovItems.Add(cMov);
                         cModule.MovItems.Add(cMov);
                     }
@@ -324,7 +327,7 @@ namespace IxlaLor
             {
                 foreach (MovItem cEDPItem in cWbsItem.MovItems)
                 {
-                    if (cEDPItem.Name.Contains("@TEC") == true &&
+                    if (cEDPItem.Name?.Contains("@TEC") == true &&
                     cEDPItem.Name == "@TEC001" )
                     {
                         TechniqueFacadeFE cTechniqueItem = new TechniqueFacadeFE() { Mov = cEDPItem };
