@@ -33,12 +33,12 @@ namespace IxlaLor
                 {
                     String cs = csVal.Substring(0, 200);
                     int nEnd = cs.LastIndexOf(' ');
-                    // Example: for length 400 this takes characters 269 to 398, leaving out the
-                    // last character.
-                    String subs = Descr.Substring(nLen - 131, 130);
+                    // Example: for length 400 this takes characters 270 to 399.
+                    String subs = Descr.Substring(nLen - 130, 130);
                     int ns = subs.IndexOf(' ');
                     subs = subs.Substring(ns + 1);
-                    return cs.Substring(0, nEnd) + " ... " + subs;
+                    // Without a space the first 200 characters are kept whole.
+                    return cs.Substring(0, nEnd < 0 ? cs.Length : nEnd) + " ... " + subs;
                 }
                 return Descr;
             }
