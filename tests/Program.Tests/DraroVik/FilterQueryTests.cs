@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using BrateBex.NewPresentation;
+using BrateBex.NewPresentation.Models;
+using DraroVik;
+using Xunit;
+
+namespace Program.Tests.DraroVik
+{
+    public class FilterQueryTests
+    {
+        /// <summary>The filter panel's search: the query text of the filters, run on the model's entities.</summary>
+        private static List<string> _search(FilterList filters, string logic)
+        {
+            ConversionEngine.ConversionCulture = CultureInfo.InvariantCulture;
+            string query = filters.GetQueryString(logic);
+            var walls = DraroVikSamples.OpenWalls(DraroVikSamples.NewFolder());
+            int count = IFCQueryAPI.Query(walls, query, out List<ProductEntity> found, (i, max) => true);
+            Assert.Equal(found?.Count ?? -1, count);
+            return found.Select(p => p.ObjectProperties["Name"].Value).OrderBy(n => n).ToList();
+        }
+
+        [Fact]
+        public void NumericFilterSelectsTheMatchingProduct()
+        {
+            var filters = new FilterList();
+            filters.AddProperty(new AtomicProductProperty("Width", "0.5"));
+            filters[0].CriteriaOperator = PropertyFilterAdapter.OP_GREATER;
+
+            Assert.Equal(new[] { "Wall B" }, _search(filters, "&&"));
+        }
+
+        [Fact]
+        public void FiltersJoinedByOrAndEqualityCompareText()
+        {
+            // Equality compares the text as given; "||" joins the filters (its two characters are
+            // cut off the end like "&&").
+            var filters = new FilterList();
+            filters.AddProperty(new AtomicProductProperty("Width", "0.3"));
+            filters.AddProperty(new AtomicProductProperty("Width", "0.8"));
+            filters[1].CriteriaOperator = PropertyFilterAdapter.OP_GREATER_EQ;
+
+            Assert.Equal(new[] { "Wall A", "Wall B" }, _search(filters, "||"));
+        }
+    }
+}
