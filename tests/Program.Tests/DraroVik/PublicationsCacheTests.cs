@@ -7,6 +7,8 @@ using Xunit;
 
 namespace Program.Tests.DraroVik
 {
+    /// <summary>UserPrefs is shared with the RealBIM publish test: both run in one collection.</summary>
+    [Collection("RealBIM upload")]
     public class PublicationsCacheTests
     {
         /// <summary>

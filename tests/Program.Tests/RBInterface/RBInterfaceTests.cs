@@ -20,6 +20,7 @@ namespace Program.Tests.RBInterface
     /// 127.0.0.1 over https (certificate from setup.sh). WinForms under Xvfb: a timer drives the
     /// dialogs' controls as they open.
     /// </summary>
+    [Collection("RealBIM upload")]
     public class RBInterfaceTests : IDisposable
     {
         readonly string m_csPwd = Guid.NewGuid().ToString("N");
@@ -46,10 +47,10 @@ namespace Program.Tests.RBInterface
         static string Md5(string csText) => string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(csText)).Select(b => b.ToString("x2")));
 
         #region Dialog driver
-        static T Find<T>(Form f, string csName) where T : Control => (T)f.Controls.Find(csName, true)[0];
+        internal static T Find<T>(Form f, string csName) where T : Control => (T)f.Controls.Find(csName, true)[0];
 
         /// <summary>A step acting on the top dialog when it is a TForm; the action runs posted to the dialog.</summary>
-        static Func<Form, bool> On<TForm>(Action<Form> cAct) => f =>
+        internal static Func<Form, bool> On<TForm>(Action<Form> cAct) => f =>
         {
             if (!(f is TForm)) return false;
             f.BeginInvoke(new Action(() => cAct(f)));
@@ -64,7 +65,7 @@ namespace Program.Tests.RBInterface
         };
 
         /// <summary>Shows the form modally while the steps are applied in order, one per new dialog.</summary>
-        static DialogResult Drive(Form cMain, params Func<Form, bool>[] cSteps)
+        internal static DialogResult Drive(Form cMain, params Func<Form, bool>[] cSteps)
         {
             int i = 0;
             Form cLast = null;
