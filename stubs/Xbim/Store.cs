@@ -222,7 +222,7 @@ namespace Xbim.Ifc
         }
 
         static readonly Dictionary<string, Type> _types = typeof(IfcStore).Assembly.GetTypes()
-            .Where(t => typeof(PersistEntity).IsAssignableFrom(t) && !t.IsAbstract && t.Namespace != null && t.Namespace.StartsWith("Xbim.Ifc"))
+            .Where(t => t.Namespace != null && t.Namespace.StartsWith("Xbim.Ifc") && typeof(PersistEntity).IsAssignableFrom(t) && !t.IsAbstract)
             .ToDictionary(t => t.Namespace.Substring(0, t.Namespace.IndexOf('.', 5) + 1) + t.Name.ToUpperInvariant());
 
         static Type _type(string ns, string name) => _types.TryGetValue(ns + name, out var t) ? t : null;

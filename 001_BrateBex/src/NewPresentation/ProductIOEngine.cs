@@ -119,7 +119,8 @@ namespace BrateBex.NewPresentation
                 // True only when all five files were written.
                 return matResult && qtyResult && propsResult && typesResult && objectsResult;
             }
-            return _writeFileCSV(filename, csv => csv.WriteRecords(products));
+            // One file: the five groups of every product, in the multi-file layout's columns.
+            return _writeFileCSV(filename, csv => csv.WriteRecords(products.SelectMany(p => p.TypeProperties.Concat(p.ObjectProperties).Concat(p.Properties).Concat(p.Quantities).Concat(p.Materials))));
         }
 
         /// <summary>
