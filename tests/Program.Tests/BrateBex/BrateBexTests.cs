@@ -14,6 +14,7 @@ using Xunit;
 namespace Program.Tests.BrateBex
 {
     // One class: the jobs share ConversionEngine.ConversionCulture and ErrorMngr's static state.
+    [Collection("ConversionEngine culture")]
     public class BrateBexTests : IDisposable
     {
         const string Ifc = @"ISO-10303-21;

@@ -8,15 +8,21 @@ using Xunit;
 
 namespace Program.Tests.DraroVik
 {
+    /// <summary>Sets ConversionEngine.ConversionCulture, as the 001 tests do: one collection with them.</summary>
+    [Collection("ConversionEngine culture")]
     public class FilterQueryTests
     {
-        /// <summary>The filter panel's search: the query text of the filters, run on the model's entities.</summary>
+        /// <summary>
+        /// The filter panel's search: the query text of the filters, run on the model's products.
+        /// The entity overload the panel calls also drops the viewer's ignored types, read from the
+        /// WPF IFCViewer that Mono can't load, so the products are made here as it makes them.
+        /// </summary>
         private static List<string> _search(FilterList filters, string logic)
         {
             ConversionEngine.ConversionCulture = CultureInfo.InvariantCulture;
             string query = filters.GetQueryString(logic);
-            var walls = DraroVikSamples.OpenWalls(DraroVikSamples.NewFolder());
-            int count = IFCQueryAPI.Query(walls, query, out List<ProductEntity> found, (i, max) => true);
+            var walls = DraroVikSamples.OpenWalls(DraroVikSamples.NewFolder()).Select(e => new ProductEntity(e)).ToList();
+            int count = IFCQueryAPI.Query(walls, query, out List<ProductEntity> found);
             Assert.Equal(found?.Count ?? -1, count);
             return found.Select(p => p.ObjectProperties["Name"].Value).OrderBy(n => n).ToList();
         }

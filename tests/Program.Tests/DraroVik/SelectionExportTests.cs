@@ -37,7 +37,7 @@ namespace Program.Tests.DraroVik
                 "#8=IFCPROPERTYSET('1e',$,'Pset_WallCommon',$,(#7,#4));",
                 "#9=IFCRELDEFINESBYPROPERTIES('1f',$,$,$,(#2),#8);",
                 "ENDSEC;", "END-ISO-10303-21;"));
-            return IfcStore.Open(file).Instances.Where(e => e.ExpressType.ExpressName == "IFCWALL").ToList();
+            return IfcStore.Open(file).Instances.Where(e => string.Equals(e.ExpressType.ExpressName, "IfcWall", StringComparison.OrdinalIgnoreCase)).ToList();
         }
     }
 
