@@ -1,6 +1,7 @@
 using Assimp;
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Obj2Drc.Models
 {
@@ -21,14 +22,17 @@ namespace Obj2Drc.Models
             int verts = _mesh.VertexCount;
             _mesh.Vertices.AddRange(mesh.Vertices);
             
-            // Normals and texture coordinates are appended only when the incoming mesh has them.
-            if (mesh.HasNormals)
+            // Normals and texture coordinates are kept in step with the vertices: where one of the
+            // joined meshes has them and the other not, the missing ones are zeros.
+            if (mesh.HasNormals || _mesh.HasNormals)
             {
-                _mesh.Normals.AddRange(mesh.Normals);
+                _mesh.Normals.AddRange(Enumerable.Repeat(new Vector3D(), verts - _mesh.Normals.Count));
+                _mesh.Normals.AddRange(mesh.HasNormals ? mesh.Normals : Enumerable.Repeat(new Vector3D(), mesh.VertexCount));
             }
-            if (mesh.HasTextureCoords(0))
+            if (mesh.HasTextureCoords(0) || _mesh.HasTextureCoords(0))
             {
-                _mesh.TextureCoordinateChannels[0].AddRange(mesh.TextureCoordinateChannels[0]);
+                _mesh.TextureCoordinateChannels[0].AddRange(Enumerable.Repeat(new Vector3D(), verts - _mesh.TextureCoordinateChannels[0].Count));
+                _mesh.TextureCoordinateChannels[0].AddRange(mesh.HasTextureCoords(0) ? mesh.TextureCoordinateChannels[0] : Enumerable.Repeat(new Vector3D(), mesh.VertexCount));
             }
 
             // Faces are cloned with the earlier vertex count, so indices from separate meshes can

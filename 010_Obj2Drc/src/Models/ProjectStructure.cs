@@ -1,6 +1,7 @@
 using Assimp;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace Obj2Drc.Models
 {
@@ -19,11 +20,12 @@ namespace Obj2Drc.Models
 
         public void Serialize(string workingDir, AssimpContext assimp)
         {
-            foreach (var part in Parts)
+            foreach (var part in Parts.ToArray())
             {
                 // Each part writes its own .drc file here; a null return from a failed part does
-                // not stop the loop.
-                part.ExportDrc(workingDir, assimp);
+                // not stop the loop, and the part is left out of the project.
+                if (part.ExportDrc(workingDir, assimp) == null)
+                    Parts.Remove(part);
             }
             this.ToJson(Path.Combine(workingDir, $"{ModelName}.json"));
         }
