@@ -6,6 +6,7 @@ using System.Linq;
 using BrateBex;
 using BrateBex.NewPresentation;
 using BrateBex.NewPresentation.Models;
+using BrateBex.NewPresentation.Utils;
 using Xbim.Common;
 using Xbim.Ifc;
 using Xbim.Ifc4.Interfaces;
@@ -122,6 +123,21 @@ END-ISO-10303-21;
                 Assert.True(File.Exists(Path.Combine(_dir, "out." + part + ".csv")));
 
             Assert.False(products.Serialize(" ", ProductIOEngine.SerializationFormat.JSON));
+        }
+
+        [Fact]
+        public void UVMapperWritesTextureCoordinatesAndReportsFailure()
+        {
+            var objIn = Path.Combine(_dir, "in.obj");
+            var objOut = Path.Combine(_dir, "out obj.obj");
+            File.WriteAllLines(objIn, new[] { "mtllib in.mtl", "v 0 0 0", "v 2 0 0", "v 2 1 0", "usemtl mat0", "f 1 2 3" });
+
+            Assert.Equal(0, UVMapperUtils.GenerateUVForObj(objIn, objOut, 40));
+            var lines = File.ReadAllLines(objOut);
+            Assert.Equal(3, lines.Count(l => l.StartsWith("vt ")));
+            Assert.Contains("f 1/1 2/2 3/3", lines);
+
+            Assert.NotEqual(0, UVMapperUtils.GenerateUVForObj(Path.Combine(_dir, "missing.obj"), objOut, 40));
         }
 
         [Fact]
