@@ -2,7 +2,6 @@
 // interfaces 001 reads (products, types, property sets, quantities, materials) over the entities
 // IfcStore reads. Attribute positions follow the IFC schema; other types stay plain entities.
 using System.Collections.Generic;
-using System.Linq;
 using Xbim.Ifc4.Interfaces;
 using Xbim.Ifc4.Kernel;
 using Xbim.IO;

@@ -233,7 +233,7 @@ namespace Xbim.Ifc
     {
         public float Red, Green, Blue, Alpha;
 
-        public XbimColour(float red, float green, float blue, float alpha, float diffuse = 1, float transmission = 1, float diffuseTransmission = 0, float reflection = 0, float specular = 0)
+        public XbimColour(float red, float green, float blue, float alpha, float diffuse, float transmission, float diffuseTransmission, float reflection, float specular)
         {
             Red = red; Green = green; Blue = blue; Alpha = alpha;
         }
