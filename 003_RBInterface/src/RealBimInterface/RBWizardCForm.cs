@@ -85,7 +85,7 @@ namespace RealBimInterface
 
             Cursor.Current = Cursors.WaitCursor;
 
-            // The service is updated first. The local list changes only after eOk, so a failed
+            // The service is updated first. The local list changes only after Success, so a failed
             // call leaves it untouched.
             if (RBInterface.RBConnect.AddDate(
                       RBDocument.SelectedProject.Oid,
