@@ -62,7 +62,7 @@ namespace InstantCore.Managers
             // Menus
             public static void GetDradarixs(string token, int take, int from, out string url, out Dictionary<string, object> parameters)
             {
-                url = SearchDradarixs;
+                url = "admin/MPConfigWeb/Menu/GetMenus";
                 parameters = new Dictionary<string, object> { { "TOKEN", token }, { "nTake", take }, { "nFrom", from } };
             }
             public static void BuildDradarix(string token, string base64Menu, out string url, out Dictionary<string, object> parameters)

@@ -54,7 +54,7 @@ namespace Program.Tests.InstantCore
                 Assert.Equal(new[]
                 {
                     "POST /Admin/Login/Login?eResponse=1 csLogin=ann&csPassword=p+w",
-                    "POST /admin/MPConfigWeb/Menu/Search TOKEN=tok-1&nTake=5&nFrom=0"
+                    "POST /admin/MPConfigWeb/Menu/GetMenus TOKEN=tok-1&nTake=5&nFrom=0"
                 }, requests);
             }
         }

@@ -1,45 +1,32 @@
 using System;
-using InstantCore.Models;
-using InstantCore.Support;
 
 namespace InstantCore.Search.Models
 {
-    public class ListingModelSearchCriteria
+    /// <summary>
+    /// Paging of a search: Take rows from row From (-1 for both asks for all).
+    /// </summary>
+    public class PagedSearchCriteria
     {
-        public Nullable<int> Oid { get; set; }
+        public int Take { get; set; }
+        public int From { get; set; }
+    }
+
+    public class ListingModelSearchCriteria : PagedSearchCriteria
+    {
         public Nullable<int> CompanyOid { get; set; }
         public string EAN { get; set; }
-        public int Take { get; set; }
-        public int From { get; set; }
-        public string SortColumn { get; set; }
-        public EnumSupport.eColumnOrder SortOrder { get; set; }
     }
 
-    public class FavoriteListingModelSearchCriteria
+    public class FavoriteListingModelSearchCriteria : PagedSearchCriteria
     {
-        public Nullable<int> Oid { get; set; }
-        public int Take { get; set; }
-        public int From { get; set; }
-        public string SortColumn { get; set; }
-        public EnumSupport.eColumnOrder SortOrder { get; set; }
     }
 
-    public class CompanyModelSearchCriteria
+    public class CompanyModelSearchCriteria : PagedSearchCriteria
     {
-        public Nullable<int> Oid { get; set; }
-        public int Take { get; set; }
-        public int From { get; set; }
-        public string SortColumn { get; set; }
-        public EnumSupport.eColumnOrder SortOrder { get; set; }
     }
 
-    public class CategoryModelSearchCriteria
+    public class CategoryModelSearchCriteria : PagedSearchCriteria
     {
-        public Nullable<int> Oid { get; set; }
-        public int Take { get; set; }
-        public int From { get; set; }
-        public string SortColumn { get; set; }
-        public EnumSupport.eColumnOrder SortOrder { get; set; }
     }
 
     /// <summary>
