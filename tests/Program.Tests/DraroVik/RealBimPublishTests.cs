@@ -90,7 +90,7 @@ namespace Program.Tests.DraroVik
             using (var archive = ZipFile.OpenRead(zip))
             {
                 var names = archive.Entries.Select(e => e.FullName).ToList();
-                Assert.Subset(new[] { "walls.ifc", realDocName + ".csv", realDocName + ".json", "sceneinfo.json", realDocName + "_mesh_0.drc", realDocName + "_mesh_1.drc" }.ToHashSet(), names.ToHashSet());
+                Assert.Superset(new[] { "walls.ifc", realDocName + ".csv", realDocName + ".json", "sceneinfo.json", realDocName + "_mesh_0.drc", realDocName + "_mesh_1.drc" }.ToHashSet(), names.ToHashSet());
                 Assert.DoesNotContain(realDocName + ".obj", names);
             }
             UserPrefs.CacheDictionary.Remove(realDocName);
