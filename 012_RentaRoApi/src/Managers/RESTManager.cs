@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using RestSharp.Authenticators;
-using Utility.Status;
+using static Utility.Status;
 using Result = Utility.Status.Result;
 
 namespace RentaRo.Api.Managers
@@ -241,7 +241,7 @@ namespace RentaRo.Api.Managers
                 var cCl = new RestClient();
                 var cRequest = new RestRequest(csHost, Method.Get)
                 {
-                    Timeout = nTimeout
+                    Timeout = TimeSpan.FromMilliseconds(nTimeout)
                 };
 
                 // Blocks the calling thread until the response arrives.
@@ -301,7 +301,7 @@ namespace RentaRo.Api.Managers
                 // Zero or a negative value leaves the client's default timeout in place.
                 if (nTimeout > 0)
                 {
-                    cRequest.Timeout = nTimeout;
+                    cRequest.Timeout = TimeSpan.FromMilliseconds(nTimeout);
                 }
 
                 if (Settings.DebugMode)
@@ -471,7 +471,7 @@ namespace RentaRo.Api.Managers
         /// Timeout in milliseconds
         /// </param>
         public async Task<T> PostJSONAsync<T>(string csRequestPath, string csParams,
-                                              ResultType eResultType, int nTimeout = -1) where T : RestResult, new()
+                                              ResultType eResultType = ResultType.JSON, int nTimeout = -1) where T : RestResult, new()
         {
             Stopwatch cStopWatch = null;
 
@@ -498,7 +498,7 @@ namespace RentaRo.Api.Managers
                 // Zero or a negative value leaves the client's default timeout in place.
                 if (nTimeout > 0)
                 {
-                    cRequest.Timeout = nTimeout;
+                    cRequest.Timeout = TimeSpan.FromMilliseconds(nTimeout);
                 }
                 cRequest.AddHeader("Content-Type", "application/json");
 
@@ -672,7 +672,7 @@ namespace RentaRo.Api.Managers
                 // outcome.
                 if (nTimeout > 0)
                 {
-                    cRequest.Timeout = nTimeout;
+                    cRequest.Timeout = TimeSpan.FromMilliseconds(nTimeout);
                 }
 
                 RestResponse cResponse = await RestCl.ExecuteAsync(cRequest);

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Utility;
-using Utility.Net.Https;
 
-using RentaRo.Api.Extensions;
 using RentaRo.Api.Managers;
-using RentaRo.Api.Managers.Enum;
 using RentaRo.Api.Models;
 
 namespace RentaRo.Api.Apis.MPCloudWeb

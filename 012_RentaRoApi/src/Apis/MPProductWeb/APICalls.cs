@@ -1,10 +1,9 @@
 using System;
 using System.Net.Http;
 using RentaRo.Api.Managers;
-using Utility.Status;
+using static Utility.Status;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using RentaRo.Api.Model.MPProductWeb;
 
 namespace RentaRo.Api.Apis.MPProductWeb
 {
