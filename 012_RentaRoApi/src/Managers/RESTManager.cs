@@ -683,7 +683,7 @@ namespace RentaRo.Api.Managers
 
                     cResult.ExecutionTime = cStopWatch.ElapsedMilliseconds;
 
-                    Settings.Logger?.Info("Response: " + JsonConvert.SerializeObject(cResponse));
+                    Settings.Logger?.Info("Response: " + JsonConvert.SerializeObject(cResponse, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
                 }
 
 
