@@ -146,9 +146,7 @@ namespace AnGdalNet
 
             if (System.IO.File.Exists(csPath + @"\" + @"gdal-data\geoccs.csv") == false)
             {
-                // DecompressEx extracts relative to the current directory, not the assembly
-                // folder, so both must match for the check above to pass next time.
-                DecompressEx(csPath + @"\" + @"deploygdal.zip");
+                DecompressEx(csPath + @"\" + @"deploygdal.zip", csPath);
             }
         }
 
@@ -200,10 +198,10 @@ namespace AnGdalNet
             try
             {
                 Gdal.AllRegister();
-                Gdal.SetConfigOption("GDAL_DATA", csPath + @"\gdal-data");
-                Gdal.SetConfigOption("GEOTIFF_CSV", csPath + @"\gdal-data");
-                Gdal.SetConfigOption("GDAL_DRIVER_PATH", csPath + @"\gdalplugins");
-                Gdal.PushFinderLocation(csPath + @"\gdal-data");
+                Gdal.SetConfigOption("GDAL_DATA", Path.Combine(csPath, "gdal-data"));
+                Gdal.SetConfigOption("GEOTIFF_CSV", Path.Combine(csPath, "gdal-data"));
+                Gdal.SetConfigOption("GDAL_DRIVER_PATH", Path.Combine(csPath, "gdalplugins"));
+                Gdal.PushFinderLocation(Path.Combine(csPath, "gdal-data"));
             }
             catch (System.Exception x)
             {
@@ -293,14 +291,14 @@ namespace AnGdalNet
 
         /// <summary>
         /// Builds the tile name from the full file name including its extension, so "d\x.tif" with
-        /// col 2 and row 3 becomes "d\x.tif2_c3..tif".
+        /// col 2 and row 3 becomes "d\x.tif2_c3.tif".
         /// </summary>
         public static string CreateFileName(string pszSource, int col, int row)
         {
             string csFileName = System.IO.Path.GetFileName(pszSource);
             string csDirectoryName = System.IO.Path.GetDirectoryName(pszSource);
             string csExtention = System.IO.Path.GetExtension(csFileName);
-            return String.Format("{0}\\{1}{2}_c{3}.{4}", csDirectoryName, csFileName, col, row, csExtention);
+            return String.Format("{0}\\{1}{2}_c{3}{4}", csDirectoryName, csFileName, col, row, csExtention);
         }
 
         /// <summary>
@@ -458,7 +456,7 @@ namespace AnGdalNet
             string csFolder = csFileNameIn;
             string csTmpFolder = Path.GetDirectoryName(csFileNameIn);
             string csOfileNameNoExtention = Path.GetFileNameWithoutExtension(csFileNameIn);
-            string csFinalFolder = csTmpFolder + @"\" + csOfileNameNoExtention;
+            string csFinalFolder = Path.Combine(csTmpFolder, csOfileNameNoExtention);
             
 
             try
@@ -467,9 +465,8 @@ namespace AnGdalNet
                 Dataset cDataSet = Gdal.Open(csFolder, Access.GA_ReadOnly);
                 if (cDataSet == null)
                 {
-                    Console.WriteLine("Can't open " + csFolder);
-                    // An unopenable input ends the whole process rather than returning a Status.
-                    Environment.Exit(-1);
+                    LastError = "Can't open " + csFolder;
+                    return Status.FAIL;
                 }          
 
                 string csTmpTestFileWarp = csFinalFolder + "_tmp.tif";
@@ -666,14 +663,11 @@ namespace AnGdalNet
             dOutY = dArray[1];
         }
 
-        /// <summary>
-        /// extractPath is ignored; entries go to the current directory.
-        /// </summary>
         public static Status Decompress(string zipPath, string extractPath)
         {
             try
             {
-                DecompressEx(zipPath);
+                DecompressEx(zipPath, extractPath);
                 return Status.SUCCESS;
 
             }
@@ -684,13 +678,16 @@ namespace AnGdalNet
             }
         }
 
-        public static void DecompressEx(string csZipFile)
+        /// <summary>
+        /// Extracts into csExtractPath, or the current directory when it is not given.
+        /// </summary>
+        public static void DecompressEx(string csZipFile, string csExtractPath = null)
         {
             using (ZipInputStream s = new ZipInputStream(File.OpenRead(csZipFile)))
             {
                 // Base directory ends with a separator so the prefix test below cannot match a
                 // sibling like "dir2" for "dir".
-                string csBaseDir = Path.GetFullPath(Directory.GetCurrentDirectory());
+                string csBaseDir = Path.GetFullPath(csExtractPath ?? Directory.GetCurrentDirectory());
                 if (!csBaseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     csBaseDir += Path.DirectorySeparatorChar;
 
