@@ -14,6 +14,11 @@ namespace SKPWrehouseDownloader
         public String DownloadPath { get; set; }
 
         /// <summary>
+        /// The address the browser opens first. Defaults to the model warehouse.
+        /// </summary>
+        public String StartAddress { get; set; }
+
+        /// <summary>
         /// The progress dialog being shown to the user.
         /// </summary>
         private SKPDownloadDlg m_cProgressDlg;
@@ -42,6 +47,7 @@ namespace SKPWrehouseDownloader
             InitializeComponent();
 
             DownloadPath = Path.GetTempPath();
+            StartAddress = "https://3dwarehouse.sketchup.com/";
         }
 
         // --------------------------------------------------------------------
@@ -153,7 +159,7 @@ namespace SKPWrehouseDownloader
                 Cef.Initialize(cSettings);
             }
                         
-            m_cBrowser = new ChromiumWebBrowser("https://3dwarehouse.sketchup.com/", null);            
+            m_cBrowser = new ChromiumWebBrowser(StartAddress, null);            
             m_cBrowser.BrowserSettings = cBrowserSettings;
             this.Controls.Add(m_cBrowser);
             m_cBrowser.Dock = DockStyle.Fill;
