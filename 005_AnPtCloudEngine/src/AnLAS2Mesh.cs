@@ -48,24 +48,23 @@ namespace AnPtCloudEngine
                     nMaxPoints = (int)cLAS.PointsCount;
 
                 // Keeps every nRate-th point. For example, 1,000,000 points with a maximum of
-                // 300,000 gives nRate=3 and 333,333 points declared in the header. A LAS file with
-                // 0 points makes nRate 0, and the division on the next line then throws.
-                int nRate = (int)(cLAS.PointsCount / nMaxPoints); //Points rate to points saved.
+                // 300,000 gives nRate=3 and 333,333 points declared in the header.
+                int nRate = nMaxPoints > 0 ? (int)(cLAS.PointsCount / nMaxPoints) : 1; //Points rate to points saved.
                 //Points count real saved:
                 int nPointsCount = (int)(cLAS.PointsCount / nRate);
 
                 using (StreamWriter f = new StreamWriter(csFileNameOut, false, cEnc))
                 {
                     //Write headers:
-                    string csHeader = String.Format(PLYFile.PLY_HEADER, nPointsCount);
+                    string csHeader = String.Format(PLYFile.PLY_HEADER, nPointsCount.ToString().PadRight(10));
                     f.Write(csHeader);
 
                     IntPtr pPoint = cLAS.Reader.GetNextPoint();
                     while (pPoint != IntPtr.Zero)
                     {
 
-                        // Invalid points are skipped and not counted, so the number written can be
-                        // lower than the vertex count declared in the header.
+                        // Invalid points are skipped and not counted; the header is written again
+                        // below with the number of points written.
                         if (LibLAS.NativeLibLAS.LASPoint_IsValid(pPoint) != 1)
                         {
                             pPoint = cLAS.Reader.GetNextPoint();
@@ -93,6 +92,9 @@ namespace AnPtCloudEngine
 
                         pPoint = cLAS.Reader.GetNextPoint();
                     }
+                    f.Flush();
+                    f.BaseStream.Seek(0, SeekOrigin.Begin);
+                    f.Write(String.Format(PLYFile.PLY_HEADER, (nPoints / nRate).ToString().PadRight(10)));
                     f.Flush();
                 }
                 return AnPtCloudEngineStatus.Success;
