@@ -74,7 +74,8 @@ namespace Program.Tests.RBInterface
             {
                 cTimer.Tick += (s, e) =>
                 {
-                    Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible);
+                    // Only this thread's dialogs: other tests may show forms at the same time.
+                    Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible && !x.InvokeRequired);
                     if (f == null) return;
                     if (cWatch.Elapsed > TimeSpan.FromSeconds(60))
                         f.DialogResult = DialogResult.No;
