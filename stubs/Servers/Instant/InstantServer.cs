@@ -90,7 +90,8 @@ namespace Servers
 
         public InstantServer(int nPort, string csUser, string csPassword)
         {
-            Save("Users", new JObject { ["Username"] = csUser, ["Password"] = csPassword, ["Nickname"] = csUser });
+            Save("Users", new JObject { ["Username"] = csUser, ["Password"] = csPassword, ["Nickname"] = csUser, ["Type"] = 0 });
+            Save("Users", new JObject { ["Username"] = "guest", ["Password"] = "guest", ["Nickname"] = "guest", ["Type"] = 2 });
             MapAccount();
             MapMenus();
             MapMarket();
