@@ -16,6 +16,10 @@ namespace InstantCore.Managers
     {
         #region CONSTANTS
         public const string WEB_SHARE_URL = "https://share.example/s?";
+        /// <summary>
+        /// The share server that SearchDradarixs asks.
+        /// </summary>
+        public static string ShareServerUrl { get; set; } = "http://master.share.example/";
         #endregion
 
         #region REQUEST_PATHS
@@ -709,7 +713,7 @@ namespace InstantCore.Managers
             total = 0;
             try
             {
-                restManager.BaseUrl = "http://master.share.example/";
+                restManager.BaseUrl = ShareServerUrl;
                 //retrieve all dradarixs
                 InstantStatus callStatus = restManager.PostJSON(APICalls.SearchDradarixs, JsonConvert.SerializeObject(criteria), ResultType.JSON, out RestResult restResult, 10000);
                 if (callStatus != InstantStatus.SUCCESS)

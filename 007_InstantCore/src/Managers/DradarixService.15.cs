@@ -109,7 +109,7 @@ namespace InstantCore.Managers
                 // string rather than an error.
                 if (postResult.Result.Dradarix != null)
                 {
-                    result = dradarix.Create(postResult.Result.Dradarix, Provider, true);
+                    result = dradarix.Create(Provider, postResult.Result.Dradarix, true);
                     if (result.Status != InstantStatus.SUCCESS) { InstantError.Throw("ERROR_CREATING_DRADARIX_FROM_DYNAMIC", result.Error); }
                     // The QR code is requested only after the menu is built, because it needs the
                     // Oid taken from the server data.

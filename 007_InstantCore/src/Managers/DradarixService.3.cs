@@ -65,7 +65,7 @@ namespace InstantCore.Managers
                 // that returns fewer items than Total is normal when paginating.
                 section.ItemsTotal = r.Result.Total;
                 // Percorrer todos os items da resposta.
-                foreach (var itemObj in r.Result.items.Contents)
+                foreach (var itemObj in r.Result.Contents.items)
                 {
                     var item = new InstantItem();
                     // result is reassigned on each item. The object returned on success is the one

@@ -43,6 +43,10 @@ namespace InstantCore.Managers
         }
 
         private const string MATOMO_TOKEN = "YOUR_MATOMO_TOKEN";
+        /// <summary>
+        /// The Matomo server the hits go to (read when a manager is made).
+        /// </summary>
+        public static string StatsServerUrl { get; set; } = "http://stats.service.example/";
         private const string PACKAGE_NAME = "com.melbelixgroup.dradarix";
 
         private string userAgent;
@@ -82,7 +86,7 @@ namespace InstantCore.Managers
             this.appDataManager = appDataManager;
             this.languageManager = langManager;
             events = new Events(langManager);
-            restManager = new RESTManager("http://stats.service.example/");
+            restManager = new RESTManager(StatsServerUrl);
         }
 
         public void UpdateDeviceLocation(DeviceLocation location)

@@ -123,15 +123,16 @@ namespace InstantCore.Managers
 
         //Static
         #region Static
-        private static readonly TranslateService _cService = new TranslateService(new BaseClientService.Initializer
+        private static TranslateService _cService = new TranslateService(new BaseClientService.Initializer
         {
             HttpClientInitializer = new TranslationHttpClientInitializer(),
             ApiKey = API_KEY
         });
         /// <summary>
-        /// One client is built when the class is first used and then shared by all calls.
+        /// One client is built when the class is first used and then shared by all calls (a new one
+        /// when ServiceUrl is set).
         /// </summary>
-        private static readonly TranslationClientImpl _cClient = new TranslationClientImpl(_cService, TranslationModel.ServiceDefault);
+        private static TranslationClientImpl _cClient = new TranslationClientImpl(_cService, TranslationModel.ServiceDefault);
 
         /// <summary>
         /// TranslateRequest does not override Equals or GetHashCode, so keys compare by reference
@@ -143,6 +144,19 @@ namespace InstantCore.Managers
         /// Language code the service returns when it cannot tell the language.
         /// </summary>
         public const string UNKNOWN_LANG = "und";
+
+        /// <summary>
+        /// The translation service's base address; null is the service's own.
+        /// </summary>
+        public static string ServiceUrl
+        {
+            get { return _cService.BaseUri; }
+            set
+            {
+                _cService = new TranslateService(new BaseClientService.Initializer { HttpClientInitializer = new TranslationHttpClientInitializer(), ApiKey = API_KEY, BaseUri = value });
+                _cClient = new TranslationClientImpl(_cService, TranslationModel.ServiceDefault);
+            }
+        }
         #endregion Static
 
         //Method

@@ -57,6 +57,7 @@ namespace Servers
             Map("admin/Login/TokenLogin", r =>
             {
                 var cUser = Need(r);
+                r.Context.Response.AppendCookie(new System.Net.Cookie("TOKEN", r.Token, "/"));
                 return new JObject { ["Visitor"] = Visitor(cUser, r.Token) };
             });
             Map("admin/Login/DeviceLogin", r =>

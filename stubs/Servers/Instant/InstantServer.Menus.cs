@@ -53,7 +53,7 @@ namespace Servers
             var cSection = nOid > 0 ? Get("Sections", nOid) : null;
             if (cSection != null && (int)cSection["MenuOid"] != nMenuOid)
                 throw new Refusal(ACCESS_DENIED, "Section of another menu");
-            cSection = cSection ?? new JObject { ["MenuOid"] = nMenuOid, ["Sort"] = Rows("Sections").Count(s => (int)s["MenuOid"] == nMenuOid) };
+            cSection = cSection ?? new JObject { ["MenuOid"] = nMenuOid, ["Sort"] = Rows("Sections").Count(s => (int)s["MenuOid"] == nMenuOid), ["TypeVisibility"] = 0, ["ParentSectionOid"] = 0, ["Attachments"] = new JArray() };
             foreach (var cProperty in cPosted.Properties().Where(p => p.Name != "Dradarix" && p.Name != "SectionOid"))
                 cSection[cProperty.Name] = cProperty.Name == "Attachments" ? Attachments(cProperty.Value) : cProperty.Value;
             Save("Sections", cSection);

@@ -59,6 +59,9 @@ namespace Servers
         readonly Dictionary<string, List<JObject>> m_cStore = new Dictionary<string, List<JObject>>(StringComparer.OrdinalIgnoreCase);
         int m_nLastOid;
 
+        /// <summary>Method and path with query of each request answered (for tests and tries to read).</summary>
+        public List<string> Log { get; } = new List<string>();
+
         /// <summary>Base address, e.g. http://127.0.0.1:5090/ (the InstantProvider's Url).</summary>
         public string BaseUrl { get; }
 
@@ -133,6 +136,8 @@ namespace Servers
             try
             {
                 var cRequest = Read(cContext);
+                lock (Log)
+                    Log.Add(cRequest.Method + " " + cContext.Request.Url.PathAndQuery);
                 var fHandler = m_cRoutes.TryGetValue(cRequest.Path, out var f) ? f
                     : m_cRoutes.Where(r => r.Key.EndsWith("/") && cRequest.Path.StartsWith(r.Key, StringComparison.OrdinalIgnoreCase)).OrderByDescending(r => r.Key.Length).Select(r => r.Value).FirstOrDefault();
                 if (fHandler == null)
