@@ -55,9 +55,9 @@ namespace Program.Tests.DraroVik
                 // The published model as an item with its link, then the menu's QR code saved as a picture.
                 Assert.Equal(Status.Success, InstantHelper.CreateInstantItem("Tower", "https://host/realbim/TowerA1.zip", section.Oid));
                 Assert.Equal(Status.Success, InstantHelper.LoadSectionItems(section, out List<InstantItem> items));
-                var item = Assert.Single(items);
-                var link = Assert.Single(item.Medias);
-                Assert.Equal(("Tower", "https://host/realbim/TowerA1.zip", MediaType.WebPage), (item.Label, link.HyperLink, link.Type));
+                Assert.Equal("Tower", Assert.Single(items).Label);
+                var link = Assert.Single(server.Rows("Contents").Single()["Attachments"]);
+                Assert.Equal(("https://host/realbim/TowerA1.zip", (int)MediaType.WebPage), ((string)link["HyperLink"], (int)link["MediaType"]));
                 Assert.Equal(Status.ParamNotReferenced, InstantHelper.LoadSectionItems(null, out items));
 
                 Assert.Equal(Status.Success, InstantHelper.GetQR(menu.Oid, out string qr));
