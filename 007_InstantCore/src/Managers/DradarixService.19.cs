@@ -135,9 +135,7 @@ namespace InstantCore.Managers
                     instantCategories = new List<InstantCategory>();
                     foreach (object category in restResult.Result.Categories)
                     {
-                        // The as cast adds null for any item that is not an InstantCategory rather
-                        // than throwing.
-                        instantCategories.Add(category as InstantCategory);
+                        instantCategories.Add(((Newtonsoft.Json.Linq.JToken)category).ToObject<InstantCategory>());
                     }
                 }
                 else
