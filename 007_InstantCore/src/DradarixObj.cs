@@ -731,7 +731,7 @@ namespace InstantCore
 
         public String GetColoredDirectory(String baseDirectory)
         {
-            var cPath = Path.Combine(baseDirectory, Provider.Identifier, Oid.ToString());
+            var cPath = Path.Combine(baseDirectory, Provider.Identifier, OwnerId.ToString(), Oid.ToString());
 			return cPath;
         }
 

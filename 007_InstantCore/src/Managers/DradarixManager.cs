@@ -49,7 +49,7 @@ namespace InstantCore.Managers
             }
             public static string GetDradarixAnalytics(int dradarixId, RangePeriod? period = null)
             {
-                return @"admin/MPConfigWeb/Menu/GetStatistics?nMenuOid=" + dradarixId + "&cPeriod=" + ((int)period);
+                return @"admin/MPConfigWeb/Menu/GetStatistics?nMenuOid=" + dradarixId + (period == null ? "" : "&cPeriod=" + (int)period);
             }
             public static string GetDradarixUsers(int dradarixId)
             {

@@ -292,12 +292,6 @@ namespace InstantCore.Managers {
 
             appendLocation(ref path);
 
-            //Condition to restore visitor information
-            if (visitor.Type != eVisitorType.Guest) {
-                path += "&vid=" + visitor.Oid.ToString()
-                    + "&vty=" + visitor.Type.ToString();
-            }
-
             return path;
         }
 
@@ -771,8 +765,9 @@ namespace InstantCore.Managers {
                 return result.Status;
 
 
-            // The converted visits are not assigned, so cAnalytics is null even on SUCCESS.
-            result.Result.Visits.ToObject<List<InstantCore.Analytics.InstantVisit>>();
+            // The menu's visits in the range give its number of accesses.
+            List<InstantCore.Analytics.InstantVisit> visits = result.Result.Visits.ToObject<List<InstantCore.Analytics.InstantVisit>>();
+            cAnalytics = new DradarixObj(cDradarix) { NumberOfAccesses = visits.Count };
 
             return InstantStatus.SUCCESS;
         }
@@ -918,9 +913,8 @@ namespace InstantCore.Managers {
 
             public static void GetDradarixAnalytics(InstantObject cDradarix, DateTime? startDate, DateTime? endDate, out string url, out Dictionary<string, object> @params) {
 
-                // This shares the VisitorsRating endpoint with GetListingVisits, filtering by path
-                // prefix instead of one exact path.
-                url = VISITORS_RATING;
+                // Filters by path prefix instead of one exact path.
+                url = DRADARIX_ANALYTICS;
                 @params = null;
 
                 if (cDradarix == null)

@@ -170,7 +170,7 @@ namespace InstantCore.Managers
 
 				}
 			}
-			catch (WebException e)
+			catch (Exception e)
 			{
 				cResult.Error = e;
 				return InstantStatus.FAILED;

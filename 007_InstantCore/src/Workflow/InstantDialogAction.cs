@@ -39,7 +39,7 @@ namespace InstantCore.Workflow
                 if (Type == ActionType.GetRequest)
                 {
                     string csQuery = buildGetRequest(@params);
-                    RESTManager manager = new RESTManager();
+                    RESTManager manager = new RESTManager(csQuery);
                     RestResult restResult;
                     manager.Get(csQuery, ResultType.String, out restResult, timeout, false);
                 }

@@ -94,6 +94,7 @@ namespace Servers
 
         partial void MapMenus()
         {
+            Map("", r => new JObject { ["Service"] = "Instant stand-in" });
             Map("admin/MPDradarixWeb/Dradarix/Save", r => new JObject { ["item"] = SaveMenu(r, (JObject)r.Json) });
             Map("admin/MPConfigWeb/Menu/Build", r => new JObject { ["Dradarix"] = SaveMenu(r, (JObject)Base64Json(r, "csMenu")) });
             Map("admin/MPConfigWeb/Menu/SaveSection", r =>

@@ -185,7 +185,11 @@ namespace Servers
             byte[] aBody;
             using (var cMem = new MemoryStream())
             {
-                cHttp.InputStream.CopyTo(cMem);
+                if (cHttp.Headers["Content-Encoding"] == "gzip")
+                    using (var cZip = new System.IO.Compression.GZipStream(cHttp.InputStream, System.IO.Compression.CompressionMode.Decompress))
+                        cZip.CopyTo(cMem);
+                else
+                    cHttp.InputStream.CopyTo(cMem);
                 aBody = cMem.ToArray();
             }
             string csType = cHttp.ContentType ?? "";
