@@ -860,7 +860,7 @@ namespace InstantCore.Managers
                 foreach (var prop in visitors)
                     visitorIds += "\"" + prop.VisitorId + "\",";
             }
-            if (!FirebaseHelper.SendNotificationToTopic(dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\"master\", \"DradarixOid\":\"1\", \"Commands\" : [" + commandToSend + "] }"))
+            if (!FirebaseHelper.SendNotificationToTopic(dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\"" + dradarix.Provider.Identifier + "\", \"DradarixOid\":\"" + dradarix.Oid + "\", \"Commands\" : [" + commandToSend + "] }"))
                 appDataManager.PutPendingOperation(new PendingOperation(PendingOperation.OperationType.Notification, dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\""+dradarix.Provider.Identifier+"\", \"DradarixOid\":\""+dradarix.Oid+"\", \"Commands\" : [" + commandToSend + "],\"Recipients\" : ["+visitorIds+"] "));
             return InstantStatus.SUCCESS;
         }

@@ -93,6 +93,10 @@ namespace Program.Tests.InstantCore
             Assert.Equal(InstantStatus.SUCCESS, manager.SearchDradarixs(new DradarixSearchCriteria { FullText = "Trattoria " + user.Oid }, out int total, out List<InstantDescriptor> found));
             Assert.Equal(1, total);
             Assert.Equal(menu.Oid, Assert.Single(found).Oid);
+            Assert.Equal(InstantStatus.SUCCESS, manager.SendDradarixNotification(local, "Today's special", "OPEN_ITEM", "4"));
+            var push = Server.Pushes.ToList().Single(p => (string)p["to"] == "/topics/" + local.GetNotificationsTopic());
+            Assert.Equal("local", (string)push["data"]["ProviderOid"]);
+            Assert.Equal(menu.Oid.ToString(), (string)push["data"]["DradarixOid"]);
             Assert.Equal(InstantStatus.SUCCESS, manager.EventSignInOut(Server.BaseUrl, "7", out bool? signedIn, user.Token));
             Assert.True(signedIn);
             manager.EventSignInOut(Server.BaseUrl, "7", out signedIn, user.Token);
