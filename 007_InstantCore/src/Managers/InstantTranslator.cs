@@ -146,7 +146,7 @@ namespace InstantCore.Managers
         public const string UNKNOWN_LANG = "und";
 
         /// <summary>
-        /// The translation service's base address; null is the service's own.
+        /// The translation service's base address (the service's own until set; null sets it back).
         /// </summary>
         public static string ServiceUrl
         {
