@@ -16,6 +16,10 @@ namespace InstantCore.Managers
     {
         #region CONSTANTS
         public const string WEB_SHARE_URL = "https://share.example/s?";
+        /// <summary>
+        /// The share server that SearchDradarixs asks.
+        /// </summary>
+        public static string ShareServerUrl { get; set; } = "http://master.share.example/";
         #endregion
 
         #region REQUEST_PATHS
@@ -45,7 +49,7 @@ namespace InstantCore.Managers
             }
             public static string GetDradarixAnalytics(int dradarixId, RangePeriod? period = null)
             {
-                return @"admin/MPConfigWeb/Menu/GetStatistics?nMenuOid=" + dradarixId + "&cPeriod=" + ((int)period);
+                return @"admin/MPConfigWeb/Menu/GetStatistics?nMenuOid=" + dradarixId + (period == null ? "" : "&cPeriod=" + (int)period);
             }
             public static string GetDradarixUsers(int dradarixId)
             {
@@ -709,7 +713,7 @@ namespace InstantCore.Managers
             total = 0;
             try
             {
-                restManager.BaseUrl = "http://master.share.example/";
+                restManager.BaseUrl = ShareServerUrl;
                 //retrieve all dradarixs
                 InstantStatus callStatus = restManager.PostJSON(APICalls.SearchDradarixs, JsonConvert.SerializeObject(criteria), ResultType.JSON, out RestResult restResult, 10000);
                 if (callStatus != InstantStatus.SUCCESS)
@@ -856,7 +860,7 @@ namespace InstantCore.Managers
                 foreach (var prop in visitors)
                     visitorIds += "\"" + prop.VisitorId + "\",";
             }
-            if (!FirebaseHelper.SendNotificationToTopic(dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\"master\", \"DradarixOid\":\"1\", \"Commands\" : [" + commandToSend + "] }"))
+            if (!FirebaseHelper.SendNotificationToTopic(dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\"" + dradarix.Provider.Identifier + "\", \"DradarixOid\":\"" + dradarix.Oid + "\", \"Commands\" : [" + commandToSend + "] }"))
                 appDataManager.PutPendingOperation(new PendingOperation(PendingOperation.OperationType.Notification, dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\""+dradarix.Provider.Identifier+"\", \"DradarixOid\":\""+dradarix.Oid+"\", \"Commands\" : [" + commandToSend + "],\"Recipients\" : ["+visitorIds+"] "));
             return InstantStatus.SUCCESS;
         }
