@@ -26,6 +26,10 @@ namespace InstantCore.Managers
         public string BrokerHost;
         public int BrokerPort;
         public string ClientId;
+        /// <summary>
+        /// Address the network check pings; null pings the broker host's web server.
+        /// </summary>
+        public string PingHost;
 
         private List<TopicFilter> topics;
         private Timer reconnectTimer;
@@ -111,7 +115,7 @@ namespace InstantCore.Managers
                     Client.UseConnectedHandler(clientConnected);
                     clientOptions = new MqttClientOptionsBuilder()
                         .WithClientId(ClientId)
-                        .WithTcpServer(BrokerHost)
+                        .WithTcpServer(BrokerHost, BrokerPort)
                         .WithCleanSession(true)
                         .Build();
                 }
@@ -123,7 +127,7 @@ namespace InstantCore.Managers
                     IsInitialized = true;
                     ClientInitialized?.Invoke(null, null);
                 }
-                return InstantStatus.FAILED;
+                return Client.IsConnected ? InstantStatus.SUCCESS : InstantStatus.FAILED;
             }
             catch (Exception ex)
             {
@@ -181,7 +185,7 @@ namespace InstantCore.Managers
                 if (!NetworkInterface.GetIsNetworkAvailable())
                     return InstantStatus.FAILED;
                 else
-                    return RESTManager.Ping(resolveHost(), 2000);
+                    return RESTManager.Ping(PingHost ?? resolveHost(), 2000);
             }
             catch
             {
