@@ -27,6 +27,8 @@ namespace Servers
 
         partial void MapChat()
         {
+            // The site's home: what the chat client's network check (MQTTManager.PingHost) reaches.
+            Map("", r => new JObject());
             Map("MPChatWeb/Chat/SaveChat", r =>
             {
                 Need(r);
@@ -131,9 +133,8 @@ namespace Servers
             var cOut = (JObject)cMessage.DeepClone();
             if (cOut["Media"] is JObject cMedia)
             {
-                var cAttachment = (JObject)cMedia.DeepClone();
-                cAttachment["MediaType"] = cMedia["Type"];
-                cOut["Attachments"] = new JArray(cAttachment);
+                cMedia["MediaType"] = cMedia["Type"];
+                cOut["Attachments"] = new JArray(cMedia.DeepClone());
             }
             return cOut;
         }

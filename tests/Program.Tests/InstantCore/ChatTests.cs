@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using InstantCore;
+using InstantCore.Managers;
+using InstantCore.Social;
+using InstantCore.Social.Models;
+using Newtonsoft.Json.Linq;
+using Servers;
+using Xunit;
+
+namespace Program.Tests.InstantCore
+{
+    /// <summary>Two users chatting through a mosquitto started here and the Instant stand-in server.</summary>
+    public class ChatTests : IDisposable
+    {
+        /// <summary>The platform key/value store the app hands in, kept in memory.</summary>
+        public class MemoryData : InstantAppDataManager
+        {
+            readonly Dictionary<string, string> values = new Dictionary<string, string>();
+            public override void SetString(string key, string value) => values[key] = value;
+            public override void SetInt(string key, int value) => values[key] = value.ToString();
+            public override void SetBool(string key, bool value) => values[key] = value.ToString();
+            public override string GetString(string key) => values.TryGetValue(key, out var value) ? value : null;
+            public override int GetInt(string key) => int.TryParse(GetString(key), out int value) ? value : 0;
+            public override bool GetBool(string key) => GetString(key) == true.ToString();
+            public override void Save() { }
+            public override void Unset(string key) => values.Remove(key);
+        }
+
+        public class Side
+        {
+            public InstantUser User;
+            public DradarixService Service;
+            public MQTTManager Mqtt;
+            public InstantChatManager Chat;
+            public string Gallery;
+        }
+
+        readonly string folder = Path.Combine(Path.GetTempPath(), "chat-" + Guid.NewGuid().ToString("N"));
+        readonly Process broker;
+        readonly int brokerPort = FreePort();
+        readonly InstantServer server = InstantServer.Start("ann", "pw");
+
+        public ChatTests()
+        {
+            broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + brokerPort) { UseShellExecute = false, RedirectStandardError = true });
+            broker.ErrorDataReceived += (s, e) => { };
+            broker.BeginErrorReadLine();
+            for (int i = 0; i < 50; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", brokerPort)) break; }
+                catch (SocketException) { System.Threading.Thread.Sleep(100); }
+            }
+            server.Save("Users", new JObject { ["Username"] = "bob", ["Password"] = "pw", ["Nickname"] = "bob" });
+            server.Broker = "127.0.0.1:" + brokerPort;
+        }
+
+        public void Dispose()
+        {
+            broker.Kill();
+            broker.WaitForExit();
+            server.Dispose();
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>Signs the user in, opens its chat store and, when asked, connects to the broker on its own topics.</summary>
+        async Task<Side> Join(string name, bool connect = true)
+        {
+            var side = new Side { Service = new DradarixService(new InstantProvider("local", server.BaseUrl)) };
+            Assert.Equal(InstantStatus.SUCCESS, side.Service.AccessWithCredentials(name, "pw", out side.User).Status);
+            var data = new MemoryData();
+            data.AddAccess(side.User);
+            side.Mqtt = new MQTTManager(name + "-" + brokerPort) { BrokerHost = "127.0.0.1", BrokerPort = brokerPort, PingHost = server.BaseUrl };
+            string storage = Path.Combine(folder, name);
+            side.Gallery = Path.Combine(storage, "gallery");
+            Directory.CreateDirectory(side.Gallery);
+            side.Chat = new InstantChatManager(side.Mqtt, data, storage, side.Gallery);
+            if (connect)
+            {
+                Assert.Equal(InstantStatus.SUCCESS, await side.Mqtt.Connect());
+                Assert.Equal(InstantStatus.SUCCESS, await side.Chat.JoinUserOwnChannel(side.User));
+                Assert.Equal(InstantStatus.SUCCESS, await side.Chat.JoinUserStatusTopic(side.User));
+            }
+            return side;
+        }
+
+        static InstantMessage Send(Side from, InstantChat chat, string text)
+        {
+            var message = InstantMessage.CreateNewToSend(from.User, text, chat);
+            from.Chat.AddMessageToChat(message, chat);
+            Assert.Equal(InstantStatus.SUCCESS, from.Chat.SendMessage(message, chat));
+            return message;
+        }
+
+        static T Wait<T>(TaskCompletionSource<T> source)
+        {
+            Assert.True(source.Task.Wait(10000), "no event within 10 s");
+            return source.Task.Result;
+        }
+
+        [Fact]
+        public async Task MessageGoesThroughTheBrokerAndIsStoredByTheReceiver()
+        {
+            var ann = await Join("ann");
+            var bob = await Join("bob");
+            var received = new TaskCompletionSource<InstantMessage>();
+            bob.Chat.MessageReceived += (s, m) => received.TrySetResult(m);
+            var online = new TaskCompletionSource<UserStatusChangedEventArgs>();
+            ann.Chat.UserStatusChanged += (s, e) => online.TrySetResult(e);
+
+            var chat = ann.Chat.GetChat(bob.User);
+            Assert.Equal(InstantStatus.SUCCESS, await bob.Chat.JoinChat(bob.Chat.GetChat(ann.User)));
+            var sent = Send(ann, chat, "hello");
+
+            var message = Wait(received);
+            Assert.Equal("hello", message.Message);
+            Assert.True(sent.Oid > 0);
+            var stored = bob.Chat.GetChat(ann.User);
+            Assert.Equal(chat.Identifier, stored.Identifier);
+            Assert.Equal(InstantStatus.SUCCESS, bob.Chat.GetChatMessages(stored));
+            var row = Assert.Single(stored.Messages);
+            Assert.Equal(sent.Oid, row.Oid);
+            Assert.Equal(InstantMessage.Typology.Incoming, row.Type);
+
+            // A status request published (QoS 2) to bob is answered on bob's status topic.
+            Assert.Equal(InstantStatus.SUCCESS, await ann.Chat.JoinUserStatusTopic(bob.User));
+            Assert.Equal(InstantStatus.SUCCESS, await ann.Chat.CheckStatus(bob.User));
+            var status = Wait(online);
+            Assert.Equal(UserStatus.Online, status.Status);
+            Assert.Equal(bob.User.Oid, status.User.Oid);
+        }
+    }
+}
