@@ -116,14 +116,14 @@ namespace Servers
 
         static bool Matches(JObject cMessage, JToken cModel)
         {
-            var cChat = cModel["ChatSearchCriteria"];
-            int? nSender = (int?)cModel["UserSenderSearchCriteria"]?["Oid"], nReceiver = (int?)cModel["UserReceiverSearchCriteria"]?["Oid"];
+            var cChat = cModel["ChatSearchCriteria"] as JObject;
+            int? nSender = (int?)(cModel["UserSenderSearchCriteria"] as JObject)?["Oid"], nReceiver = (int?)(cModel["UserReceiverSearchCriteria"] as JObject)?["Oid"];
             return ((int?)cModel["Oid"] == null || (int)cMessage["Oid"] == (int)cModel["Oid"])
                 && (int)cMessage["State"] == ((int?)cModel["State"] ?? 0)
                 && ((int?)cModel["Type"] == null || (int)cMessage["Type"] == (int)cModel["Type"])
                 && (string.IsNullOrEmpty((string)cModel["Identifier"]) || (string)cMessage["Topic"] == (string)cModel["Identifier"])
-                && (nSender == null || (int?)cMessage["Sender"]?["Oid"] == nSender)
-                && (nReceiver == null || (int?)cMessage["Receiver"]?["Oid"] == nReceiver)
+                && (nSender == null || (int?)(cMessage["Sender"] as JObject)?["Oid"] == nSender)
+                && (nReceiver == null || (int?)(cMessage["Receiver"] as JObject)?["Oid"] == nReceiver)
                 && (cChat == null || string.IsNullOrEmpty((string)cChat["Identifier"]) || (string)cMessage["Topic"] == (string)cChat["Identifier"]);
         }
 

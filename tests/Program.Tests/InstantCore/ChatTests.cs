@@ -91,12 +91,15 @@ namespace Program.Tests.InstantCore
             Directory.CreateDirectory(side.Gallery);
             side.Chat = new InstantChatManager(side.Mqtt, data, storage, side.Gallery);
             if (connect)
-            {
-                Assert.Equal(InstantStatus.SUCCESS, await side.Mqtt.Connect());
-                Assert.Equal(InstantStatus.SUCCESS, await side.Chat.JoinUserOwnChannel(side.User));
-                Assert.Equal(InstantStatus.SUCCESS, await side.Chat.JoinUserStatusTopic(side.User));
-            }
+                await Connect(side);
             return side;
+        }
+
+        static async Task Connect(Side side)
+        {
+            Assert.Equal(InstantStatus.SUCCESS, await side.Mqtt.Connect());
+            Assert.Equal(InstantStatus.SUCCESS, await side.Chat.JoinUserOwnChannel(side.User));
+            Assert.Equal(InstantStatus.SUCCESS, await side.Chat.JoinUserStatusTopic(side.User));
         }
 
         static InstantMessage Send(Side from, InstantChat chat, string text)
@@ -143,6 +146,79 @@ namespace Program.Tests.InstantCore
             var status = Wait(online);
             Assert.Equal(UserStatus.Online, status.Status);
             Assert.Equal(bob.User.Oid, status.User.Oid);
+        }
+
+        [Fact]
+        public async Task ChatsAreSavedRemotelyAndLocally_BlockedSendersAreDropped()
+        {
+            var ann = await Join("ann", false);
+            var bob = await Join("bob", false);
+            var chat = ann.Chat.GetChat(bob.User);
+            Assert.Equal(InstantStatus.SUCCESS, ann.Chat.SaveChatToRemote(chat, ann.Service));
+            Assert.Equal(InstantStatus.SUCCESS, bob.Chat.GetChatsFromRemote(new ChatModelSearchCriteria { UserOid = bob.User.Oid }, bob.Service, out var chats, out int total));
+            Assert.Equal(chat.Identifier, Assert.Single(chats).Identifier);
+            Assert.Equal(1, total);
+
+            Send(ann, chat, "first");
+            Send(ann, chat, "second");
+            Assert.True(InstantStatus.SUCCESS == ann.Chat.GetLocallyStoredChats(out var stored), ann.Chat.ReadLog());
+            var local = Assert.Single(stored);
+            Assert.Equal(chat.Identifier, local.Identifier);
+            Assert.Equal(InstantStatus.SUCCESS, ann.Chat.GetChatMessages(local));
+            Assert.Equal(new[] { "first", "second" }, local.Messages.OrderBy(m => m.Entry).Select(m => m.Message));
+            Assert.True(local.Messages.All(m => m.Oid > 0 && m.State == InstantMessage.Status.Sent));
+            Assert.Equal(InstantStatus.SUCCESS, ann.Chat.GetChatLastMessage(local, out var last));
+            Assert.Equal("second", last.Message);
+
+            Assert.Equal(InstantStatus.SUCCESS, bob.Chat.BlockUser(ann.User));
+            Assert.True(bob.Chat.IsUserBlocked(ann.User));
+            bob.Chat.GetUnreceivedMessages(bob.User, out var messages);
+            Assert.Empty(messages);
+            Assert.Equal(InstantStatus.SUCCESS, bob.Chat.UnblockUser(ann.User));
+            Assert.Equal(InstantStatus.SUCCESS, bob.Chat.GetUnreceivedMessages(bob.User, out messages));
+            Assert.Equal(new[] { "first", "second" }, messages.Select(m => m.Message));
+        }
+
+        [Fact]
+        public async Task PendingMessagesAreFetchedOnConnect_TheSenderAppliesTheReceivedState()
+        {
+            var ann = await Join("ann");
+            var delivered = new TaskCompletionSource<InstantMessage>();
+            ann.Chat.MessageBeenReceived += (s, m) => delivered.TrySetResult(m);
+            var bob = await Join("bob", false);
+            var chat = ann.Chat.GetChat(bob.User);
+            var sent = Send(ann, chat, "while you were out");
+
+            // bob connects later: the connect fetches the message, stores it and marks it received.
+            await Connect(bob);
+            Assert.Equal(sent.Oid, Wait(delivered).Oid);
+            Assert.Equal(InstantStatus.SUCCESS, ann.Chat.GetChatLastMessage(chat, out var local));
+            Assert.Equal(InstantMessage.Status.Received, local.State);
+            Assert.Equal(InstantStatus.SUCCESS, bob.Chat.GetChatLastMessage(bob.Chat.GetChat(ann.User), out var copy));
+            Assert.Equal("while you were out", copy.Message);
+
+            Assert.Equal(InstantStatus.SUCCESS, bob.Chat.UpdateMessagesState(bob.User, InstantMessage.Status.Seen, copy));
+            Assert.Equal(InstantStatus.SUCCESS, ann.Chat.GetMessagesStates(ann.User, new List<InstantMessage> { local }, out var states));
+            Assert.Equal(InstantMessage.Status.Seen, Assert.Single(states).State);
+        }
+
+        [Fact]
+        public async Task MediaMessageIsUploadedAndDownloadedToTheGallery()
+        {
+            var ann = await Join("ann");
+            var bob = await Join("bob");
+            var downloaded = new TaskCompletionSource<MediaMessageDownloadedEventArgs>();
+            bob.Chat.MessageMediaDownloaded += (s, e) => downloaded.TrySetResult(e);
+            Assert.Equal(InstantStatus.SUCCESS, await bob.Chat.JoinChat(bob.Chat.GetChat(ann.User)));
+            var chat = ann.Chat.GetChat(bob.User);
+            byte[] picture = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, (byte)'J', (byte)'F', (byte)'I', (byte)'F', 0, 1, 2, 3 };
+            var message = InstantMessage.CreateMediaMessage(ann.User, chat, new InstantMedia { FileName = "pic.jpg", Type = MediaType.Image, Data = picture }, "look");
+            ann.Chat.AddMessageToChat(message, chat);
+
+            Assert.Equal(InstantStatus.SUCCESS, ann.Chat.SendMediaMessage(ref message, chat));
+            var result = Wait(downloaded);
+            Assert.Equal(InstantStatus.SUCCESS, result.Status);
+            Assert.Equal(picture, File.ReadAllBytes(Path.Combine(bob.Gallery, "pic.jpg")));
         }
     }
 }
