@@ -1,7 +1,8 @@
-// Stand-in for the chat routes of the Dradarix/Instant REST service (MPChatWeb/Chat, MPChatWeb/Message)
-// and the media upload/download chat messages use. Chats and messages live in the in-memory store; a
-// saved message is forwarded through the MQTT broker (mosquitto) to its topic, and a state change
-// (received/seen) to the sender's own topic, as the service's real-time feed does.
+// Stand-in for the chat routes of the Dradarix/Instant REST service (MPChatWeb/Chat, MPChatWeb/Message;
+// chat media use the Media/Upload and media/ routes of InstantServer.Menus.cs). Chats and messages live
+// in the in-memory store; a saved message is forwarded through the MQTT broker (mosquitto) to its
+// topic, and a state change (received/seen) to the sender's own topic, as the service's real-time
+// feed does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +23,6 @@ namespace Servers
         /// <summary>The broker messages are forwarded to, host:port.</summary>
         public string Broker { get; set; } = "127.0.0.1:1883";
 
-        readonly Dictionary<int, byte[]> m_cMediaData = new Dictionary<int, byte[]>();
         IMqttClient m_cFeed;
 
         partial void MapChat()
@@ -54,8 +54,8 @@ namespace Servers
                 var cMessage = (JObject)r.Parse();
                 cMessage["Oid"] = 0;
                 cMessage["State"] = MESSAGE_SENT;
-                if (cMessage["Media"] is JObject cMedia)
-                    cMedia["Oid"] = Rows("Media").FirstOrDefault(m => (string)m["HyperLink"] == (string)cMedia["HyperLink"])?["Oid"] ?? 0;
+                if (cMessage["Media"] is JObject cMedia && ((int?)cMedia["Oid"] ?? 0) <= 0)
+                    cMedia["Oid"] = ++m_nLastOid;
                 Save("Messages", cMessage);
                 Forward((string)cMessage["Topic"], cMessage);
                 return Reply(SUCCESS, "Message", Out(cMessage));
@@ -92,25 +92,6 @@ namespace Servers
                 var cStates = r.Parse()["MessageOids"].Select(o => Get("Messages", (int)o)).Where(m => m != null)
                     .Select(m => new JObject { ["Oid"] = m["Oid"], ["State"] = m["State"] });
                 return Reply(SUCCESS, "ChatMessagesStates", cStates);
-            });
-            Map("admin/MPConfigWeb/Media/Upload", r =>
-            {
-                Need(r);
-                var cFile = r.Files.Values.FirstOrDefault();
-                if (cFile.Value == null)
-                    throw new Refusal(INVALID_INPUT, "No file");
-                var cMedia = Save("Media", new JObject { ["FileName"] = cFile.Key, ["TableName"] = r["csTableName"] });
-                cMedia["HyperLink"] = BaseUrl + "media/" + cMedia["Oid"] + "/" + Uri.EscapeDataString(cFile.Key);
-                m_cMediaData[(int)cMedia["Oid"]] = cFile.Value;
-                return Reply(SUCCESS, "initialPreview", new[] { (string)cMedia["HyperLink"] }, "Media", cMedia);
-            });
-            Map("media/", r =>
-            {
-                var aParts = r.Path.Split('/');
-                if (aParts.Length < 2 || !int.TryParse(aParts[1], out int nOid) || !m_cMediaData.TryGetValue(nOid, out var aData))
-                    throw new Refusal(NO_ITEM_FIND, "No media " + r.Path);
-                Send(r.Context, aData, "application/octet-stream");
-                return null;
             });
         }
 
