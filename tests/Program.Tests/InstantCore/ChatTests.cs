@@ -19,20 +19,6 @@ namespace Program.Tests.InstantCore
     /// <summary>Two users chatting through a mosquitto started here and the Instant stand-in server.</summary>
     public class ChatTests : IDisposable
     {
-        /// <summary>The platform key/value store the app hands in, kept in memory.</summary>
-        public class MemoryData : InstantAppDataManager
-        {
-            readonly Dictionary<string, string> values = new Dictionary<string, string>();
-            public override void SetString(string key, string value) => values[key] = value;
-            public override void SetInt(string key, int value) => values[key] = value.ToString();
-            public override void SetBool(string key, bool value) => values[key] = value.ToString();
-            public override string GetString(string key) => values.TryGetValue(key, out var value) ? value : null;
-            public override int GetInt(string key) => int.TryParse(GetString(key), out int value) ? value : 0;
-            public override bool GetBool(string key) => GetString(key) == true.ToString();
-            public override void Save() { }
-            public override void Unset(string key) => values.Remove(key);
-        }
-
         public class Side
         {
             public InstantUser User;
@@ -83,7 +69,7 @@ namespace Program.Tests.InstantCore
         {
             var side = new Side { Service = new DradarixService(new InstantProvider("local", server.BaseUrl)) };
             Assert.Equal(InstantStatus.SUCCESS, side.Service.AccessWithCredentials(name, "pw", out side.User).Status);
-            var data = new MemoryData();
+            var data = new MemoryAppData();
             data.AddAccess(side.User);
             side.Mqtt = new MQTTManager(name + "-" + brokerPort) { BrokerHost = "127.0.0.1", BrokerPort = brokerPort, PingHost = server.BaseUrl };
             string storage = Path.Combine(folder, name);
