@@ -35,7 +35,7 @@ namespace Program.Tests.InstantCore
 
         public ChatTests()
         {
-            broker = Process.Start(new ProcessStartInfo("mosquitto", "-p " + brokerPort) { UseShellExecute = false, RedirectStandardError = true });
+            broker = Process.Start(new ProcessStartInfo(File.Exists("/usr/sbin/mosquitto") ? "/usr/sbin/mosquitto" : "mosquitto", "-p " + brokerPort) { UseShellExecute = false, RedirectStandardError = true });
             broker.ErrorDataReceived += (s, e) => { };
             broker.BeginErrorReadLine();
             for (int i = 0; i < 50; i++)
