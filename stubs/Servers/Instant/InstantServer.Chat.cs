@@ -129,21 +129,29 @@ namespace Servers
                 Forward("U_" + cSender["Provider"]["Identifier"] + "_" + cSender["Oid"], cMessage);
         }
 
-        /// <summary>Publishes the message on the topic, wrapped as the client's MQTT envelope (UTF-16 JSON).</summary>
+        /// <summary>Publishes the message on the topic, wrapped as the client's MQTT envelope (UTF-16 JSON).
+        /// Saving does not depend on the feed: with the broker away the message waits for GetMessages.</summary>
         void Forward(string csTopic, JObject cMessage)
         {
             if (string.IsNullOrEmpty(csTopic))
                 return;
-            if (m_cFeed == null || !m_cFeed.IsConnected)
+            try
             {
-                m_cFeed = new MqttFactory().CreateMqttClient();
-                string[] aBroker = Broker.Split(':');
-                m_cFeed.ConnectAsync(new MqttClientOptionsBuilder().WithClientId("instant-" + Guid.NewGuid().ToString("N").Substring(0, 8))
-                    .WithTcpServer(aBroker[0], int.Parse(aBroker[1])).Build()).Wait();
+                if (m_cFeed == null || !m_cFeed.IsConnected)
+                {
+                    m_cFeed = new MqttFactory().CreateMqttClient();
+                    string[] aBroker = Broker.Split(':');
+                    m_cFeed.ConnectAsync(new MqttClientOptionsBuilder().WithClientId("instant-" + Guid.NewGuid().ToString("N").Substring(0, 8))
+                        .WithTcpServer(aBroker[0], int.Parse(aBroker[1])).Build()).Wait();
+                }
+                var cEnvelope = new JObject { ["Id"] = Guid.NewGuid().ToString("N"), ["ClientId"] = "instant", ["Topic"] = csTopic, ["Payload"] = Out(cMessage).ToString(Formatting.None) };
+                m_cFeed.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(csTopic).WithPayload(Encoding.Unicode.GetBytes(cEnvelope.ToString(Formatting.None)))
+                    .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce).Build()).Wait();
             }
-            var cEnvelope = new JObject { ["Id"] = Guid.NewGuid().ToString("N"), ["ClientId"] = "instant", ["Topic"] = csTopic, ["Payload"] = Out(cMessage).ToString(Formatting.None) };
-            m_cFeed.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(csTopic).WithPayload(Encoding.Unicode.GetBytes(cEnvelope.ToString(Formatting.None)))
-                .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce).Build()).Wait();
+            catch (Exception cException)
+            {
+                Console.Error.WriteLine("Instant feed: " + csTopic + " not published: " + cException.GetBaseException().Message);
+            }
         }
     }
 }
