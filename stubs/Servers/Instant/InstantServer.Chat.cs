@@ -27,8 +27,6 @@ namespace Servers
 
         partial void MapChat()
         {
-            // The site's home: what the chat client's network check (MQTTManager.PingHost) reaches.
-            Map("", r => new JObject());
             Map("MPChatWeb/Chat/SaveChat", r =>
             {
                 Need(r);

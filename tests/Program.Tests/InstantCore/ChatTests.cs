@@ -206,5 +206,33 @@ namespace Program.Tests.InstantCore
             Assert.Equal(InstantStatus.SUCCESS, result.Status);
             Assert.Equal(picture, File.ReadAllBytes(Path.Combine(bob.Gallery, "pic.jpg")));
         }
+
+        [Fact]
+        public async Task IncomingTextIsTranslatedIntoTheCurrentLanguage()
+        {
+            // The translation host of the InstantCore tests is the shared stand-in's translate/ route.
+            var translation = InstantTestSupport.Server;
+            int before = translation.Log.Count;
+            var ann = await Join("ann");
+            var bob = await Join("bob");
+            var received = new TaskCompletionSource<InstantMessage>();
+            bob.Chat.MessageReceived += (s, m) => received.TrySetResult(m);
+            Assert.Equal(InstantStatus.SUCCESS, await bob.Chat.JoinChat(bob.Chat.GetChat(ann.User)));
+            InstantChatManager.CurrentLanguageCode = "it";
+            try
+            {
+                Send(ann, ann.Chat.GetChat(bob.User), "the table is ready");
+                Assert.Equal("the table is ready", Wait(received).Message);
+            }
+            finally
+            {
+                InstantChatManager.CurrentLanguageCode = null;
+            }
+            List<string> calls;
+            lock (translation.Log)
+                calls = translation.Log.Skip(before).ToList();
+            Assert.Contains(calls, c => c.StartsWith("GET /translate/v2/detect") && Uri.UnescapeDataString(c.Replace('+', ' ')).Contains("q=the table is ready"));
+            Assert.Contains(calls, c => c.StartsWith("POST /translate/v2?"));
+        }
     }
 }
