@@ -49,7 +49,7 @@ namespace InstantCore.Managers
             }
             public static string GetDradarixAnalytics(int dradarixId, RangePeriod? period = null)
             {
-                return @"admin/MPConfigWeb/Menu/GetStatistics?nMenuOid=" + dradarixId + "&cPeriod=" + ((int)period);
+                return @"admin/MPConfigWeb/Menu/GetStatistics?nMenuOid=" + dradarixId + (period == null ? "" : "&cPeriod=" + (int)period);
             }
             public static string GetDradarixUsers(int dradarixId)
             {
@@ -860,7 +860,7 @@ namespace InstantCore.Managers
                 foreach (var prop in visitors)
                     visitorIds += "\"" + prop.VisitorId + "\",";
             }
-            if (!FirebaseHelper.SendNotificationToTopic(dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\"master\", \"DradarixOid\":\"1\", \"Commands\" : [" + commandToSend + "] }"))
+            if (!FirebaseHelper.SendNotificationToTopic(dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\"" + dradarix.Provider.Identifier + "\", \"DradarixOid\":\"" + dradarix.Oid + "\", \"Commands\" : [" + commandToSend + "] }"))
                 appDataManager.PutPendingOperation(new PendingOperation(PendingOperation.OperationType.Notification, dradarix.GetNotificationsTopic(), pushTitle, message, "{ \"ProviderOid\":\""+dradarix.Provider.Identifier+"\", \"DradarixOid\":\""+dradarix.Oid+"\", \"Commands\" : [" + commandToSend + "],\"Recipients\" : ["+visitorIds+"] "));
             return InstantStatus.SUCCESS;
         }
