@@ -1,8 +1,6 @@
 using System;
-using System.Reflection;
 using DraroVik;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 using Xunit;
 
 namespace Program.Tests.DraroVik
@@ -11,25 +9,13 @@ namespace Program.Tests.DraroVik
     [Collection("RealBIM upload")]
     public class PublicationsCacheTests
     {
-        /// <summary>
-        /// CachedModel.ThumbFilename reads App.StorageFolder, and App is a WPF Application that Mono
-        /// can't load: here the cache's JSON is written without that computed property.
-        /// </summary>
-        private class NoThumbResolver : DefaultContractResolver
-        {
-            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
-            {
-                var property = base.CreateProperty(member, memberSerialization);
-                property.Ignored |= member.DeclaringType == typeof(CachedModel) && member.Name == nameof(CachedModel.ThumbFilename);
-                return property;
-            }
-        }
-
         [Fact]
         public void PublicationsAreKeptInTheSettingsAcrossSaveAndLoad()
         {
+            // CachedModel.ThumbFilename reads App.StorageFolder, and App is a WPF Application that Mono
+            // can't load: here the cache's JSON is written without that computed property.
             var previous = JsonConvert.DefaultSettings;
-            JsonConvert.DefaultSettings = () => new JsonSerializerSettings { ContractResolver = new NoThumbResolver() };
+            JsonConvert.DefaultSettings = () => new JsonSerializerSettings { Error = (o, e) => e.ErrorContext.Handled = e.ErrorContext.Member as string == nameof(CachedModel.ThumbFilename) };
             try
             {
                 // The first start looks for the settings of a previous version (there is none here).
