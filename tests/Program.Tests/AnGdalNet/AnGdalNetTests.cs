@@ -16,6 +16,11 @@ namespace Program.Tests.AnGdalNetPart
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "angdal-" + Guid.NewGuid().ToString("N"));
 
+        // Mono loads native libraries globally: once libgdal (with the system libsqlite3 under PROJ)
+        // is in, sqlite-net's e_sqlite3 loaded later binds its own calls to the system copy and
+        // crashes the test process. Loading e_sqlite3 first keeps one SQLite for both.
+        static AnGdalNetTests() { new SQLite.SQLiteConnection(":memory:").Dispose(); }
+
         public AnGdalNetTests() { Directory.CreateDirectory(dir); }
 
         public void Dispose() { Directory.Delete(dir, true); }
