@@ -63,12 +63,27 @@ namespace Program.Tests.RBInterface
             return true;
         };
 
+        /// <summary>
+        /// Runs posted work on the thread that made the control. Mono's WindowsFormsSynchronizationContext
+        /// posts through one control made on whichever thread built the process's first control, and
+        /// xunit runs each test on any pool thread, so an await in the dialogs would never come back.
+        /// </summary>
+        class ControlContext : System.Threading.SynchronizationContext
+        {
+            readonly Control m_cControl;
+            public ControlContext(Control cControl) { m_cControl = cControl; }
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => m_cControl.BeginInvoke(d, state);
+        }
+
         /// <summary>Shows the form modally while the steps are applied in order, one per new dialog.</summary>
         static DialogResult Drive(Form cMain, params Func<Form, bool>[] cSteps)
         {
             int i = 0;
             Form cLast = null;
             var cWatch = Stopwatch.StartNew();
+            var cOld = System.Threading.SynchronizationContext.Current;
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new ControlContext(cMain));
             using (var cTimer = new Timer { Interval = 150 })
             {
                 cTimer.Tick += (s, e) =>
@@ -84,7 +99,13 @@ namespace Program.Tests.RBInterface
                     }
                 };
                 cTimer.Start();
-                DialogResult eResult = cMain.ShowDialog();
+                DialogResult eResult;
+                try { eResult = cMain.ShowDialog(); }
+                finally
+                {
+                    WindowsFormsSynchronizationContext.AutoInstall = true;
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(cOld);
+                }
                 Assert.Equal(cSteps.Length, i);
                 return eResult;
             }
