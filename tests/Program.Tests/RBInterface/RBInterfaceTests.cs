@@ -79,8 +79,6 @@ namespace Program.Tests.RBInterface
         /// <summary>Shows the form modally while the steps are applied in order, one per new dialog.</summary>
         internal static DialogResult Drive(Form cMain, params Func<Form, bool>[] cSteps)
         {
-            // The upload's SOAP call waits on pool threads, which Mono adds slowly on a busy machine.
-            System.Threading.ThreadPool.SetMinThreads(16, 16);
             int i = 0;
             Form cLast = null;
             var cWatch = Stopwatch.StartNew();
