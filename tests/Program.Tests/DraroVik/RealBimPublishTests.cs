@@ -44,7 +44,10 @@ namespace Program.Tests.DraroVik
             var zip = Path.Combine(dir, realDocName + ".zip");
             ZipFile.CreateFromDirectory(workingDir, zip);
 
-            var server = new RealBimServer(0, "tester", "secret");
+            // A password of its own: the wizard keeps the last login in the user settings every test
+            // process on the machine shares, and a stored login that works skips the login dialog.
+            var pwd = Guid.NewGuid().ToString("N");
+            var server = new RealBimServer(0, "tester", pwd);
             try
             {
                 Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Melbelix Group\Serial\CurrentVersion").SetValue("QSerial", "TEST-0001");
@@ -59,7 +62,7 @@ namespace Program.Tests.DraroVik
                     On<RBWizardAForm>(f =>
                     {
                         Find<TextBox>(f, "m_txtLogin").Text = "tester";
-                        Find<TextBox>(f, "m_txtPwd").Text = "secret";
+                        Find<TextBox>(f, "m_txtPwd").Text = pwd;
                         Find<Button>(f, "m_btnOk").PerformClick();
                     }),
                     On<RBWizardBForm>(f => Find<Button>(f, "m_btnOk").PerformClick()),
