@@ -442,7 +442,9 @@ namespace InstantCore.Managers
         {
             cTranslation = null;
             TranslateRequest cRequest = new TranslateRequest(csRequest, csTargetLanguageCode);
-            var cResult = _cTranslationHistory.FirstOrDefault(prop => prop.Value.TranslationOf(cRequest));
+            KeyValuePair<TranslateRequest, TranslateResult> cResult;
+            lock (_cTranslationHistory)
+                cResult = _cTranslationHistory.FirstOrDefault(prop => prop.Value.TranslationOf(cRequest));
             if (cResult.Value == null)
                 return InstantStatus.FAILED;
             cTranslation = cResult.Value;
@@ -455,10 +457,13 @@ namespace InstantCore.Managers
         /// </summary>
         private static void addTranslationToHistory(TranslateRequest cRequest, TranslateResult cTranslation)
         {
+            lock (_cTranslationHistory)
+            {
             var cResult = _cTranslationHistory.FirstOrDefault(prop => prop.Value.TranslationOf(cRequest));
             if(cResult.Value != null)
                 _cTranslationHistory.Remove(cResult.Key);
             _cTranslationHistory.Add(cRequest, cTranslation);
+            }
         }
 
         #endregion Translate
