@@ -25,13 +25,11 @@ namespace Servers
             ["es"] = new[] { "el", "los", "y", "con", "del", "para", "las" }
         };
 
-        /// <summary>Copies of the kept hits of the analytics plug-in, Matomo and the pushes sent (for tests and tries to read;
-        /// taken under the routes' lock, since hits and pushes arrive while they read).</summary>
-        public List<JObject> Hits => Copy("Hits");
-        public List<JObject> MatomoHits => Copy("MatomoHits");
-        public List<JObject> Pushes => Copy("Pushes");
-
-        List<JObject> Copy(string csTable) { lock (m_cLock) return Rows(csTable).ToList(); }
+        /// <summary>Kept hits of the analytics plug-in, Matomo and the pushes sent (for tests and tries to read; the pushes
+        /// as a copy taken under the routes' lock, since they arrive while a test reads).</summary>
+        public List<JObject> Hits => Rows("Hits");
+        public List<JObject> MatomoHits => Rows("MatomoHits");
+        public List<JObject> Pushes { get { lock (m_cLock) return Rows("Pushes").ToList(); } }
 
         static string Guess(string csText)
         {
