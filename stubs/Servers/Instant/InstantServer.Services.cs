@@ -25,10 +25,11 @@ namespace Servers
             ["es"] = new[] { "el", "los", "y", "con", "del", "para", "las" }
         };
 
-        /// <summary>Kept hits of the analytics plug-in, Matomo and the pushes sent (for tests and tries to read).</summary>
+        /// <summary>Kept hits of the analytics plug-in, Matomo and the pushes sent (for tests and tries to read; the pushes
+        /// as a copy taken under the routes' lock, since they arrive while a test reads).</summary>
         public List<JObject> Hits => Rows("Hits");
         public List<JObject> MatomoHits => Rows("MatomoHits");
-        public List<JObject> Pushes => Rows("Pushes");
+        public List<JObject> Pushes { get { lock (m_cLock) return Rows("Pushes").ToList(); } }
 
         static string Guess(string csText)
         {
