@@ -35,6 +35,10 @@ namespace Program.Tests.InstantCore
 
         public ChatTests()
         {
+            // The library and the stand-in wait synchronously on async calls (REST, MQTT acks), and
+            // earlier chat managers keep their reconnect timers: Mono adds pool threads slowly, so
+            // without room a received message can wait longer than the test does.
+            System.Threading.ThreadPool.SetMinThreads(32, 32);
             broker = Process.Start(new ProcessStartInfo(File.Exists("/usr/sbin/mosquitto") ? "/usr/sbin/mosquitto" : "mosquitto", "-p " + brokerPort) { UseShellExecute = false, RedirectStandardError = true });
             broker.ErrorDataReceived += (s, e) => { };
             broker.BeginErrorReadLine();
