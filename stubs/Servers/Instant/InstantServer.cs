@@ -17,7 +17,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Servers
 {
-    public partial class InstantServer : IDisposable
+    public partial class InstantServer : HttpStandIn
     {
         // InstantStatus numbers the client reads.
         public const int SUCCESS = 0, INVALID_INPUT = 1, NO_ITEM_FIND = 5, ACCESS_DENIED = 12, INVALID_LOGIN = 14, FAILED = 23, EXPIRED = 47;
@@ -52,7 +52,6 @@ namespace Servers
             public JToken Parse(string csName = null) => csName == null ? Json : this[csName] is string cs && cs.Length > 0 ? JToken.Parse(cs) : null;
         }
 
-        readonly HttpListener m_cListener = new HttpListener();
         readonly object m_cLock = new object();
         readonly Dictionary<string, Func<Request, JToken>> m_cRoutes = new Dictionary<string, Func<Request, JToken>>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, JObject> m_cTokens = new Dictionary<string, JObject>();
@@ -61,9 +60,6 @@ namespace Servers
 
         /// <summary>Method and path with query of each request answered (for tests and tries to read).</summary>
         public List<string> Log { get; } = new List<string>();
-
-        /// <summary>Base address, e.g. http://127.0.0.1:5090/ (the InstantProvider's Url).</summary>
-        public string BaseUrl { get; }
 
         /// <summary>Servers.exe instant &lt;port&gt; [user password]: serves until killed (account demo/demo by default).</summary>
         public static int Run(string[] args)
@@ -84,14 +80,10 @@ namespace Servers
         /// <summary>Starts a server in-process on a free 127.0.0.1 port; BaseUrl is the provider's Url.</summary>
         public static InstantServer Start(string csUser = "demo", string csPassword = "demo")
         {
-            var cProbe = new TcpListener(IPAddress.Loopback, 0);
-            cProbe.Start();
-            int nPort = ((IPEndPoint)cProbe.LocalEndpoint).Port;
-            cProbe.Stop();
-            return new InstantServer(nPort, csUser, csPassword);
+            return new InstantServer(FreePort(), csUser, csPassword);
         }
 
-        public InstantServer(int nPort, string csUser, string csPassword)
+        public InstantServer(int nPort, string csUser, string csPassword) : base(nPort)
         {
             Save("Users", new JObject { ["Username"] = csUser, ["Password"] = csPassword, ["Nickname"] = csUser, ["Type"] = 0 });
             Save("Users", new JObject { ["Username"] = "guest", ["Password"] = "guest", ["Nickname"] = "guest", ["Type"] = 2 });
@@ -100,10 +92,7 @@ namespace Servers
             MapMarket();
             MapChat();
             MapServices();
-            BaseUrl = $"http://127.0.0.1:{nPort}/";
-            m_cListener.Prefixes.Add(BaseUrl);
-            m_cListener.Start();
-            new Thread(Listen) { IsBackground = true }.Start();
+            StartListening();
         }
 
         // One per partial file; a group not written is left out.
@@ -117,20 +106,7 @@ namespace Servers
         /// The handler's JObject is sent as JSON (Status 0 added when missing); null means it answered itself.</summary>
         protected void Map(string csPath, Func<Request, JToken> fHandler) => m_cRoutes[csPath.Trim('/') + (csPath.EndsWith("/") ? "/" : "")] = fHandler;
 
-        public void Dispose() => m_cListener.Close();
-
-        void Listen()
-        {
-            while (m_cListener.IsListening)
-            {
-                HttpListenerContext cContext;
-                try { cContext = m_cListener.GetContext(); }
-                catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Answer(cContext));
-            }
-        }
-
-        void Answer(HttpListenerContext cContext)
+        protected override void Answer(HttpListenerContext cContext)
         {
             JToken cReply;
             try

@@ -16,21 +16,17 @@ using Newtonsoft.Json.Linq;
 
 namespace Servers
 {
-    public class RentaRoServer : IDisposable
+    public class RentaRoServer : HttpStandIn
     {
         const int OK = 0, FAILED = 1;
         const string SESSION_COOKIE = "RRSESSION";
 
-        readonly HttpListener m_cListener = new HttpListener();
         readonly object m_cLock = new object();
         readonly Dictionary<string, string> m_cPasswords = new Dictionary<string, string>();
         readonly Dictionary<string, JObject> m_cSessions = new Dictionary<string, JObject>();
         readonly Dictionary<string, JObject> m_cTokens = new Dictionary<string, JObject>();
         readonly Dictionary<string, List<JObject>> m_cStore = new Dictionary<string, List<JObject>>();
         int m_nLastOid;
-
-        /// <summary>Base address, e.g. http://127.0.0.1:5080/ (ApiClientSettings.RestUrl).</summary>
-        public string BaseUrl { get; }
 
         /// <summary>Servers.exe rentaro &lt;port&gt; [user password]: serves until killed (account demo/demo by default).</summary>
         public static int Run(string[] args)
@@ -51,41 +47,18 @@ namespace Servers
         /// <summary>Starts a server in-process on a free 127.0.0.1 port (for tests).</summary>
         public static RentaRoServer Start(string csUser = "demo", string csPassword = "demo")
         {
-            var cProbe = new TcpListener(IPAddress.Loopback, 0);
-            cProbe.Start();
-            int nPort = ((IPEndPoint)cProbe.LocalEndpoint).Port;
-            cProbe.Stop();
-            return new RentaRoServer(nPort, csUser, csPassword);
+            return new RentaRoServer(FreePort(), csUser, csPassword);
         }
 
-        public RentaRoServer(int nPort, string csUser, string csPassword)
+        public RentaRoServer(int nPort, string csUser, string csPassword) : base(nPort)
         {
             m_cPasswords[csUser] = csPassword;
             Save("Users", new JObject { ["Username"] = csUser, ["PersonOid"] = Save("Persons", new JObject { ["Name"] = csUser })["Oid"] });
             SeedPricing();
-            BaseUrl = $"http://127.0.0.1:{nPort}/";
-            m_cListener.Prefixes.Add(BaseUrl);
-            m_cListener.Start();
-            new Thread(Listen) { IsBackground = true }.Start();
+            StartListening();
         }
 
-        public void Dispose()
-        {
-            m_cListener.Close();
-        }
-
-        void Listen()
-        {
-            while (m_cListener.IsListening)
-            {
-                HttpListenerContext cContext;
-                try { cContext = m_cListener.GetContext(); }
-                catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Answer(cContext));
-            }
-        }
-
-        void Answer(HttpListenerContext cContext)
+        protected override void Answer(HttpListenerContext cContext)
         {
             int nHttp = 200;
             JObject cReply;

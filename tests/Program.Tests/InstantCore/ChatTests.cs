@@ -30,7 +30,7 @@ namespace Program.Tests.InstantCore
 
         readonly string folder = Path.Combine(Path.GetTempPath(), "chat-" + Guid.NewGuid().ToString("N"));
         readonly Process broker;
-        readonly int brokerPort = FreePort();
+        readonly int brokerPort = HttpStandIn.FreePort();
         readonly InstantServer server = InstantServer.Start("ann", "pw");
 
         public ChatTests()
@@ -57,15 +57,6 @@ namespace Program.Tests.InstantCore
             broker.WaitForExit();
             server.Dispose();
             try { Directory.Delete(folder, true); } catch (IOException) { }
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         /// <summary>Signs the user in, opens its chat store and, when asked, connects to the broker on its own topics.</summary>

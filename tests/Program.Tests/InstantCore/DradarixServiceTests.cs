@@ -14,10 +14,7 @@ namespace Program.Tests.InstantCore
         [Fact]
         public void SignInThenListMenus_PostsTheRoutesAndBodiesTheClientBuilds()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Servers.HttpStandIn.FreePort();
             var requests = new List<string>();
             using (var listener = new HttpListener())
             {

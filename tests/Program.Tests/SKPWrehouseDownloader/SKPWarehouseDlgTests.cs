@@ -30,10 +30,7 @@ namespace Program.Tests.SKPWrehouseDownloader
         // Serves the model as an attachment on a free port; with bStall the answer stops after the first block until the gate opens.
         void Serve(bool bStall)
         {
-            TcpListener cFree = new TcpListener(IPAddress.Loopback, 0);
-            cFree.Start();
-            m_csUrl = "http://127.0.0.1:" + ((IPEndPoint)cFree.LocalEndpoint).Port + "/";
-            cFree.Stop();
+            m_csUrl = "http://127.0.0.1:" + Servers.HttpStandIn.FreePort() + "/";
             m_cListener.Prefixes.Add(m_csUrl);
             m_cListener.Start();
             new Thread(() =>
