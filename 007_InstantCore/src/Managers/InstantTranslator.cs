@@ -459,10 +459,10 @@ namespace InstantCore.Managers
         {
             lock (_cTranslationHistory)
             {
-            var cResult = _cTranslationHistory.FirstOrDefault(prop => prop.Value.TranslationOf(cRequest));
-            if(cResult.Value != null)
-                _cTranslationHistory.Remove(cResult.Key);
-            _cTranslationHistory.Add(cRequest, cTranslation);
+                var cResult = _cTranslationHistory.FirstOrDefault(prop => prop.Value.TranslationOf(cRequest));
+                if(cResult.Value != null)
+                    _cTranslationHistory.Remove(cResult.Key);
+                _cTranslationHistory.Add(cRequest, cTranslation);
             }
         }
 
