@@ -37,6 +37,12 @@ namespace UVMapper
             foreach (string line in lines)
             {
                 if (line.StartsWith("vt ")) continue;
+                // The output names its own material file, which its caller puts beside it.
+                if (line.StartsWith("mtllib "))
+                {
+                    output.Add("mtllib " + Path.GetFileNameWithoutExtension(args[1]) + ".mtl");
+                    continue;
+                }
                 if (line.StartsWith("f "))
                 {
                     // Each vertex gets the texture coordinate of the same index: a, a//n, a/t/n -> a/a[/n].

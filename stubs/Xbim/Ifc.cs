@@ -1,6 +1,7 @@
 // Stand-in for the Xbim IFC schema classes (Xbim.Ifc4 / Xbim.Ifc2x3, not served): the IFC
-// interfaces 001 reads (products, types, property sets, quantities, materials) over the entities
+// interfaces 001 reads (products, types, property sets, quantities, units, materials) over the entities
 // IfcStore reads. Attribute positions follow the IFC schema; other types stay plain entities.
+using System;
 using System.Collections.Generic;
 using Xbim.Ifc4.Interfaces;
 using Xbim.Ifc4.Kernel;
@@ -30,11 +31,21 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcPropertySingleValue : IIfcProperty { IIfcValue NominalValue { get; } }
     public interface IIfcElementQuantity : IIfcPropertySetDefinition { IEnumerable<IIfcPhysicalQuantity> Quantities { get; } }
     public interface IIfcPhysicalQuantity : Common.IPersistEntity { string Name { get; } }
+    public interface IIfcPhysicalSimpleQuantity : IIfcPhysicalQuantity { IIfcNamedUnit Unit { get; } }
     public interface IIfcQuantityLength : IIfcPhysicalQuantity { double LengthValue { get; } }
     public interface IIfcQuantityArea : IIfcPhysicalQuantity { double AreaValue { get; } }
     public interface IIfcQuantityVolume : IIfcPhysicalQuantity { double VolumeValue { get; } }
     public interface IIfcQuantityCount : IIfcPhysicalQuantity { double CountValue { get; } }
     public interface IIfcQuantityWeight : IIfcPhysicalQuantity { double WeightValue { get; } }
+    public interface IIfcProject : IIfcObjectDefinition { IIfcUnitAssignment UnitsInContext { get; } }
+    public interface IIfcUnitAssignment : Common.IPersistEntity { IEnumerable<IIfcUnit> Units { get; } }
+    public interface IIfcUnit : Common.IPersistEntity { }
+    public interface IIfcNamedUnit : IIfcUnit { IfcUnitEnum UnitType { get; } }
+    public interface IIfcSIUnit : IIfcNamedUnit { IfcSIPrefix? Prefix { get; } IfcSIUnitName Name { get; } }
+    // The enumerations of the IFC schema, as a file spells them.
+    public enum IfcUnitEnum { ABSORBEDDOSEUNIT, AMOUNTOFSUBSTANCEUNIT, AREAUNIT, DOSEEQUIVALENTUNIT, ELECTRICCAPACITANCEUNIT, ELECTRICCHARGEUNIT, ELECTRICCONDUCTANCEUNIT, ELECTRICCURRENTUNIT, ELECTRICRESISTANCEUNIT, ELECTRICVOLTAGEUNIT, ENERGYUNIT, FORCEUNIT, FREQUENCYUNIT, ILLUMINANCEUNIT, INDUCTANCEUNIT, LENGTHUNIT, LUMINOUSFLUXUNIT, LUMINOUSINTENSITYUNIT, MAGNETICFLUXDENSITYUNIT, MAGNETICFLUXUNIT, MASSUNIT, PLANEANGLEUNIT, POWERUNIT, PRESSUREUNIT, RADIOACTIVITYUNIT, SOLIDANGLEUNIT, THERMODYNAMICTEMPERATUREUNIT, TIMEUNIT, VOLUMEUNIT, USERDEFINED }
+    public enum IfcSIPrefix { EXA, PETA, TERA, GIGA, MEGA, KILO, HECTO, DECA, DECI, CENTI, MILLI, MICRO, NANO, PICO, FEMTO, ATTO }
+    public enum IfcSIUnitName { AMPERE, BECQUEREL, CANDELA, COULOMB, CUBIC_METRE, DEGREE_CELSIUS, FARAD, GRAM, GRAY, HENRY, HERTZ, JOULE, KELVIN, LUMEN, LUX, METRE, MOLE, NEWTON, OHM, PASCAL, RADIAN, SECOND, SIEMENS, SIEVERT, SQUARE_METRE, STERADIAN, TESLA, VOLT, WATT, WEBER }
     public interface IIfcMaterialSelect : Common.IPersistEntity { }
     public interface IIfcMaterial : IIfcMaterialSelect { string Name { get; } }
     public interface IIfcMaterialLayer : IIfcMaterialSelect { IIfcMaterial Material { get; } double LayerThickness { get; } }
@@ -65,6 +76,11 @@ namespace Xbim.Ifc4.Kernel
     }
 
     public class IfcProduct : IfcObject, IIfcProduct { }
+
+    public class IfcProject : IfcObjectDefinition, IIfcProject
+    {
+        public IIfcUnitAssignment UnitsInContext => Ref<IIfcUnitAssignment>(8);
+    }
 
     public class IfcTypeObject : IfcObjectDefinition, IIfcTypeObject
     {
@@ -154,9 +170,10 @@ namespace Xbim.Ifc4.PropertyResource
 namespace Xbim.Ifc4.QuantityResource
 {
     /// <summary>Simple quantities: Name, Description, Unit, then the value.</summary>
-    public abstract class IfcPhysicalSimpleQuantity : PersistEntity, IIfcPhysicalQuantity
+    public abstract class IfcPhysicalSimpleQuantity : PersistEntity, IIfcPhysicalSimpleQuantity
     {
         public string Name => Str(0);
+        public IIfcNamedUnit Unit => Ref<IIfcNamedUnit>(2);
         protected double Value => Num(3);
     }
 
@@ -165,6 +182,19 @@ namespace Xbim.Ifc4.QuantityResource
     public class IfcQuantityVolume : IfcPhysicalSimpleQuantity, IIfcQuantityVolume { public double VolumeValue => Value; }
     public class IfcQuantityCount : IfcPhysicalSimpleQuantity, IIfcQuantityCount { public double CountValue => Value; }
     public class IfcQuantityWeight : IfcPhysicalSimpleQuantity, IIfcQuantityWeight { public double WeightValue => Value; }
+}
+
+namespace Xbim.Ifc4.MeasureResource
+{
+    public class IfcUnitAssignment : PersistEntity, IIfcUnitAssignment { public IEnumerable<IIfcUnit> Units => Refs<IIfcUnit>(0); }
+
+    /// <summary>Dimensions (derived), UnitType, Prefix, Name.</summary>
+    public class IfcSIUnit : PersistEntity, IIfcSIUnit
+    {
+        public IfcUnitEnum UnitType => (IfcUnitEnum)Enum.Parse(typeof(IfcUnitEnum), Str(1));
+        public IfcSIPrefix? Prefix => Str(2) == null ? (IfcSIPrefix?)null : (IfcSIPrefix)Enum.Parse(typeof(IfcSIPrefix), Str(2));
+        public IfcSIUnitName Name => (IfcSIUnitName)Enum.Parse(typeof(IfcSIUnitName), Str(3));
+    }
 }
 
 namespace Xbim.Ifc4.MaterialResource

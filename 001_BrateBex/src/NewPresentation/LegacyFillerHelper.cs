@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BrateBex.NewPresentation.Models;
 using Xbim.Common;
@@ -34,21 +35,25 @@ namespace BrateBex.NewPresentation
         internal static void InternalFillQuantityData(ProductEntity product, IPersistEntity entity)
         {
             if (!(entity is IIfcObject obj)) return;
+            var projectUnits = entity.Model.Instances.OfType<IIfcProject>().FirstOrDefault()?.UnitsInContext?.Units.OfType<IIfcNamedUnit>().ToList();
             foreach (var qset in obj.IsDefinedBy.Select(rel => rel.RelatingPropertyDefinition).OfType<IIfcElementQuantity>())
             {
                 foreach (var q in qset.Quantities)
                 {
                     double? value = null;
+                    IfcUnitEnum? kind = null;
                     switch (q)
                     {
-                        case IIfcQuantityLength l: value = l.LengthValue; break;
-                        case IIfcQuantityArea a: value = a.AreaValue; break;
-                        case IIfcQuantityVolume v: value = v.VolumeValue; break;
-                        case IIfcQuantityWeight w: value = w.WeightValue; break;
+                        case IIfcQuantityLength l: value = l.LengthValue; kind = IfcUnitEnum.LENGTHUNIT; break;
+                        case IIfcQuantityArea a: value = a.AreaValue; kind = IfcUnitEnum.AREAUNIT; break;
+                        case IIfcQuantityVolume v: value = v.VolumeValue; kind = IfcUnitEnum.VOLUMEUNIT; break;
+                        case IIfcQuantityWeight w: value = w.WeightValue; kind = IfcUnitEnum.MASSUNIT; break;
                         case IIfcQuantityCount c: value = c.CountValue; break;
                     }
                     if (value == null) continue;
-                    product.AddQuantityProp(new AtomicProductProperty { PropertyName = qset.Name, Name = q.Name, Value = _number(value.Value) });
+                    // The quantity's own unit, else the project's unit of that kind; counts have none.
+                    var unit = kind == null ? null : (q as IIfcPhysicalSimpleQuantity)?.Unit ?? projectUnits?.FirstOrDefault(u => u.UnitType == kind);
+                    product.AddQuantityProp(new AtomicProductProperty { PropertyName = qset.Name, Name = q.Name, Value = _number(value.Value), Units = _symbol(unit) });
                 }
             }
         }
@@ -87,6 +92,24 @@ namespace BrateBex.NewPresentation
                 var value = prop.NominalValue?.Value;
                 add(new AtomicProductProperty { PropertyName = pset.Name, Name = prop.Name, Value = value is double d ? _number(d) : value?.ToString() });
             }
+        }
+
+        private static readonly Dictionary<IfcSIPrefix, string> _prefixes = new Dictionary<IfcSIPrefix, string>
+        {
+            { IfcSIPrefix.KILO, "k" }, { IfcSIPrefix.HECTO, "h" }, { IfcSIPrefix.DECA, "da" }, { IfcSIPrefix.DECI, "d" },
+            { IfcSIPrefix.CENTI, "c" }, { IfcSIPrefix.MILLI, "m" }, { IfcSIPrefix.MICRO, "µ" }
+        };
+
+        private static readonly Dictionary<IfcSIUnitName, string> _units = new Dictionary<IfcSIUnitName, string>
+        {
+            { IfcSIUnitName.METRE, "m" }, { IfcSIUnitName.SQUARE_METRE, "m2" }, { IfcSIUnitName.CUBIC_METRE, "m3" }, { IfcSIUnitName.GRAM, "g" }
+        };
+
+        /// <summary>The usual symbol of an SI unit with its prefix (mm, m2, kg); null for other units.</summary>
+        private static string _symbol(IIfcNamedUnit unit)
+        {
+            if (!(unit is IIfcSIUnit si) || !_units.TryGetValue(si.Name, out var symbol)) return null;
+            return (si.Prefix != null && _prefixes.TryGetValue(si.Prefix.Value, out var prefix) ? prefix : "") + symbol;
         }
 
         private static string _number(double d) => d.ToString(ConversionEngine.ConversionCulture);

@@ -33,7 +33,7 @@ DATA;
 #13=IFCRELDEFINESBYPROPERTIES('r1',$,$,$,(#4,#5),#12);
 #14=IFCQUANTITYLENGTH('Width',$,$,300.,$);
 #15=IFCQUANTITYAREA('NetSideArea',$,$,12.5,$);
-#16=IFCELEMENTQUANTITY('q1',$,'Qto_WallBaseQuantities',$,$,(#14,#15));
+#16=IFCELEMENTQUANTITY('q1',$,'Qto_WallBaseQuantities',$,$,(#14,#15,#25,#26));
 #17=IFCRELDEFINESBYPROPERTIES('r2',$,$,$,(#4),#16);
 #18=IFCWALLTYPE('t1',$,'Basic 300',$,$,(#21),$,$,$,.STANDARD.);
 #19=IFCRELDEFINESBYTYPE('r3',$,$,$,(#4),#18);
@@ -42,6 +42,13 @@ DATA;
 #22=IFCPROPERTYSINGLEVALUE('Manufacturer',$,IFCLABEL('ACME'),$);
 #23=IFCMATERIAL('Concrete',$,$);
 #24=IFCRELASSOCIATESMATERIAL('r4',$,$,$,(#4,#6),#23);
+#25=IFCQUANTITYVOLUME('NetVolume',$,#27,3.75,$);
+#26=IFCQUANTITYCOUNT('Openings',$,$,2.,$);
+#27=IFCSIUNIT(*,.VOLUMEUNIT.,$,.CUBIC_METRE.);
+#28=IFCSIUNIT(*,.LENGTHUNIT.,.MILLI.,.METRE.);
+#29=IFCSIUNIT(*,.AREAUNIT.,$,.SQUARE_METRE.);
+#30=IFCUNITASSIGNMENT((#28,#29));
+#31=IFCPROJECT('p0',$,'Site',$,$,$,$,(),#30);
 ENDSEC;
 END-ISO-10303-21;
 ";
@@ -76,9 +83,11 @@ END-ISO-10303-21;
             Assert.Equal(new[] { "FireRating", "Height" }, wall.Properties.Select(p => p.Name));
             Assert.Equal(2.5, wall.Properties["Height"].NumericValue);
             // sorted by name, and both cached for queries
-            Assert.Equal(new[] { "NetSideArea", "Width" }, wall.Quantities.Select(p => p.Name));
+            Assert.Equal(new[] { "NetSideArea", "NetVolume", "Openings", "Width" }, wall.Quantities.Select(p => p.Name));
             Assert.Equal(300, wall.Quantities["Width"].NumericValue);
-            Assert.Equal(4, wall.CachedQueryList.Count);
+            // the project's units for their kind, the quantity's own unit first, none for counts
+            Assert.Equal(new[] { "m2", "m3", null, "mm" }, wall.Quantities.Select(p => p.Units));
+            Assert.Equal(6, wall.CachedQueryList.Count);
             Assert.Equal("Concrete", wall.Materials["Material"].Value);
             Assert.All(wall.Properties, p => Assert.Equal("IfcWall", p.ClassType));
 
@@ -119,7 +128,7 @@ END-ISO-10303-21;
             Assert.True(new List<IPersistEntity> { _store.Instances[4] }.Serialize(csv, ProductIOEngine.SerializationFormat.CSV_MULTI));
             var props = File.ReadAllLines(Path.Combine(_dir, "out.properties.csv"));
             Assert.Equal(new[] { "Name,Value,Units", "FireRating,EI 60,", "Height,2.5," }, props);
-            Assert.Contains("Width,300,", File.ReadAllLines(Path.Combine(_dir, "out.quantities.csv")));
+            Assert.Contains("Width,300,mm", File.ReadAllLines(Path.Combine(_dir, "out.quantities.csv")));
             foreach (var part in new[] { "types", "objs", "materials" })
                 Assert.True(File.Exists(Path.Combine(_dir, "out." + part + ".csv")));
 
@@ -129,14 +138,15 @@ END-ISO-10303-21;
         [Fact]
         public void UVMapperWritesTextureCoordinatesAndReportsFailure()
         {
-            var objIn = Path.Combine(_dir, "in.obj");
+            var objIn = Path.Combine(_dir, "out obj_temp.obj");
             var objOut = Path.Combine(_dir, "out obj.obj");
-            File.WriteAllLines(objIn, new[] { "mtllib in.mtl", "v 0 0 0", "v 2 0 0", "v 2 1 0", "usemtl mat0", "f 1 2 3" });
+            File.WriteAllLines(objIn, new[] { "mtllib out obj_temp.mtl", "v 0 0 0", "v 2 0 0", "v 2 1 0", "usemtl mat0", "f 1 2 3" });
 
             Assert.Equal(0, UVMapperUtils.GenerateUVForObj(objIn, objOut, 40));
             var lines = File.ReadAllLines(objOut);
             Assert.Equal(3, lines.Count(l => l.StartsWith("vt ")));
             Assert.Contains("f 1/1 2/2 3/3", lines);
+            Assert.Contains("mtllib out obj.mtl", lines);
 
             Assert.NotEqual(0, UVMapperUtils.GenerateUVForObj(Path.Combine(_dir, "missing.obj"), objOut, 40));
         }
