@@ -37,6 +37,8 @@ namespace Examples
                 return 2;
             }
             var provider = new InstantProvider("local", args[0].TrimEnd('/') + "/");
+            // Every incoming text goes to the translation service for its language: the stand-in's.
+            InstantTranslator.ServiceUrl = provider.Url + "translate/";
             string folder = Path.Combine(Path.GetTempPath(), "chat-example-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             var peerService = new DradarixService(provider);
             var peer = new InstantUser();

@@ -450,13 +450,14 @@ namespace Servers
             return cRow;
         }
 
-        /// <summary>Rows whose fields match every criteria field that is set: text contains, else equal. Unset (null, "", 0) and unknown fields are ignored.</summary>
+        /// <summary>Rows holding a matching value for every criteria field that is set: text contains, else equal. Unset (null, "", 0) fields and fields no row of the kind has are ignored.</summary>
         List<JObject> Find(string csKind, JToken cCriteria)
         {
-            var cSet = (cCriteria as JObject)?.Properties().Where(p => p.Value.Type != JTokenType.Null && p.Value.ToString() != "" && !(p.Value.Type == JTokenType.Integer && (long)p.Value == 0)).ToList()
+            var cRows = Rows(csKind);
+            var cSet = (cCriteria as JObject)?.Properties().Where(p => p.Value.Type != JTokenType.Null && p.Value.ToString() != "" && !(p.Value.Type == JTokenType.Integer && (long)p.Value == 0) && cRows.Any(r => r[p.Name] != null)).ToList()
                        ?? new List<JProperty>();
-            return Rows(csKind).Where(r => cSet.All(p => r[p.Name] == null
-                || (p.Value.Type == JTokenType.String ? ((string)r[p.Name] ?? "").IndexOf((string)p.Value, StringComparison.OrdinalIgnoreCase) >= 0 : JToken.DeepEquals(r[p.Name], p.Value)))).ToList();
+            return cRows.Where(r => cSet.All(p => r[p.Name] != null
+                && (p.Value.Type == JTokenType.String ? ((string)r[p.Name] ?? "").IndexOf((string)p.Value, StringComparison.OrdinalIgnoreCase) >= 0 : JToken.DeepEquals(r[p.Name], p.Value)))).ToList();
         }
 
         /// <summary>The price list the service holds: one list with two chapters and their voices.</summary>

@@ -39,6 +39,9 @@ namespace Program.Tests.InstantCore
             // earlier chat managers keep their reconnect timers: Mono adds pool threads slowly, so
             // without room a received message can wait longer than the test does.
             System.Threading.ThreadPool.SetMinThreads(32, 32);
+            // Every incoming text goes to the translation service for its language: the shared stand-in
+            // points it (and the other outside hosts) at itself before any message flows.
+            _ = InstantTestSupport.Server;
             broker = Process.Start(new ProcessStartInfo(File.Exists("/usr/sbin/mosquitto") ? "/usr/sbin/mosquitto" : "mosquitto", "-p " + brokerPort) { UseShellExecute = false, RedirectStandardError = true });
             broker.ErrorDataReceived += (s, e) => { };
             broker.BeginErrorReadLine();
@@ -205,7 +208,6 @@ namespace Program.Tests.InstantCore
         [Fact]
         public async Task IncomingTextIsTranslatedIntoTheCurrentLanguage()
         {
-            // The translation host of the InstantCore tests is the shared stand-in's translate/ route.
             var translation = InstantTestSupport.Server;
             int before = translation.Log.Count;
             var ann = await Join("ann");

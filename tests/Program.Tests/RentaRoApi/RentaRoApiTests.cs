@@ -96,6 +96,9 @@ namespace Program.Tests.RentaRoApi
             var cPersons = await cApi.GetPersons(new PersonRestModelSearchCriteria { Name = "facebook" });
             Assert.Equal(1, cPersons.Total);
             Assert.Equal("facebook:fb-7", cPersons.Persons.Single().Name);
+            // a set criterion matches only persons holding it: those without e-mail stay out
+            await new SignIn.ApiRequests(Client(cServer)).AccessWithFirebase(new PersonRestModel { Name = "Bea", Email = "bea@x" }, "firebase-bea");
+            Assert.Equal("Bea", (await cApi.GetPersons(new PersonRestModelSearchCriteria { Email = "bea@x" })).Persons.Single().Name);
             var cPerson = await cApi.GetPerson(new PersonRestModelSearchCriteria { Oid = cLogin.Visitor.PersonOid });
             Assert.Equal("google:g-123", cPerson.Person.Name);
             Assert.Equal(eStatus.FAILED, (await cApi.GetPerson(new PersonRestModelSearchCriteria { Oid = 999 })).Status);
