@@ -243,6 +243,7 @@ namespace BrateBex.NewPresentation.UserControls
 
         public void HideEntities(List<IPersistEntity> entities)
         {
+            if (ModelIFC == null) return;
             // Hidden entities are cleared by _onClear, so each call replaces the hidden set rather
             // than adding to it, while isolation is kept.
             _onClear(clearIsolate: false);
@@ -256,6 +257,7 @@ namespace BrateBex.NewPresentation.UserControls
 
         public void IsolateSelection()
         {
+            if (ModelIFC == null) return;
             // Isolating clears any hidden set as well and isolates exactly the current selection.
             _onClear(true);
             InternalIsolatedEntities.AddRange(SelectedEntities);
@@ -278,6 +280,7 @@ namespace BrateBex.NewPresentation.UserControls
 
         public void Regen()
         {
+            if (ModelIFC == null) return;
             _onClear();
             _buildScene();
             RegenSelection();
