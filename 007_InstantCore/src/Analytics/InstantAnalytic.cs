@@ -99,16 +99,16 @@ namespace InstantCore.Analytics
 
                     DateTime cPrevious = cSeedDate.AddMonths(-1);
                     startDate = new DateTime(cPrevious.Year, cPrevious.Month, 1);
-                    // Runs from the first to the last day of the previous calendar month, both at
-                    // midnight.
-                    endDate = startDate.Value.AddMonths(1).AddDays(-1);
+                    // Runs from the first day of the previous calendar month to the first day of
+                    // the current month, both at midnight, so the end is exclusive.
+                    endDate = startDate.Value.AddMonths(1);
 
                     break;
                 case DateRange.LastYear:
 
                     // The whole previous calendar year, from 1 January to 31 December.
                     startDate = new DateTime(cSeedDate.Year - 1, 1, 1);
-                    endDate = new DateTime(cSeedDate.Year - 1, 12, 31);
+                    endDate = new DateTime(cSeedDate.Year, 1, 1);
 
                     break;
                 case DateRange.CustomRange:
