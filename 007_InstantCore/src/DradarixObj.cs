@@ -798,7 +798,7 @@ namespace InstantCore
             }
 
             var localSplasScreenPath = GetLocalSplashScreen(baseDirectory);
-            if (string.IsNullOrEmpty(localSplasScreenPath))
+            if (string.IsNullOrEmpty(localSplasScreenPath) || !File.Exists(localSplasScreenPath))
             {
                 return SplashScreen.HyperLink;
             }
