@@ -377,7 +377,9 @@ namespace InstantCore
                     {
                         // Binding is the only feature name converted to its own subtype; every
                         // other name becomes a plain InstantFeature.
-                        if (className != null && className == "Binding")
+                        if (currentfeature is InstantFeature)
+                            feature = (InstantFeature)currentfeature;
+                        else if (className != null && className == "Binding")
                             feature = currentfeature.ToObject<Binding>();
                         else
                             feature = currentfeature.ToObject<InstantFeature>();
@@ -523,6 +525,8 @@ namespace InstantCore
         /// <returns><c>true</c> if the options hold commands.</returns>
         public bool GetCommands()
         {
+            if (Commands == null)
+                Commands = new List<InstantCommand>();
             if (String.IsNullOrEmpty(Options))
                 return false;
             try
