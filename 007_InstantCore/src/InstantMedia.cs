@@ -97,6 +97,7 @@ namespace InstantCore
                 this.HyperLink = remoteUrl.Replace(" ", "%20");
             }
             this.Type = type;
+            tempOid = Guid.NewGuid().GetHashCode().ToString();
         }
 
         /// <summary>
