@@ -1266,6 +1266,8 @@ namespace InstantCore
                 {
                     InstantSection g;
                     result = InstantSection.CreateFromWorkflowBranch(branch, out g);
+                    if (result.Status != InstantStatus.SUCCESS)
+                        return result;
                     dradarix.Sections.Add(g);
                 }
 

@@ -63,6 +63,7 @@ namespace InstantCore
                 this.Background = new InstantMedia(section.Background);
             this.HasNewItems = section.HasNewItems;
             this.Updated = section.Updated;
+            this.Tag = section.Tag;
         }
         public InstantSection(string name, string tag = null, IconVisibility iconVisibility = IconVisibility.Visible, VisibilityType visibility = VisibilityType.Public)
         {
@@ -501,9 +502,9 @@ namespace InstantCore
             this.SubSections.Add(section);
         }
         /// <summary>
-        /// Builds items from nodes and subsections from sub-branches recursively. Each child's
-        /// result replaces the previous one, and the status returned is SUCCESS unless an exception
-        /// escapes.
+        /// Builds items from nodes and subsections from sub-branches recursively. A failed child
+        /// stops the build and its result is returned; otherwise the status returned is SUCCESS
+        /// unless an exception escapes.
         /// </summary>
         internal static InstantResult CreateFromWorkflowBranch(InstantBranch branch, out InstantSection section)
         {
@@ -522,6 +523,8 @@ namespace InstantCore
                 {
                     //Create Items
                     result = InstantItem.CreateFromWorkflowNode(node, out itemAdded);
+                    if (result.Status != InstantStatus.SUCCESS)
+                        return result;
                     section.Items.Add(itemAdded);
                 }
 
@@ -529,6 +532,8 @@ namespace InstantCore
                 {
                     //Create SubSections
                     result = InstantSection.CreateFromWorkflowBranch(subBranch, out sectionAdded);
+                    if (result.Status != InstantStatus.SUCCESS)
+                        return result;
                     section.SubSections.Add(sectionAdded);
                 }
 
