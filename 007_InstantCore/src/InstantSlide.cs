@@ -279,6 +279,10 @@ namespace InstantCore
 					{
 						return "kenburnsDownLeft";
 					}
+				case SlideEffect.KenburnsDownRight:
+					{
+						return "kenburnsDownRight";
+					}
 				// Random and any effect without a case here map to "random".
 				default:
 					return "random";
