@@ -431,9 +431,15 @@ namespace InstantCore.Managers
                     InstantError.Throw("NETWORK_ERROR");
                 }
 
-                // The status of building the model is ignored here, unlike InitDradarix, so the
-                // model is serialized whatever that status is.
-                MenuModel.Create(dradarix, out MenuModel menu);
+                // As in InitDradarix, a model that cannot be built stops the call before any
+                // upload, and its status is returned.
+                InstantStatus modelStatus = MenuModel.Create(dradarix, out MenuModel menu);
+
+                if (modelStatus != InstantStatus.SUCCESS)
+                {
+                    result.Status = modelStatus;
+                    return result;
+                }
 
                 //Convert object to json string
                 string jsonParams = JsonConvert.SerializeObject(menu);
