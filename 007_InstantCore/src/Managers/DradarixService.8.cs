@@ -28,6 +28,7 @@ namespace InstantCore.Managers
 
         if (_restManager.Get(APICalls.GetExtraFields(relatedId, tableName), ResultType.JSON, out serverResult) != OperationResult.SUCCESS)
         {
+          result.Status = InstantStatus.FAILED;
           result.Error = serverResult.Error;
           return result;
         }
@@ -38,9 +39,11 @@ namespace InstantCore.Managers
           return result;
         }
 
-        fields = serverResult.Result.Fields?.ToObject<List<InstantField>>();
+        fields = serverResult.Result.Fields?.ToObject<List<InstantField>>() ?? new List<InstantField>();
         // Only VISIBLE fields are handed back; every other state is dropped.
         fields.RemoveAll(prop => prop.State != FieldStateNames.VISIBLE);
+
+        result.Status = InstantStatus.SUCCESS;
 
         return result;
       }
