@@ -263,8 +263,9 @@ namespace InstantCore.Managers {
 
             this.provider = provider;
 
-            // Only the REST base URL and the visitor are swapped. siteId and the base analytics
-            // path keep the values from the first provider.
+            // The REST base URL, siteId and the visitor are swapped. The base analytics path keeps
+            // the values from the first provider.
+            siteId = string.IsNullOrEmpty(provider.Identifier) ? "1" : provider.Identifier;
             restManager.BaseUrl = provider.Url + REMOTE_PLUGIN_PATH;
 
             // This dereferences appDataManager, so changing provider needs the optional
@@ -922,7 +923,7 @@ namespace InstantCore.Managers {
 
                 // With no trailing slash, the prefix "dradarix/1" would also match dradarix
                 // 10, 11 and so on.
-                var ActionPathStartWith = Dradarix.Replace("{Oid}", cDradarix.Oid.ToString());
+                var ActionPathStartWith = Dradarix.Replace("{Oid}", cDradarix.Oid.ToString()) + "/";
 
                 @params = new Dictionary<string, object>() {
             {"DateFrom", startDate },
