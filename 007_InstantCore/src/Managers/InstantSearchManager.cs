@@ -352,9 +352,12 @@ namespace InstantCore.Managers
             var removeFavoriteResult = service.RemoveFavoriteListing(listingOid);
             if (removeFavoriteResult.Status == InstantStatus.SUCCESS)
             {
-                // FavoriteListings is null when no user is logged in, so calling this after logout
-                // throws once the server reports success.
-                FavoriteListings.RemoveAll(prop => prop.Listing.Oid == listingOid);
+                // FavoriteListings is null when no user is logged in, so there is nothing to
+                // remove locally in that case.
+                if (FavoriteListings != null)
+                {
+                    FavoriteListings.RemoveAll(prop => prop.Listing.Oid == listingOid);
+                }
             }
             return removeFavoriteResult;
         }
@@ -378,8 +381,8 @@ namespace InstantCore.Managers
             {
                 return result;
             }
-            // A successful search with no match makes First() throw rather than return null.
-            listing = listings.First();
+            // A successful search with no match leaves listing null.
+            listing = listings.FirstOrDefault();
             return result;
         }
 
