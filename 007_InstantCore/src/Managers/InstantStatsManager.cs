@@ -115,8 +115,8 @@ namespace InstantCore.Managers
         {
             return getMatomoPath() +
                 "&idsite=" + idSite +
-                "&url=" + Uri.EscapeUriString("http://"+ PACKAGE_NAME +"/" + String.Join("/", path)) +
-                "&action_name=" + Uri.EscapeUriString(String.Join("/", path));
+                "&url=" + Uri.EscapeDataString("http://"+ PACKAGE_NAME +"/" + String.Join("/", path)) +
+                "&action_name=" + Uri.EscapeDataString(String.Join("/", path));
         }
         private void appendLocation(ref string request)
         {
