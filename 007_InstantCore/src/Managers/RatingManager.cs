@@ -169,7 +169,7 @@ namespace InstantCore.Managers
             timer.Pause();
             // Persisting on pause keeps the ticks counted so far if the app ends before the timer
             // is stopped.
-            DB.InsertOrReplace(timer);
+            saveTimer(timer);
         }
 
         public void StopTimer(string timerId, bool sendToAnalytics = true)
@@ -201,7 +201,19 @@ namespace InstantCore.Managers
         private void collectTimerRating(RatingTimer timer)
         {
             timer.StopAndCollect();
-            DB.InsertOrReplace(timer);
+            saveTimer(timer);
+        }
+
+        private void saveTimer(RatingTimer timer)
+        {
+            if (timer.Id == 0)
+            {
+                DB.Insert(timer);
+            }
+            else
+            {
+                DB.InsertOrReplace(timer);
+            }
         }
 
         public void PauseAll()

@@ -151,6 +151,19 @@ namespace Program.Tests.InstantCore
         }
 
         [Fact]
+        public void RatingTimers_EachPausedKeyKeepsItsStoredRow()
+        {
+            var rating = new RatingManager(TempFolder(), null);
+            rating.StartTimer("dradarix/1");
+            rating.StartTimer("dradarix/2");
+            rating.PauseTimer("dradarix/1");
+            rating.PauseTimer("dradarix/2");
+            rating.PauseTimer("dradarix/1");
+
+            Assert.Equal(new[] { "dradarix/1", "dradarix/2" }, rating.GetStoredRatings().Select(t => t.Key).OrderBy(k => k));
+        }
+
+        [Fact]
         public void Translator_DetectsAndTranslatesThroughTheServiceWithItsCache()
         {
             Assert.NotNull(Server);
