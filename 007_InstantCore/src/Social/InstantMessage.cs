@@ -88,8 +88,11 @@ namespace InstantCore.Social
                 Receiver = new InstantUser(message.Receiver);
                 UserReceiverOid = message.Receiver.Oid;
             }
-            // MediaOid, ChatOid, RecipientType, IsLoading and cmd are not copied. The copy
-            // therefore has no command and defaults for those keys.
+            // IsLoading is not copied, so the copy starts with its default value.
+            MediaOid = message.MediaOid;
+            ChatOid = message.ChatOid;
+            RecipientType = message.RecipientType;
+            cmd = message.cmd;
             Entry = message.Entry;
         }
 
@@ -335,7 +338,7 @@ namespace InstantCore.Social
             // keep whatever they held before.
             if (RecipientType == RecipientTypology.Individual)
             {
-                SetReceiver(chat.GetInterlocutor(user));
+                SetReceiver(chat.GetInterlocutor(Sender));
             }
 
             // Direction depends on whether the given user is the sender. Sender must be set before

@@ -123,6 +123,7 @@ namespace Program.Tests.InstantCore
             var row = Assert.Single(stored.Messages);
             Assert.Equal(sent.Oid, row.Oid);
             Assert.Equal(InstantMessage.Typology.Incoming, row.Type);
+            Assert.Equal(bob.User.Oid, row.UserReceiverOid);
 
             // A status request published (QoS 2) to bob is answered on bob's status topic.
             Assert.Equal(InstantStatus.SUCCESS, await ann.Chat.JoinUserStatusTopic(bob.User));
