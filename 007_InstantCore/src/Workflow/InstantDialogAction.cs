@@ -55,7 +55,7 @@ namespace InstantCore.Workflow
         }
 
         /// <summary>
-        /// Values are appended without URL encoding. A URL without "?" gives "url?&amp;a=1", and
+        /// Values are URL encoded before being appended. A URL without "?" gives "url?&amp;a=1", and
         /// fields with null values are left out.
         /// </summary>
         private string buildGetRequest(List<InstantDialogField> fields)
@@ -69,7 +69,7 @@ namespace InstantCore.Workflow
             {
                 if (field.Value != null)
                 {
-                    query = query + "&" + field.Name + "=" + field.Value?.ToString();
+                    query = query + "&" + field.Name + "=" + Uri.EscapeDataString(field.Value.ToString() ?? "");
                 }
             }
             return query;

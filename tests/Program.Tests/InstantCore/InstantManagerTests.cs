@@ -196,9 +196,10 @@ namespace Program.Tests.InstantCore
         {
             string form = Server.BaseUrl + "site/Menu?nMenuOid=0";
             var action = new InstantDialogAction(form, ActionType.GetRequest);
-            var fields = new List<InstantDialogField> { new InstantDialogField("name", global::InstantCore.Workflow.FieldType.String, value: "Ann"), new InstantDialogField("empty", global::InstantCore.Workflow.FieldType.String) };
+            var fields = new List<InstantDialogField> { new InstantDialogField("name", global::InstantCore.Workflow.FieldType.String, value: "Ann"), new InstantDialogField("empty", global::InstantCore.Workflow.FieldType.String),
+                new InstantDialogField("dish", global::InstantCore.Workflow.FieldType.String, value: "fish & chips") };
             Ok(action.Execute(fields, 5000));
-            Assert.Contains("GET /site/Menu?nMenuOid=0&name=Ann", Server.Log.ToList());
+            Assert.Contains("GET /site/Menu?nMenuOid=0&name=Ann&dish=fish%20%26%20chips", Server.Log.ToList());
         }
     }
 }
