@@ -95,8 +95,8 @@ namespace SolnoNex.Helpers
         public static string GetDateFormat(DateTime cDate)
         {
             CultureInfo provider = new CultureInfo("en-US");
-            provider.DateTimeFormat.ShortDatePattern = "yyyy-MM-d";
-            return cDate.ToString(provider);
+            provider.DateTimeFormat.ShortDatePattern = "yyyy-MM-dd";
+            return cDate.ToString("d", provider);
         }
 
         public static List<datafield> CreatePackageUploadFile(int nProjectId, string csFilenameNoExt, string csFileNameExt, byte[] cFileContent, DateTime cDate)
