@@ -199,8 +199,8 @@ namespace SolnoNex.Soap
 
                 List<datafield> cSetReceiversPkg = RealBimHelper.CreatePackageSetReceiversForUpload(nResourceId, cReceveirOIds, bSentEmailNotification);
 
-                // This method has no finally block, so unlike the other operations it leaves the
-                // client connected after the call.
+                // Like the other operations, this method disconnects the client in its finally
+                // block after the call.
                 RalroNoService.MAPProjectResourceAclNewResponse cSetReceiversResp = m_cCurrentClient.MAPProjectResourceAclNew(cSetReceiversPkg.ToArray(), string.Empty);
 
                 if (cSetReceiversResp.state != "0")
@@ -210,6 +210,10 @@ namespace SolnoNex.Soap
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                RalroNoSoapConnection.Disconnect(m_cCurrentClient);
             }
         }
 
