@@ -31,7 +31,7 @@ namespace DraroVik
 
             // Lists of different length cannot be paired by index, so their cells are never
             // highlighted.
-            if (values[0] == null || q1Property.Count != q2Property.Count)
+            if (values[0] == null || q1Property == null || q2Property == null || q1Property.Count != q2Property.Count)
                 return resultColor;
 
             string selector = parameter.ToString();
