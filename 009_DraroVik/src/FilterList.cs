@@ -79,25 +79,30 @@ namespace DraroVik
 
         private string _getFormattedValue(PropertyFilterAdapter item)
         {
-            string value = "CachedQueryList[ \"" + item.Name + "\" ].Value";
+            string value = "CachedQueryList[ \"" + _escape(item.Name) + "\" ].Value";
             // Non-equality tests compare NumericValue and open a parenthesis that _getCompareValue
             // closes after excluding "*" values.
             if (item.CriteriaOperator != PropertyFilterAdapter.OP_EQUAL)
-                return "(CachedQueryList[ \"" + item.Name + "\" ].NumericValue";
+                return "(CachedQueryList[ \"" + _escape(item.Name) + "\" ].NumericValue";
             return value;
+        }
+
+        private static string _escape(string text)
+        {
+            return text?.Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         private string _getCompareValue(PropertyFilterAdapter item)
         {
             if (item.CriteriaOperator != PropertyFilterAdapter.OP_EQUAL)
             {
-                string notWildcard = "CachedQueryList[ \"" + item.Name + "\" ].Value != \"*\"";
+                string notWildcard = "CachedQueryList[ \"" + _escape(item.Name) + "\" ].Value != \"*\"";
                 // The number is written with the invariant culture so the query always uses a dot
                 // as decimal separator, e.g. 2.5.
                 return ConversionEngine.GetAsNumber(item.CompareValue).ToString(CultureInfo.InvariantCulture) + " && " + notWildcard + ")";
             }
             // Equality compares text exactly, quoted as given.
-            return "\"" + item.CompareValue + "\"";
+            return "\"" + _escape(item.CompareValue) + "\"";
         }
     }
 }

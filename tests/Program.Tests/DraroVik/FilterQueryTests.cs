@@ -49,5 +49,15 @@ namespace Program.Tests.DraroVik
 
             Assert.Equal(new[] { "Wall A", "Wall B" }, _search(filters, "||"));
         }
+
+        [Fact]
+        public void QuoteInAValueIsPartOfTheComparedText()
+        {
+            // An inch mark must not end the query's string early.
+            var filters = new FilterList();
+            filters.AddProperty(new AtomicProductProperty("Width", "12\""));
+
+            Assert.Empty(_search(filters, "&&"));
+        }
     }
 }
