@@ -192,8 +192,10 @@ namespace DraroVik
           
             // Only ASCII letters, digits and underscore survive, so the name is usable as a temp
             // folder, file and cache key; a name made only of other characters becomes empty here
-            // and is not rejected.
+            // and ends the publish with null.
             realDocName = System.Text.RegularExpressions.Regex.Replace(realDocName, "[^A-Za-z0-9_]", "");
+            if (string.IsNullOrWhiteSpace(realDocName))
+                return null;
             int pubNum = 1;
             var cache = UserPrefs.Get(realDocName);
             if (cache != null)
@@ -232,11 +234,12 @@ namespace DraroVik
                 labLoadingLog.Content = BrateBex.Properties.Resources.Progress5;
                 await System.Threading.Tasks.Task.Delay(750);
 
-                // The working folder is named after the document and reused between runs; files
-                // left from an earlier publish are zipped along with the new ones.
+                // The working folder is named after the document and reused between runs; it is
+                // emptied first so only the files of this publish are zipped.
                 var workingDir = IOPath.Combine(IOPath.GetTempPath(), realDocName);
-                if (!Directory.Exists(workingDir))
-                    Directory.CreateDirectory(workingDir);
+                if (Directory.Exists(workingDir))
+                    Directory.Delete(workingDir, true);
+                Directory.CreateDirectory(workingDir);
 
                 if (BimUC.ModelIFC != null)
                 {
