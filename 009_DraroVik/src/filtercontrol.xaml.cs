@@ -186,13 +186,14 @@ namespace DraroVik
             // Start the cancellation source for the running query
             _cts = new CancellationTokenSource();
             _ct = _cts.Token;
+            var ct = _ct;
             _startTime = DateTime.Now;
 
             // The query runs off the UI thread; the callback returns false to stop the query once
             // cancellation is requested.
             var task = Task.Run(() => countQuery = IFCQueryAPI.Query(entities, queryStr, out filterEntities, (i, max) =>
             {
-                if (_ct.IsCancellationRequested)
+                if (ct.IsCancellationRequested)
                     return false;
 
                 var timeNow = DateTime.Now;
@@ -216,12 +217,12 @@ namespace DraroVik
                     _previousTime = timeNow;
                 }
                 return true;
-            }), _ct);
+            }), ct);
 
             await task;
             // A newer search or an abort may have cancelled this token while the query ran, so its
             // result is not applied.
-            var isCanceled = _ct.IsCancellationRequested || task.IsCanceled;
+            var isCanceled = ct.IsCancellationRequested || task.IsCanceled;
             // ------------ QUERY END ------------ //
             // Updating interface
             main.pnlLoading.Visibility = Visibility.Collapsed;
