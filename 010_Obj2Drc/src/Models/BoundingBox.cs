@@ -36,7 +36,7 @@ namespace Obj2Drc.Models
                 {
                     Min = v;
                 }
-                Center.Sum(v);
+                Center = Center.Sum(v);
             }
             // Averages the accumulated sum over every vertex, so with 4 vertices summing to
             // (8,4,0) the center is (2,1,0).
