@@ -778,12 +778,16 @@ namespace RentaRo.Api.Managers
                 // A separate client is used, so the rest client's cookies and token are not sent.
                 using var cHttpClient = new HttpClient();
                 using var cRes = await cHttpClient.GetAsync(cUri);
+                if (!cRes.IsSuccessStatusCode)
+                {
+                    return new Result(eStatus.FAILED, $"Download {csRemoteFilePath} failed. Http Status {cRes.StatusCode}");
+                }
                 // Creates or truncates the local file before copying, so a failed copy leaves a
                 // partial or empty file.
                 using var cStr = new FileStream(csLocalFilePath, FileMode.Create);
 
-                // The body is written whatever the HTTP status, so an error page can be saved as
-                // the file and still return success.
+                // Only a successful HTTP status reaches this point, so the body is saved as the
+                // file.
                 await cRes.Content.CopyToAsync(cStr);
 
                 return new Result();
