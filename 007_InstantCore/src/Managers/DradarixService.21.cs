@@ -1,6 +1,0 @@
-namespace InstantCore.Managers
-{
-    public partial class DradarixService
-	{
-    }
-}
