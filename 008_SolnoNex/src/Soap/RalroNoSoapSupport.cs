@@ -170,7 +170,7 @@ namespace SolnoNex.Soap
                 // The upload response carries the new resource id Base64-encoded in the "Oid"
                 // field; First throws if the field is missing, and Convert.ToInt32 throws if the
                 // decoded text is not an integer.
-                string csResourceIDb64 = cUploadResp.resource.itemfields.First(foo => foo.name == "Oid").value;
+                string csResourceIDb64 = cUploadResp.resource.itemfields.First(field => field.name == "Oid").value;
                 return Convert.ToInt32(RealBimHelper.Base64Decode(csResourceIDb64)); // ritorna l'Oid realbim
             }
             catch (Exception)
@@ -276,12 +276,12 @@ namespace SolnoNex.Soap
 
                 for (int i = 0; i < cAttachments.Count(); i++)
                 {
-                    int nOid = Convert.ToInt32(RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(foo => foo.name == "Oid").value));
+                    int nOid = Convert.ToInt32(RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "Oid").value));
                     // The decoded date is parsed with Convert.ToDateTime, which follows the
                     // current thread culture, so its text must be in a format that culture
                     // accepts.
-                    DateTime cData = Convert.ToDateTime(RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(foo => foo.name == "IssueDate").value));
-                    string csTitolo = RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(foo => foo.name == "FileName").value).ToString();
+                    DateTime cData = Convert.ToDateTime(RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "IssueDate").value));
+                    string csTitolo = RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "FileName").value).ToString();
 
                     CloudAttachment cCloudAttach = new CloudAttachment(nOid, cData, csTitolo);
                     cCloudAttachments.Add(cCloudAttach);

@@ -67,15 +67,15 @@ namespace RealBimInterface.Object
             // is not numeric. Either failure propagates to the caller.
             var cRet = new RBProject
             {
-                Title = RealBimHelper.Base64Decode(cProject.itemfields.First(foo => foo.name == "Title").value),
-                Oid = Convert.ToInt32(RealBimHelper.Base64Decode(cProject.itemfields.First(foo => foo.name == "Oid").value)),
+                Title = RealBimHelper.Base64Decode(cProject.itemfields.First(field => field.name == "Title").value),
+                Oid = Convert.ToInt32(RealBimHelper.Base64Decode(cProject.itemfields.First(field => field.name == "Oid").value)),
                 CustomDates = new List<DateTime>(),
                 CustomDatesLabel = new List<string>()
             };
 
             // An empty ExtendedFields yields null rather than a project. The list overload drops
             // such records.
-            string sExtData = RealBimHelper.Base64Decode(cProject.itemfields.First(foo => foo.name == "ExtendedFields").value);
+            string sExtData = RealBimHelper.Base64Decode(cProject.itemfields.First(field => field.name == "ExtendedFields").value);
             if (string.IsNullOrEmpty(sExtData))
                 return null;
 
