@@ -121,16 +121,16 @@ namespace AnPtCloudEngine
             // reuse each other's file.
             string csTempCloud = cLAS.ModelName + nMaxPoints + "_cloud.ply";
             string csTempMesh = cLAS.ModelName + "_mesh_1st_pass.ply";
-            string tmp1 = AnTempFileMngr.GetTempFile(csTempCloud, true);
-            if (tmp1 == null)
+            string csTempCloudPath = AnTempFileMngr.GetTempFile(csTempCloud, true);
+            if (csTempCloudPath == null)
                 return AnPtCloudEngineStatus.Error;
 
             if (cProgressCallback != null)
                 cProgressCallback("Preparing to convert LAS in PLY cloud...", 0, 100);
 
             //Extract PLY cloud points with poisson requirements to build a good mesh:
-            if (!File.Exists(tmp1))
-                s = AnLAS2Mesh.ConvertToPLYCloudPoints(cLAS, tmp1, nMaxPoints, cProgressCallback);
+            if (!File.Exists(csTempCloudPath))
+                s = AnLAS2Mesh.ConvertToPLYCloudPoints(cLAS, csTempCloudPath, nMaxPoints, cProgressCallback);
             if (s != AnPtCloudEngineStatus.Success)
             {
                 AnTempFileMngr.ClearAllTempFiles(true);
@@ -143,14 +143,14 @@ namespace AnPtCloudEngine
             if (cProgressCallback != null)
                 cProgressCallback("Converting PLY cloud to PLY mesh, this can take few minutes...", 33, 100);
 
-            string tmp2 = AnTempFileMngr.GetTempFile(csTempMesh, false);
-            if (tmp2 == null)
+            string csTempMeshPath = AnTempFileMngr.GetTempFile(csTempMesh, false);
+            if (csTempMeshPath == null)
             {
                 AnTempFileMngr.ClearAllTempFiles(true);
                 return AnPtCloudEngineStatus.Error;
             }  
 
-            s = AnPtCloudEngine.RunPoissonRecon(tmp1, tmp2, cExportParams);
+            s = AnPtCloudEngine.RunPoissonRecon(csTempCloudPath, csTempMeshPath, cExportParams);
             if (s != AnPtCloudEngineStatus.Success)
             {
                 AnTempFileMngr.ClearAllTempFiles(true);
@@ -164,7 +164,7 @@ namespace AnPtCloudEngine
 
             // The trimmer reads the mesh built by PoissonRecon and writes the final file. Its
             // status is returned, but the temp files are cleared either way.
-            s = AnPtCloudEngine.RunSurfaceTrimmer(tmp2, csFileNameOut, false, nTrim, nSmooth);
+            s = AnPtCloudEngine.RunSurfaceTrimmer(csTempMeshPath, csFileNameOut, false, nTrim, nSmooth);
 
             //Clear temp cloud files (without diskcache):
             if (cProgressCallback != null)
