@@ -623,9 +623,9 @@ namespace AnPtCloudEngine
                             //nx .. ny .. nz ignore..
                             //Fill color:
                             int r, g, b;
-                            // Columns 3 to 5 are normals and are skipped. Colours are read from
-                            // columns 4 to 6, which holds only for the exact header order that
-                            // PoissonRecon writes.
+                            // Column 3 is the density value (--density) and is skipped. Colours
+                            // are read from columns 4 to 6, which holds only for the exact header
+                            // order that PoissonRecon writes.
                             Utils.ToInt(data[4], out r);
                             Utils.ToInt(data[5], out g);
                             Utils.ToInt(data[6], out b);
