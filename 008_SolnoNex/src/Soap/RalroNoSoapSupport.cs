@@ -281,7 +281,7 @@ namespace SolnoNex.Soap
                     // current thread culture, so its text must be in a format that culture
                     // accepts.
                     DateTime cData = Convert.ToDateTime(RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "IssueDate").value));
-                    string csTitolo = RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "FileName").value).ToString();
+                    string csTitolo = RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "FileName").value);
 
                     CloudAttachment cCloudAttach = new CloudAttachment(nOid, cData, csTitolo);
                     cCloudAttachments.Add(cCloudAttach);
