@@ -423,18 +423,18 @@ namespace BrateBex.NewPresentation.UserControls
                 _transforms.AddModel(ModelIFC.ReferencingModel);
             }
             _transforms.ComputeViewBoundsTransform();
-            XbimMatrix3D scale = _transforms[ModelIFC.ReferencingModel].Transform;
+            XbimMatrix3D transform = _transforms[ModelIFC.ReferencingModel].Transform;
 
-            var excludedTypes = new List<WpfMaterial>();
+            var materials = new List<WpfMaterial>();
 
             _sceneBuilder = new SceneBuilder();
             _sceneBuilder.ProgressChanged = reportProgress;
             _sceneBuilder.BuildScene(
                     ModelIFC.Model,
-                    scale,
+                    transform,
                     _opaqueShapes,
                     _transparentShapes,
-                    excludedTypes,
+                    materials,
                     InternalIsolatedEntities,
                     InternalHiddenEntities,
                     IgnoredTypes
