@@ -22,9 +22,9 @@ namespace BrateBex.NewPresentation
         #region Public APIs
         public static bool Serialize(this List<ProductEntity> products, string filename, SerializationFormat format)
         {
-            int errorCount = 0;
+            int idx = 0;
             // Nothing is written when the list or file name fails validation.
-            if (ErrorMngr.Check(Valid.Validate(ref errorCount, new object[] { products, filename }), errorCount, "", false)) return false;
+            if (ErrorMngr.Check(Valid.Validate(ref idx, new object[] { products, filename }), idx, "", false)) return false;
 
             switch (format)
             {
@@ -41,8 +41,8 @@ namespace BrateBex.NewPresentation
         }
         public static bool Serialize(this List<IPersistEntity> entities, string filename, SerializationFormat format)
         {
-            int errorCount = 0;
-            if (ErrorMngr.Check(Valid.Validate(ref errorCount, new object[] { entities, filename }), errorCount, "", false)) return false;
+            int idx = 0;
+            if (ErrorMngr.Check(Valid.Validate(ref idx, new object[] { entities, filename }), idx, "", false)) return false;
 
             List<ProductEntity> products = new List<ProductEntity>();
             try

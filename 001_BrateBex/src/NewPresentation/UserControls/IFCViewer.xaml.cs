@@ -67,9 +67,9 @@ namespace BrateBex.NewPresentation.UserControls
 
         public Status SaveBitmap(string fileName)
         {
-            int errorCount = 0;
-            Status st = Valid.Validate(ref errorCount, fileName);
-            if (ErrorMngr.Check(st, errorCount, "")) return st;
+            int idx = 0;
+            Status st = Valid.Validate(ref idx, fileName);
+            if (ErrorMngr.Check(st, idx, "")) return st;
 
             try
             {
@@ -88,9 +88,9 @@ namespace BrateBex.NewPresentation.UserControls
 
         public Status ExportFromIfc(string fileName)
         {
-            int errorCount = 0;
-            Status st = Valid.Validate(ref errorCount, fileName);
-            if (ErrorMngr.Check(st, errorCount, "")) return st;
+            int idx = 0;
+            Status st = Valid.Validate(ref idx, fileName);
+            if (ErrorMngr.Check(st, idx, "")) return st;
 
             try
             {
@@ -134,9 +134,9 @@ namespace BrateBex.NewPresentation.UserControls
 
         public Status Export(string fileName)
         {
-            int errorCount = 0;
-            Status st = Valid.Validate(ref errorCount, fileName);
-            if (ErrorMngr.Check(st, errorCount, "")) return st;
+            int idx = 0;
+            Status st = Valid.Validate(ref idx, fileName);
+            if (ErrorMngr.Check(st, idx, "")) return st;
 
             try
             {
@@ -186,9 +186,9 @@ namespace BrateBex.NewPresentation.UserControls
         
         public bool LoadModel(string filename, ReportProgressDelegate reportProgress = null)
         {
-            int errorCount = 0;
-            Status stat = Valid.Validate(ref errorCount, "file:" + filename);
-            if (ErrorMngr.Check(stat, errorCount)) { return false; }
+            int idx = 0;
+            Status stat = Valid.Validate(ref idx, "file:" + filename);
+            if (ErrorMngr.Check(stat, idx)) { return false; }
             else
             {
                 bool result = false;
@@ -325,9 +325,9 @@ namespace BrateBex.NewPresentation.UserControls
 
         private bool _onLoadIFC(string fileName, ReportProgressDelegate reportProgress)
         {
-            int errorCount = 0;
-            Status stat = Valid.Validate(ref errorCount, "file:" + fileName);
-            if (ErrorMngr.Check(stat, errorCount)) { return false; }
+            int idx = 0;
+            Status stat = Valid.Validate(ref idx, "file:" + fileName);
+            if (ErrorMngr.Check(stat, idx)) { return false; }
             else
             {
                 // The old store is released and collected before opening the new file so two large
