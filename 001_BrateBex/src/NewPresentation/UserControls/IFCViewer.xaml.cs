@@ -233,10 +233,10 @@ namespace BrateBex.NewPresentation.UserControls
             // This assumes an IFC model is loaded; ModelIFC is null after an OBJ load and
             // selection can only become non-empty from IFC picks.
             var allInstances = ModelIFC.Instances;
-            var distinctTypes = SelectedEntities.DistinctBy(prop => prop.ExpressType).ToList();
+            var distinctTypes = SelectedEntities.DistinctBy(entity => entity.ExpressType).ToList();
             // Types are matched by their string form, so every instance in the model whose express
             // type equals any selected type becomes selected, replacing the old selection.
-            SelectedEntities = allInstances.Where(prop => distinctTypes.Find(type => type.ExpressType.ToString() == prop.ExpressType.ToString()) != null).ToList();
+            SelectedEntities = allInstances.Where(entity => distinctTypes.Find(type => type.ExpressType.ToString() == entity.ExpressType.ToString()) != null).ToList();
 
             RegenSelection();
         }
