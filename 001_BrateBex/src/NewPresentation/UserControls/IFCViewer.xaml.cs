@@ -173,8 +173,8 @@ namespace BrateBex.NewPresentation.UserControls
                 sel.Add(entity);
                 // The highlight colour is semi transparent with alpha 0.66, so the object stays
                 // visible through it.
-                WpfMaterial highlighMaterial = new WpfMaterial(new Xbim.Ifc.XbimColour(0.4f, 0.05f, 0.025f, 0.66f, 1f, 1f, 0f, 0f, 0f));
-                _highlightSelection.Content = (GeometryModel3D)WpfMeshGeometry3D.GetGeometry(sel, _transforms, highlighMaterial);
+                WpfMaterial highlightMaterial = new WpfMaterial(new Xbim.Ifc.XbimColour(0.4f, 0.05f, 0.025f, 0.66f, 1f, 1f, 0f, 0f, 0f));
+                _highlightSelection.Content = (GeometryModel3D)WpfMeshGeometry3D.GetGeometry(sel, _transforms, highlightMaterial);
                 c3dOverlap.Children.Add(_highlightSelection);
                 c3dOverlap.Visibility = Visibility.Visible;
             }
