@@ -318,8 +318,7 @@ namespace BrateBex.NewPresentation.UserControls
 
             if (wpfMesh != null)
             {
-                XbimRect3D r3D = wpfMesh.GetBounds();
-                _zoom(r3D);
+                _zoom(wpfMesh.GetBounds());
             }
         }
 
@@ -647,8 +646,7 @@ namespace BrateBex.NewPresentation.UserControls
         
         private void c3d_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Point p = e.GetPosition(c3d);
-            RayMeshGeometry3DHitTestResult hit = _raycast(p);
+            RayMeshGeometry3DHitTestResult hit = _raycast(e.GetPosition(c3d));
             IPersistEntity entity = null;
 
             var geometry = hit?.ModelHit?.GetValue(FrameworkElement.TagProperty);
