@@ -187,7 +187,7 @@ namespace BrateBex.NewPresentation.UserControls
         public bool LoadModel(string filename, ReportProgressDelegate reportProgress = null)
         {
             int idx = 0;
-            Status stat = Valid.Validate(ref idx, "file:" + filename);
+            Status stat = Valid.Validate(ref idx, Valid.FILE + filename);
             if (ErrorMngr.Check(stat, idx)) { return false; }
             else
             {
@@ -325,7 +325,7 @@ namespace BrateBex.NewPresentation.UserControls
         private bool _onLoadIFC(string fileName, ReportProgressDelegate reportProgress)
         {
             int idx = 0;
-            Status stat = Valid.Validate(ref idx, "file:" + fileName);
+            Status stat = Valid.Validate(ref idx, Valid.FILE + fileName);
             if (ErrorMngr.Check(stat, idx)) { return false; }
             else
             {
