@@ -50,9 +50,9 @@ namespace BrateBex.NewPresentation.UserControls
             this.list.ItemsSource = _selectedEntities;
             // Grouping is set on the default view of the new source, so it has to be reapplied
             // each time ItemsSource is replaced.
-            var query = (CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(list.ItemsSource);
-            query?.GroupDescriptions?.Clear();
-            query?.GroupDescriptions?.Add(new PropertyGroupDescription("ClassType"));
+            var view = (CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(list.ItemsSource);
+            view?.GroupDescriptions?.Clear();
+            view?.GroupDescriptions?.Add(new PropertyGroupDescription("ClassType"));
             // GroupsCount and ItemsCount feed the Expander IsExpanded multibinding, so they must
             // be set before the view renders the items.
             this.GroupsCount = _selectedEntities.GroupBy(item => item.ClassType).Count();
