@@ -46,8 +46,7 @@ namespace BrateBex.NewPresentation.Models
                 // Relative URIs and null values are not links.
                 if (!System.Uri.TryCreate(Value, UriKind.Absolute, out var webLink))
                     return false;
-                var target = webLink.Scheme;
-                return Schemas.Contains(target);
+                return Schemas.Contains(webLink.Scheme);
             }
         }
 
