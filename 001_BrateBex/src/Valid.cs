@@ -43,7 +43,7 @@ namespace BrateBex
             // Each element goes through the full Validate, so nested arrays, blank strings and
             // "file:" paths inside the array are checked too. Any element failure is reported only
             // as InvalidArrayEntry.
-            foreach (var item in arr) if (Validate(ref idx, item) != 0) return Status.InvalidArrayEntry;
+            foreach (var item in arr) if (Validate(ref idx, item) != Status.Success) return Status.InvalidArrayEntry;
             return Status.Success;
         }
 
