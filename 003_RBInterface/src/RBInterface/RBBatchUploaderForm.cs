@@ -26,7 +26,7 @@ namespace RBInterface
         private Task<RBStatus> m_cUploadTask;
 
         #region Private Events
-        private Boolean _cancel()
+        private Boolean _canClose()
         {
             // Closing is allowed unless an upload is running; a task that has not started yet or
             // has finished does not block it.
@@ -205,7 +205,7 @@ namespace RBInterface
 
         private void RBMainDefaultTemplateForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (!this._cancel())
+            if (!this._canClose())
             {
                 System.Windows.Forms.MessageBox.Show($"There is a pending upload!\nPlease close this form and wait.", "RealBIM", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 e.Cancel = true;
