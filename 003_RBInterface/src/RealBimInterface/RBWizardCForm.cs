@@ -15,7 +15,7 @@ namespace RealBimInterface
         private Button btnCancel;
         private Button m_btnOk;
         private ListBox m_cSlotList;
-        private Button button1;
+        private Button m_btnPrev;
         private Button m_btnCreate;
 
         #endregion
@@ -154,7 +154,7 @@ namespace RealBimInterface
             this.btnCancel = new System.Windows.Forms.Button();
             this.m_btnOk = new System.Windows.Forms.Button();
             this.m_cSlotList = new System.Windows.Forms.ListBox();
-            this.button1 = new System.Windows.Forms.Button();
+            this.m_btnPrev = new System.Windows.Forms.Button();
             this.m_btnCreate = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
@@ -199,19 +199,19 @@ namespace RealBimInterface
             this.m_cSlotList.Size = new System.Drawing.Size(599, 188);
             this.m_cSlotList.TabIndex = 0;
             // 
-            // button1
+            // m_btnPrev
             // 
-            this.button1.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(64)))), ((int)(((byte)(64)))), ((int)(((byte)(64)))));
-            this.button1.DialogResult = System.Windows.Forms.DialogResult.No;
-            this.button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button1.Font = new System.Drawing.Font("Calibri", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.button1.ForeColor = System.Drawing.Color.White;
-            this.button1.Location = new System.Drawing.Point(321, 271);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(89, 44);
-            this.button1.TabIndex = 2;
-            this.button1.Text = "<< Prev";
-            this.button1.UseVisualStyleBackColor = false;
+            this.m_btnPrev.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(64)))), ((int)(((byte)(64)))), ((int)(((byte)(64)))));
+            this.m_btnPrev.DialogResult = System.Windows.Forms.DialogResult.No;
+            this.m_btnPrev.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.m_btnPrev.Font = new System.Drawing.Font("Calibri", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.m_btnPrev.ForeColor = System.Drawing.Color.White;
+            this.m_btnPrev.Location = new System.Drawing.Point(321, 271);
+            this.m_btnPrev.Name = "m_btnPrev";
+            this.m_btnPrev.Size = new System.Drawing.Size(89, 44);
+            this.m_btnPrev.TabIndex = 2;
+            this.m_btnPrev.Text = "<< Prev";
+            this.m_btnPrev.UseVisualStyleBackColor = false;
             // 
             // m_btnCreate
             // 
@@ -234,7 +234,7 @@ namespace RealBimInterface
             this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(35)))), ((int)(((byte)(35)))), ((int)(((byte)(35)))));
             this.ClientSize = new System.Drawing.Size(623, 336);
             this.Controls.Add(this.m_btnCreate);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.m_btnPrev);
             this.Controls.Add(this.m_cSlotList);
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.m_btnOk);
