@@ -79,8 +79,8 @@ namespace RealBimInterface
 
         private void m_btnCreate_Click(object sender, EventArgs e)
         {
-            var cAdd = new RBProjectDateForm();
-            if (cAdd.ShowDialog() != DialogResult.OK)
+            var cDateForm = new RBProjectDateForm();
+            if (cDateForm.ShowDialog() != DialogResult.OK)
                 return;
 
             Cursor.Current = Cursors.WaitCursor;
@@ -92,8 +92,8 @@ namespace RealBimInterface
                       RBDocument.SelectedProject.Title,
                       RBDocument.SelectedProject.CustomDates,
                       RBDocument.SelectedProject.CustomDatesLabel,
-                      cAdd.DateLabel,
-                      cAdd.Date) != RBStatus.eOk)
+                      cDateForm.DateLabel,
+                      cDateForm.Date) != RBStatus.eOk)
             {
                 // The cursor is restored before the message box appears.
                 Cursor.Current = Cursors.Default;
@@ -102,8 +102,8 @@ namespace RealBimInterface
                 return;
             }
 
-            RBDocument.SelectedProject.CustomDates.Add(cAdd.Date);
-            RBDocument.SelectedProject.CustomDatesLabel.Add(cAdd.DateLabel);
+            RBDocument.SelectedProject.CustomDates.Add(cDateForm.Date);
+            RBDocument.SelectedProject.CustomDatesLabel.Add(cDateForm.DateLabel);
 
             // Clearing and reassigning DataSource forces the ListBox to rebuild its items from the
             // changed list.
