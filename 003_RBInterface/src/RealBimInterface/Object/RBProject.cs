@@ -132,11 +132,11 @@ namespace RealBimInterface.Object
         {
             List<RBProject> cRet = new List<RBProject>();
 
-            foreach (var cData in cProjects)
+            foreach (var cItem in cProjects)
             {
-                if (CastFrom(cData) is RBProject cData1)
+                if (CastFrom(cItem) is RBProject cProject)
                 {
-                    cRet.Add(cData1);
+                    cRet.Add(cProject);
                 }
             }            
 
