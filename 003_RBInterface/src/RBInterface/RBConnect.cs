@@ -184,15 +184,15 @@ namespace RBInterface
             {
                 // Any state other than "0" gives eError and leaves cProjects null, and so does a
                 // thrown call.
-                MAPProjectsListResponse cXml = m_cCurrentClient.MAPProjectsList(null, String.Empty);
+                MAPProjectsListResponse cRes = m_cCurrentClient.MAPProjectsList(null, String.Empty);
 
-                if (cXml.state != "0")
+                if (cRes.state != "0")
                 {
-                    m_csErrorStatus = cXml.ErrorMessage;
+                    m_csErrorStatus = cRes.ErrorMessage;
                     return RBStatus.eError;
                 }
 
-                cProjects = cXml.projects;
+                cProjects = cRes.projects;
                 return RBStatus.eOk;
             }
             catch (Exception ex)
