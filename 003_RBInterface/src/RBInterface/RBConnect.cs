@@ -313,14 +313,10 @@ namespace RBInterface
             try
             {
                 // Start for uploader
-                String csIdTyperFile = idTypeFile;
-                Int32  cPrjId        = PrjId;
-
                 List<datafield> cFields = new List<datafield>();
-                cFields.Add(new datafield { name = "ProjectId", value = RealBimHelper.Base64Encode(cPrjId.ToString()) });
+                cFields.Add(new datafield { name = "ProjectId", value = RealBimHelper.Base64Encode(PrjId.ToString()) });
 
-                String retFilename = System.IO.Path.GetFileName(cInfoPath.Name);
-                cFields.Add(new datafield { name = "FileName", value = RealBimHelper.Base64Encode(retFilename) });
+                cFields.Add(new datafield { name = "FileName", value = RealBimHelper.Base64Encode(System.IO.Path.GetFileName(cInfoPath.Name)) });
 
                 // The whole file is read into memory and Base64 encoded with line breaks every 76
                 // characters, so memory use grows with file size.
@@ -334,7 +330,7 @@ namespace RBInterface
                 cultureInfo.DateTimeFormat.ShortDatePattern = "yyyy-MM-dd";
                 cFields.Add(new datafield { name = "Date", value = RealBimHelper.Base64Encode(cDate.ToString(cultureInfo)) });
 
-                cFields.Add(new datafield { name = "Type", value = RealBimHelper.Base64Encode(csIdTyperFile) });
+                cFields.Add(new datafield { name = "Type", value = RealBimHelper.Base64Encode(idTypeFile) });
 
 
                 // Cleared before the call so that a failed upload never leaves the previous file's
