@@ -433,8 +433,7 @@ namespace RBInterface
                 // both so that they stay aligned.
                 cLabels.AddRange(cListLabel);
 
-                String cNewDate = cAddDate.ToString("yyyy-MM-dd");
-                csDates.Add(cNewDate);
+                csDates.Add(cAddDate.ToString("yyyy-MM-dd"));
                 cLabels.Add(csAddLabel);
 
                 cFields.Add(new datafield { name = "DateCustomJson", value = RealBimHelper.Base64Encode(Newtonsoft.Json.JsonConvert.SerializeObject(csDates)) });
