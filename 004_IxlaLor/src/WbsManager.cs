@@ -23,9 +23,7 @@ namespace IxlaLor
         /// </summary>
         public static WbsManager LoadFromFile(String csFile)
         {
-            String sbJsFile = System.IO.File.ReadAllText(csFile);
-            WbsManager result = JsonConvert.DeserializeObject<WbsManager>(sbJsFile);
-            return result;
+            return JsonConvert.DeserializeObject<WbsManager>(System.IO.File.ReadAllText(csFile));
         }
         public event EventHandler<AcadEventArgs> UpdateFromReactor;
 
