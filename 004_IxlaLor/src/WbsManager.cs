@@ -105,7 +105,7 @@ namespace IxlaLor
                     // update 
                     if (UpdateFromReactor != null)
                     {
-                        AcadEventArgs cUpdateFromReactorArgs = new AcadEventArgs() { EntDBObject = CurDbObject as Object, 
+                        AcadEventArgs cUpdateFromReactorArgs = new AcadEventArgs() { EntDBObject = CurDbObject, 
                             ModeCalc = cTakeOffReactorElem.ModeCalc };
                         UpdateFromReactor(cTakeOffReactorElem.EntMisItem, cUpdateFromReactorArgs);
                         nCount++;    
@@ -388,9 +388,8 @@ namespace IxlaLor
                     VarItem cParentVar = VarItems.Find(z => z.ID == nIDP);
                     if (cParentVar == null)
                     {
-                        VarItem cItemParentVar = new VarItem(nIDP, nID, csVarName, csVarDescr, nClass);
-                        VarItems.Add(cItemParentVar);
-                        cItemVar = cItemParentVar;
+                        cItemVar = new VarItem(nIDP, nID, csVarName, csVarDescr, nClass);
+                        VarItems.Add(cItemVar);
                     }
                     else
                     {
