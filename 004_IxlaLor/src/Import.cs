@@ -410,8 +410,8 @@ namespace IxlaLor
                             string csDesc = string.Empty;
                             string csName = string.Empty;
                             string csValueStr = string.Empty;
-                            int csValueInt = 0;
-                            double csValueDbl = 0;
+                            int nValueInt = 0;
+                            double dValueDbl = 0;
 
                             //<PrjVar ID
                             if (xNode1.Name == "PrjVar")
@@ -471,10 +471,10 @@ namespace IxlaLor
                                                     csValueStr = cNodeAttribute.Value;
                                                     break;
                                                 case 3:
-                                                    csValueInt = Convert.ToInt32(cNodeAttribute.Value);
+                                                    nValueInt = Convert.ToInt32(cNodeAttribute.Value);
                                                     break;
                                                 case 5:
-                                                    csValueDbl = double.Parse(cNodeAttribute.Value, CultureInfo.InvariantCulture);
+                                                    dValueDbl = double.Parse(cNodeAttribute.Value, CultureInfo.InvariantCulture);
                                                     break;
                                                 default:
                                                     cWbsMng.Log.Add(csDesc + " Error on Var Attribute Value");
@@ -504,12 +504,12 @@ namespace IxlaLor
                                                 }
                                                 break;
                                             case 3:
-                                                cCreate.ValueInt = csValueInt;
+                                                cCreate.ValueInt = nValueInt;
                                                 cCreate.TypeVar = VarItem.eType.Int;
                                                 break;
 
                                             case 5:
-                                                cCreate.ValueDbl = csValueDbl;
+                                                cCreate.ValueDbl = dValueDbl;
                                                 cCreate.TypeVar = VarItem.eType.Double;
                                                 break;
                                             default:
