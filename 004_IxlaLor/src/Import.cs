@@ -125,33 +125,33 @@ namespace IxlaLor
                             // movement is written even when its WBS item was filtered out above.
                             if (bSelected == false || (bSelected && cMov.Selected))
                             {
-                                XmlElement xNodeGItem = xDoc.CreateElement("QuantoMOVItem");
-                                xNodeGItem.SetAttribute("ID", cMov.ID.ToString());
+                                XmlElement xNodeMovItem = xDoc.CreateElement("QuantoMOVItem");
+                                xNodeMovItem.SetAttribute("ID", cMov.ID.ToString());
 
                                 XmlElement xNodeElementTmp = xDoc.CreateElement("QuantoMOVWbsPrj");
                                 xNodeElementTmp.SetAttribute("ID", cMov.Wbs.ID.ToString());
-                                xNodeGItem.AppendChild(xNodeElementTmp);
+                                xNodeMovItem.AppendChild(xNodeElementTmp);
 
                                 xNodeElementTmp = xDoc.CreateElement("QuantoMOVEDPItem");
                                 // EdpVoice must be non-null here; a movement without a tariff
                                 // entry throws and the whole save fails.
                                 xNodeElementTmp.SetAttribute("ID", cMov.EdpVoice.ID.ToString());
-                                xNodeGItem.AppendChild(xNodeElementTmp);
+                                xNodeMovItem.AppendChild(xNodeElementTmp);
 
                                 xNodeElementTmp = xDoc.CreateElement("Value");
                                 double dTot = Math.Round(cMov.Importo, WDec.Imp);
                                 xNodeElementTmp.InnerText = dTot.ToString(CultureInfo.InvariantCulture);
-                                xNodeGItem.AppendChild(xNodeElementTmp);
+                                xNodeMovItem.AppendChild(xNodeElementTmp);
 
                                 xNodeElementTmp = xDoc.CreateElement("Qta");
                                 dTot = Math.Round(cMov.Qta, WDec.Qta);
                                 xNodeElementTmp.InnerText = dTot.ToString(CultureInfo.InvariantCulture);
-                                xNodeGItem.AppendChild(xNodeElementTmp);
+                                xNodeMovItem.AppendChild(xNodeElementTmp);
 
                                 //Block Items
-                                XmlElement xNodeData1 = xDoc.CreateElement("QuantoMOVGItem");
-                                xNodeData1.SetAttribute("ID", cMov.ID.ToString());
-                                xNodeGItem.AppendChild(xNodeData1);
+                                XmlElement xNodeMovGItem = xDoc.CreateElement("QuantoMOVGItem");
+                                xNodeMovGItem.SetAttribute("ID", cMov.ID.ToString());
+                                xNodeMovItem.AppendChild(xNodeMovGItem);
 
 
                                 //Mis Items
@@ -159,7 +159,7 @@ namespace IxlaLor
                                 {
                                     XmlElement xNodeMeasureTmp = xDoc.CreateElement("QuantoMOVMis");
                                     xNodeMeasureTmp.SetAttribute("ID", cMeasure.ID.ToString());
-                                    xNodeData1.AppendChild(xNodeMeasureTmp);
+                                    xNodeMovGItem.AppendChild(xNodeMeasureTmp);
 
                                     xNodeElementTmp = xDoc.CreateElement("Descr");
                                     xNodeElementTmp.InnerText = cMeasure.Descr;
@@ -189,7 +189,7 @@ namespace IxlaLor
                                     xNodeMeasureTmp.AppendChild(xNodeElementTmp);
                                  }
 
-                                xNodeMov.AppendChild(xNodeGItem);
+                                xNodeMov.AppendChild(xNodeMovItem);
 
                             }
                         }
