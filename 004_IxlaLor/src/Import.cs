@@ -250,8 +250,7 @@ namespace IxlaLor
               
                 // cFile must be non-null; a null array throws inside the try and is reported
                 // through LastError.
-                MemoryStream ms = new MemoryStream(cFile);
-                xDoc.Load(ms);
+                xDoc.Load(new MemoryStream(cFile));
 
                 // The log is cleared only in the byte-array overload; the file-name overload keeps
                 // earlier log entries.
