@@ -31,14 +31,14 @@ namespace IxlaLor
                 int nLen = csVal.Length;
                 if( csVal.Length > 330)
                 {
-                    String cs = csVal.Substring(0, 200);
-                    int nEnd = cs.LastIndexOf(' ');
+                    String csHead = csVal.Substring(0, 200);
+                    int nEnd = csHead.LastIndexOf(' ');
                     // Example: for length 400 this takes characters 270 to 399.
-                    String subs = Descr.Substring(nLen - 130, 130);
-                    int ns = subs.IndexOf(' ');
-                    subs = subs.Substring(ns + 1);
+                    String csTail = Descr.Substring(nLen - 130, 130);
+                    int nSpace = csTail.IndexOf(' ');
+                    csTail = csTail.Substring(nSpace + 1);
                     // Without a space the first 200 characters are kept whole.
-                    return cs.Substring(0, nEnd < 0 ? cs.Length : nEnd) + " ... " + subs;
+                    return csHead.Substring(0, nEnd < 0 ? csHead.Length : nEnd) + " ... " + csTail;
                 }
                 return Descr;
             }
