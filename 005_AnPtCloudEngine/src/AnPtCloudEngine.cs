@@ -289,12 +289,12 @@ namespace AnPtCloudEngine
 
             try
             {
-                string cs = Path.Combine(csExeDir, csExeName);
+                string csExePath = Path.Combine(csExeDir, csExeName);
                 byte[] buff = _getExe(exe);
                 // CreateNew throws if the file already exists instead of overwriting it. The
                 // folder was just created, so the file can only exist already if something else is
                 // writing there.
-                using (FileStream fs = new FileStream(cs, FileMode.CreateNew, FileAccess.Write, FileShare.None))
+                using (FileStream fs = new FileStream(csExePath, FileMode.CreateNew, FileAccess.Write, FileShare.None))
                 {
                     fs.Write(buff, 0, buff.Length);
                 }
@@ -303,7 +303,7 @@ namespace AnPtCloudEngine
                 // way, Verb has no effect.
                 using (Process proc = Process.Start(new ProcessStartInfo
                 {
-                    FileName = cs,
+                    FileName = csExePath,
                     Arguments = csArgs,
                     CreateNoWindow = true,
                     UseShellExecute = false,
@@ -476,24 +476,24 @@ namespace AnPtCloudEngine
                 cLAS.PointsCount = cHeader.PointRecordsCount;
                 cLAS.Min = new Vector3<double>(cHeader.GetMinX(), cHeader.GetMinY(), cHeader.GetMinZ());
 
-                double cX = cHeader.GetScaleX();
-                double cY = cHeader.GetScaleY();
-                double cZ = cHeader.GetScaleZ();
+                double dScaleX = cHeader.GetScaleX();
+                double dScaleY = cHeader.GetScaleY();
+                double dScaleZ = cHeader.GetScaleZ();
 
                 // A zero scale would turn the later division into Infinity or NaN, so it is
                 // replaced by 1.
-                if (cX == 0.0)
-                    cX = 1.0;
-                if (cY == 0.0)
-                    cY = 1.0;
-                if (cZ == 0.0)
-                    cZ = 1.0;
+                if (dScaleX == 0.0)
+                    dScaleX = 1.0;
+                if (dScaleY == 0.0)
+                    dScaleY = 1.0;
+                if (dScaleZ == 0.0)
+                    dScaleZ = 1.0;
 
                 // Overrides all three scales with 1, whatever the header says. Exported
                 // coordinates are then only shifted by Min, never divided, so a file's units are
                 // kept as they are.
-                cX = cY = cZ = 1.0;
-                cLAS.Scale = new Vector3<double>(cX, cY, cZ);
+                dScaleX = dScaleY = dScaleZ = 1.0;
+                cLAS.Scale = new Vector3<double>(dScaleX, dScaleY, dScaleZ);
                 cLAS.IsLoaded = true;
             }
             catch (Exception ex)
@@ -562,7 +562,7 @@ namespace AnPtCloudEngine
                 ply.ModelName = Path.GetFileNameWithoutExtension(csFileName);
 
                 int idx = 0;
-                bool f = true;
+                bool bInHeader = true;
                 bool readVertex = true;
                 string[] splitFormat = new string[] { " " };
 
@@ -581,7 +581,7 @@ namespace AnPtCloudEngine
 
                 foreach (string line in lines)
                 {
-                    if (f)
+                    if (bInHeader)
                     {
                         //Get header:
                         if (line.StartsWith(ELEMENT_VERTEX))
@@ -596,7 +596,7 @@ namespace AnPtCloudEngine
                         }
                         if (line.StartsWith(END_HEADER))
                         {
-                            f = false;
+                            bInHeader = false;
                         }
                     }
                     else
@@ -669,9 +669,9 @@ namespace AnPtCloudEngine
 
                 ply.IsLoaded = true;
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                ErrorMngr.LastError = x;
+                ErrorMngr.LastError = ex;
                 ply.IsLoaded = false;
                 e = AnPtCloudEngineStatus.Error;
             }
