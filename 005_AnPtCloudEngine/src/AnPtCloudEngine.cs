@@ -1050,8 +1050,7 @@ namespace AnPtCloudEngine
         {
             // Throws FormatException or OverflowException on bad input, unlike ToFloat and ToInt
             // below.
-            int n = Convert.ToInt32(cs, CultureInfo.InvariantCulture);
-            return n;
+            return Convert.ToInt32(cs, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
