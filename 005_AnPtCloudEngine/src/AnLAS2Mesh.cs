@@ -56,8 +56,7 @@ namespace AnPtCloudEngine
                 using (StreamWriter f = new StreamWriter(csFileNameOut, false, cEnc))
                 {
                     //Write headers:
-                    string csHeader = String.Format(PLYFile.PLY_HEADER, nPointsCount.ToString().PadRight(10));
-                    f.Write(csHeader);
+                    f.Write(String.Format(PLYFile.PLY_HEADER, nPointsCount.ToString().PadRight(10)));
 
                     IntPtr pPoint = cLAS.Reader.GetNextPoint();
                     while (pPoint != IntPtr.Zero)
