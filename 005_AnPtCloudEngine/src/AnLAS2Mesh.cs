@@ -110,7 +110,7 @@ namespace AnPtCloudEngine
         /// first-pass mesh, then SurfaceTrimmer to the output file. A failure before trimming
         /// clears every temp file, cached ones included.
         /// </summary>
-        public static AnPtCloudEngineStatus ConvertToPLYMesh(LASFile cLAS, PoissonExportationParams cExportParams, string csFileNameOut, long nMaxPoints = -1, uint nTrim = 6, uint nSmooth = 5, AnOperationCallback cProgressCallback = null)
+        public static AnPtCloudEngineStatus ConvertToPLYMesh(LASFile cLAS, PoissonExportationParams cExportParams, string csFileNameOut, long nMaxPoints = -1, uint nTrim = AnPtCloudEngine.DEF_SURFACETRIMMER_TRIM, uint nSmooth = AnPtCloudEngine.DEF_SURFACETRIMMER_SMOOTH, AnOperationCallback cProgressCallback = null)
         {
             AnPtCloudEngineStatus s = ValidationUtil.ValidateString(csFileNameOut);
             if (s != AnPtCloudEngineStatus.Success)

@@ -148,9 +148,8 @@ namespace AnPtCloudEngine
     public static class AnPtCloudEngine
     {
         /// <summary>
-        /// Defaults for the SurfaceTrimmer --trim and --smooth values. They match the literal
-        /// defaults of RunSurfaceTrimmer and ConvertToPLYMesh, which do not reference these
-        /// constants.
+        /// Defaults for the SurfaceTrimmer --trim and --smooth values, used as the default
+        /// parameter values of RunSurfaceTrimmer and ConvertToPLYMesh.
         /// </summary>
         public const uint DEF_SURFACETRIMMER_TRIM = 6;
         public const uint DEF_SURFACETRIMMER_SMOOTH = 5;
@@ -236,7 +235,7 @@ namespace AnPtCloudEngine
         /// <param name="nTrim">Trimming threshold (parameter --trim) ? Default 6.</param>
         /// <param name="nSmooth">Smooth the (non-polygon) mesh (parameter --smooth) ? Default 5.</param>
         /// <returns>Engine status.</returns>
-        public static AnPtCloudEngineStatus RunSurfaceTrimmer(string csFileNameIn, string csFileNameOut, bool bPolygonMesh = false, uint nTrim = 6, uint nSmooth = 5)
+        public static AnPtCloudEngineStatus RunSurfaceTrimmer(string csFileNameIn, string csFileNameOut, bool bPolygonMesh = false, uint nTrim = DEF_SURFACETRIMMER_TRIM, uint nSmooth = DEF_SURFACETRIMMER_SMOOTH)
         {
             if (ValidationUtil.ValidateFile(csFileNameIn) != AnPtCloudEngineStatus.Success)
                 return AnPtCloudEngineStatus.InvalidFileIn;
