@@ -73,8 +73,8 @@ namespace Obj2Drc
                 }
                 project.Serialize(folderOut, assimp);
                 // Scene settings are always written with their defaults.
-                var jsonBbox = new SceneInfo();
-                jsonBbox.ToJson(Path.Combine(folderOut, "sceneinfo.json"));
+                var sceneInfo = new SceneInfo();
+                sceneInfo.ToJson(Path.Combine(folderOut, "sceneinfo.json"));
             }
         }
     }
