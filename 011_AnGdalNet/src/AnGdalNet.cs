@@ -220,10 +220,10 @@ namespace AnGdalNet
         public static void OgrCreateTrasform()
         {
             SpatialReference cWgs84SpatialReference = new SpatialReference("");
-            SpatialReference cWgs32SpatialReference = new SpatialReference("");
+            SpatialReference cUtm33SpatialReference = new SpatialReference("");
             cWgs84SpatialReference.ImportFromEPSG(4326);
-            cWgs32SpatialReference.ImportFromEPSG(32633);
-            m_cTrasform = new CoordinateTransformation(cWgs84SpatialReference, cWgs32SpatialReference);
+            cUtm33SpatialReference.ImportFromEPSG(32633);
+            m_cTrasform = new CoordinateTransformation(cWgs84SpatialReference, cUtm33SpatialReference);
         }
 
         /// <summary>
@@ -232,11 +232,11 @@ namespace AnGdalNet
         /// </summary>
         public static void OgrCreateTrasformEx(int nEPSGIn, int nEPSGOut)
         {
-            SpatialReference cWgs84SpatialReference = new SpatialReference("");
-            SpatialReference cWgs32SpatialReference = new SpatialReference("");
-            cWgs84SpatialReference.ImportFromEPSG(nEPSGIn);
-            cWgs32SpatialReference.ImportFromEPSG(nEPSGOut);
-            m_cTrasform = new CoordinateTransformation(cWgs84SpatialReference, cWgs32SpatialReference);
+            SpatialReference cSrcSpatialReference = new SpatialReference("");
+            SpatialReference cDstSpatialReference = new SpatialReference("");
+            cSrcSpatialReference.ImportFromEPSG(nEPSGIn);
+            cDstSpatialReference.ImportFromEPSG(nEPSGOut);
+            m_cTrasform = new CoordinateTransformation(cSrcSpatialReference, cDstSpatialReference);
         }
 
         /// <summary>
