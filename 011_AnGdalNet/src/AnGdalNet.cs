@@ -453,19 +453,18 @@ namespace AnGdalNet
             if (String.IsNullOrEmpty(csFileNameIn) || String.IsNullOrEmpty(csUtmZone))
                 return Status.BAD_PARAM;
 
-            string csFolder = csFileNameIn;
-            string csTmpFolder = Path.GetDirectoryName(csFileNameIn);
+            string csInDir = Path.GetDirectoryName(csFileNameIn);
             string csOfileNameNoExtention = Path.GetFileNameWithoutExtension(csFileNameIn);
-            string csFinalFolder = Path.Combine(csTmpFolder, csOfileNameNoExtention);
+            string csFinalFolder = Path.Combine(csInDir, csOfileNameNoExtention);
             
 
             try
             {
                 Gdal.AllRegister();
-                Dataset cDataSet = Gdal.Open(csFolder, Access.GA_ReadOnly);
+                Dataset cDataSet = Gdal.Open(csFileNameIn, Access.GA_ReadOnly);
                 if (cDataSet == null)
                 {
-                    LastError = "Can't open " + csFolder;
+                    LastError = "Can't open " + csFileNameIn;
                     return Status.FAIL;
                 }          
 
