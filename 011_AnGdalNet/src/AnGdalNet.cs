@@ -469,9 +469,7 @@ namespace AnGdalNet
                 }          
 
                 string csTmpTestFileWarp = csFinalFolder + "_tmp.tif";
-                string[] argvTmp = new string[] { "-t_srs", "EPSG:" + csUtmZone, "-co", "TILED=YES" };
-
-                GDALWarpAppOptions argv = new GDALWarpAppOptions(argvTmp);
+                GDALWarpAppOptions cWarpOptions = new GDALWarpAppOptions(new string[] { "-t_srs", "EPSG:" + csUtmZone, "-co", "TILED=YES" });
 
 
                 IntPtr[] pDataSets = new IntPtr[1];
@@ -484,15 +482,14 @@ namespace AnGdalNet
 
                 SWIGTYPE_p_p_GDALDatasetShadow pDataSetGDAL = new SWIGTYPE_p_p_GDALDatasetShadow(pDataSetPtr, false, null);
 
-                Dataset cTmpCreateDataSet = Gdal.wrapper_GDALWarpDestName(csTmpTestFileWarp, 1, pDataSetGDAL, argv, null, null);
+                Dataset cTmpCreateDataSet = Gdal.wrapper_GDALWarpDestName(csTmpTestFileWarp, 1, pDataSetGDAL, cWarpOptions, null, null);
 
                 csDataFileOut = csFinalFolder + "_out.tif";
 
-                string[] args = new string[] { "-co", "TFW=YES" };
-                GDALTranslateOptions argvout = new GDALTranslateOptions(args);
+                GDALTranslateOptions cTranslateOptions = new GDALTranslateOptions(new string[] { "-co", "TFW=YES" });
                 
 
-                Dataset cDestTmpDataset = Gdal.wrapper_GDALTranslate(csDataFileOut, cTmpCreateDataSet, argvout, null, null);
+                Dataset cDestTmpDataset = Gdal.wrapper_GDALTranslate(csDataFileOut, cTmpCreateDataSet, cTranslateOptions, null, null);
 
                 // Datasets are flushed and disposed before the temp file is deleted, so GDAL no
                 // longer holds it open.
