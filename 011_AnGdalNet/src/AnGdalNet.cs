@@ -650,8 +650,8 @@ namespace AnGdalNet
             dOutX = 0;
             dOutY = 0;
             double[] dArray = new double[3];
-            dArray[0] = Convert.ToDouble(dX);
-            dArray[1] = Convert.ToDouble(dY);
+            dArray[0] = dX;
+            dArray[1] = dY;
             dArray[2] = 0;
 
             m_cTrasform.TransformPoint(dArray);
