@@ -414,7 +414,7 @@ namespace AnGdalNet
 
                     if (cData.Info == InfoType.CENTRAL_MERIDIAN)
                     {
-                        cData.Value = cSpatialReference.GetProjParm("central_meridian", 0);                        
+                        cData.Value = cSpatialReference.GetProjParm(AnGdalInfo.CENTRAL_MERIDIAN_PARAM, 0);                        
                     }                     
                 }
                 else
