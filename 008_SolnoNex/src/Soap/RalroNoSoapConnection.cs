@@ -27,27 +27,27 @@ namespace SolnoNex.Soap
             try
             {
                 // Connexion par certificat SSL
-                var m_cWebServicebinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
+                var cWebServiceBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
 
-                m_cWebServicebinding.Name = csServiceEndPoint;
+                cWebServiceBinding.Name = csServiceEndPoint;
                 // Raises every size and reader quota to int.MaxValue so that large project and
                 // resource payloads are not rejected by the default WCF limits.
-                m_cWebServicebinding.MaxReceivedMessageSize = System.Int32.MaxValue;
-                m_cWebServicebinding.MaxBufferSize = int.MaxValue;
-                m_cWebServicebinding.MaxBufferPoolSize = System.Int32.MaxValue;
-                m_cWebServicebinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
-                m_cWebServicebinding.ReaderQuotas.MaxBytesPerRead = int.MaxValue;
-                m_cWebServicebinding.ReaderQuotas.MaxDepth = int.MaxValue;
-                m_cWebServicebinding.ReaderQuotas.MaxNameTableCharCount = int.MaxValue;
-                m_cWebServicebinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
-                m_cWebServicebinding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+                cWebServiceBinding.MaxReceivedMessageSize = System.Int32.MaxValue;
+                cWebServiceBinding.MaxBufferSize = int.MaxValue;
+                cWebServiceBinding.MaxBufferPoolSize = System.Int32.MaxValue;
+                cWebServiceBinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+                cWebServiceBinding.ReaderQuotas.MaxBytesPerRead = int.MaxValue;
+                cWebServiceBinding.ReaderQuotas.MaxDepth = int.MaxValue;
+                cWebServiceBinding.ReaderQuotas.MaxNameTableCharCount = int.MaxValue;
+                cWebServiceBinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+                cWebServiceBinding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
                 // Each timeout is ten minutes (0 h, 10 min, 0 s) to allow for slow uploads and
                 // long responses.
-                m_cWebServicebinding.OpenTimeout = new TimeSpan(0, 10, 00);              
-                m_cWebServicebinding.CloseTimeout = new TimeSpan(0, 10, 00);
-                m_cWebServicebinding.SendTimeout = new TimeSpan(0, 10, 00);
-                m_cWebServicebinding.ReceiveTimeout = new TimeSpan(0, 10, 00);
-                m_cWebServicebinding.AllowCookies = bAllowCookie;
+                cWebServiceBinding.OpenTimeout = new TimeSpan(0, 10, 00);              
+                cWebServiceBinding.CloseTimeout = new TimeSpan(0, 10, 00);
+                cWebServiceBinding.SendTimeout = new TimeSpan(0, 10, 00);
+                cWebServiceBinding.ReceiveTimeout = new TimeSpan(0, 10, 00);
+                cWebServiceBinding.AllowCookies = bAllowCookie;
 
                 // Proxy config
                 if ( bUseProxy && m_cWebProxy == null )
@@ -63,9 +63,7 @@ namespace SolnoNex.Soap
                 }
 
                 // Finally WebSevice client connecting
-                var cServiceClient = new   RalroNoService.bim_wsdlPortTypeClient(m_cWebServicebinding, new EndpointAddress(new Uri(csServiceUrl)));
-
-                return cServiceClient;
+                return new   RalroNoService.bim_wsdlPortTypeClient(cWebServiceBinding, new EndpointAddress(new Uri(csServiceUrl)));
             }
             catch (Exception ex)
             {
