@@ -71,25 +71,25 @@ namespace SolnoNex.Helpers
 
         public static string GetTypeFileToUpload(string csFileNameExt)
         {
-            string csMess = string.Empty;
+            string csTypeCode = string.Empty;
             if(csFileNameExt == ".doc" || csFileNameExt == ".docx" || csFileNameExt == ".rtf")
             {
-                csMess = "10000005"; //word
+                csTypeCode = "10000005"; //word
             }
             else if (csFileNameExt == ".xls" || csFileNameExt == ".xlsx")
             {
-                csMess = "10000006"; //excel
+                csTypeCode = "10000006"; //excel
             }
             else if (csFileNameExt == ".pdf")
             {
-                csMess = "10000009"; //pdf
+                csTypeCode = "10000009"; //pdf
             }
             else
             {
                 throw new Exception("Not existent type");
             }
 
-            return csMess;
+            return csTypeCode;
         }
 
         public static string GetDateFormat(DateTime cDate)
@@ -122,12 +122,10 @@ namespace SolnoNex.Helpers
                     }
                 };
 
-                string csFileBytes = System.Convert.ToBase64String(cFileContent, Base64FormattingOptions.InsertLineBreaks);
-
                 cItems.Add(new datafield()
                 {
                     name = "FileBytes",
-                    value = csFileBytes
+                    value = System.Convert.ToBase64String(cFileContent, Base64FormattingOptions.InsertLineBreaks)
                 });
                 cItems.Add(new datafield()
                 {
