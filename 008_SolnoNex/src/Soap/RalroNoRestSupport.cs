@@ -27,7 +27,7 @@ namespace SolnoNex.Soap
             // The Uri constructor throws on an empty or relative string, so the whitespace check
             // in ConnectRealBim is reached only for values that already parse as absolute URLs.
             Uri cUri = new Uri(csServiceUrl);
-            return cUri.GetLeftPart(UriPartial.Authority).ToString();
+            return cUri.GetLeftPart(UriPartial.Authority);
         }
 
         public RalroNoRestConnection CurrentClient { get; private set; } = null;

@@ -24,7 +24,7 @@ namespace SolnoNex.Soap
 
             Uri cUri = new Uri(csServiceUrl);
 
-            return cUri.GetLeftPart(UriPartial.Authority).ToString() + "/realbim/services/?wsdl";
+            return cUri.GetLeftPart(UriPartial.Authority) + "/realbim/services/?wsdl";
         }
         private bool ConnectRealBim(string csServiceUrl)
         {
