@@ -183,7 +183,7 @@ namespace SolnoNex.Soap
             }
         }
 
-        // 1) set receivers for upload => MAPProjectResourceAclNew
+        // Sets the upload's receivers (MAPProjectResourceAclNew)
         public void SetReceiversForUpload(string csServiceUrl ,int nResourceId, string csLogin, string csPwdMd5, List<int> cReceveirOIds, bool bSentEmailNotification)
         {
             if (nResourceId <= 0)
@@ -283,8 +283,7 @@ namespace SolnoNex.Soap
                     DateTime cData = Convert.ToDateTime(RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "IssueDate").value));
                     string csTitolo = RealBimHelper.Base64Decode(cListResp.resources[i].itemfields.First(field => field.name == "FileName").value);
 
-                    CloudAttachment cCloudAttach = new CloudAttachment(nOid, cData, csTitolo);
-                    cCloudAttachments.Add(cCloudAttach);
+                    cCloudAttachments.Add(new CloudAttachment(nOid, cData, csTitolo));
                 }
 
                 return cCloudAttachments;
