@@ -119,13 +119,13 @@ namespace DraroVik
             }
             _flagSelectionChanged = true;
 
-            int x1 = a.SelectedIndex;
-            if (x1 > -1)
+            int selectedIndex = a.SelectedIndex;
+            if (selectedIndex > -1)
             {
-                int x3 = b.Items.Count - 1;
-                if (x1 <= x3)
+                int lastIndex = b.Items.Count - 1;
+                if (selectedIndex <= lastIndex)
                 {
-                    b.SelectedIndex = x1;
+                    b.SelectedIndex = selectedIndex;
                     _onScrollChanged(a, b);
                 }
             }
