@@ -433,17 +433,16 @@ namespace DraroVik
                     filter.RequestCurrentQueryAbort();
                 }
 
-                int count = entities.Count;
                 // Ten or more selected entities switch the filter to mode 0; fewer, or none, use
                 // mode 1.
-                filter.FilterMode = count >= 10 ? 0 : 1;
+                filter.FilterMode = entities.Count >= 10 ? FilterControl.MODE_SEL : FilterControl.MODE_ALL;
                 // FilterMode is a plain field, so the change is raised by hand for bindings to
                 // update.
                 filter.Raise(nameof(filter.FilterMode));
             }
             else
             {
-                filter.FilterMode = 1;
+                filter.FilterMode = FilterControl.MODE_ALL;
                 filter.Raise(nameof(filter.FilterMode));
             }
         }
@@ -662,8 +661,8 @@ namespace DraroVik
                 if (RBInterface.RBDocument.UploadedFile != null)
                 {
                     // Trim applies only to the slot part, not to the whole title.
-                    var fn = RBInterface.RBDocument.SelectedProject?.Title + (RBInterface.RBDocument.SelectedSlot.HasValue ? " " + RBInterface.RBDocument.SelectedSlot.Value.ToShortDateString() : "").Trim();
-                    var dlg = new DraroVik.Instant.InstantDialog(fn, RBInterface.RBDocument.UploadedFile);
+                    var projectTitle = RBInterface.RBDocument.SelectedProject?.Title + (RBInterface.RBDocument.SelectedSlot.HasValue ? " " + RBInterface.RBDocument.SelectedSlot.Value.ToShortDateString() : "").Trim();
+                    var dlg = new DraroVik.Instant.InstantDialog(projectTitle, RBInterface.RBDocument.UploadedFile);
                     dlg.ShowDialog();
                     // The task has finished, so Result does not block; it is null if publishing
                     // stopped early, and the property writes then throw into the empty catch.
