@@ -41,9 +41,9 @@ namespace DraroVik
         public const int LOGIC_AND = 0;
         public const int LOGIC_OR = 1;
 
-        public int FilterMode { get; set; } = 0;
-        public int FilterCulture { get; set; } = 0;
-        public int LogicalOp { get; set; } = 0;
+        public int FilterMode { get; set; } = MODE_SEL;
+        public int FilterCulture { get; set; } = CULTURE_INVARIANT;
+        public int LogicalOp { get; set; } = LOGIC_AND;
 
         private DateTime _previousTime = DateTime.Now;
 
@@ -167,7 +167,7 @@ namespace DraroVik
               return;
 
             List<IPersistEntity> entities = null;
-            if (FilterMode == 1)
+            if (FilterMode == MODE_ALL)
                 entities = ifcViewer.ModelIFC?.Instances?.ToList();
             else
                 entities = ifcViewer.SelectedEntities;
