@@ -24,11 +24,11 @@ namespace DraroVik
                     Properties.Settings.Default.Save();
                 }
 
-                var cDict = Properties.Settings.Default.Cache;
+                var csCacheJson = Properties.Settings.Default.Cache;
                 // An empty cache keeps the current dictionary; any error makes Load return false
                 // without throwing.
                 if (!string.IsNullOrWhiteSpace(Properties.Settings.Default.Cache))
-                    CacheDictionary = Utils.FromJSon<Dictionary<string, CachedModel>>(ref cDict);
+                    CacheDictionary = Utils.FromJSon<Dictionary<string, CachedModel>>(ref csCacheJson);
                 return true;
             }
             catch
