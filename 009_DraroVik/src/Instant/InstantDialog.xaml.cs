@@ -527,11 +527,11 @@ namespace DraroVik.Instant
                 if (csRet64 != null)
                 {
                     System.Drawing.Bitmap   cQR = Utils.Base642Image(ref csRet64);
-                    string                  cs = Guid.NewGuid().ToString();
+                    string                  csGuid = Guid.NewGuid().ToString();
 
                     // A random GUID name gives each fetch its own file, so earlier QR files are
                     // never overwritten.
-                    OutQRFilename = App.StorageFolder + "\\" + cs + ".jpg";
+                    OutQRFilename = App.StorageFolder + "\\" + csGuid + ".jpg";
                     // If saving fails the QR is still shown, but OutQRFilename keeps the path of
                     // the file that was not written.
                     try { cQR.Save(OutQRFilename); } catch { }
@@ -564,14 +564,14 @@ namespace DraroVik.Instant
             }
         }
 
-        private void _showBlurFX(bool b)
+        private void _showBlurFX(bool bShow)
         {
             MyAnimationMaker.Animate(root, new List<MyAnimation>()
             {
                 new MyAnimation(BlurEffect.RadiusProperty, nameof(blurFx))
                 {
                     Duration = TimeSpan.FromMilliseconds(400),
-                    To = b ? 10 : 0
+                    To = bShow ? 10 : 0
                 }
             });
         }
@@ -651,37 +651,37 @@ namespace DraroVik.Instant
             
             // Builds the path from the root down by adding each parent in front, for example root
             // "Cat", parent "Sec", selected "Sub" gives "Cat→Sec→Sub".
-            string cs = "";
+            string csPath = "";
             InstantTreeItem p = SelectedSection?.Parent;
             while (p != null)
             {
-                cs = cs.Insert(0, p.Name + "→");
+                csPath = csPath.Insert(0, p.Name + "→");
                 p = p.Parent;
             }
             // Each new section selection resets the publish path, so the appends in the publish
             // step start from the current section.
-            OutStrWherePublish = cs + SelectedSection?.Name;
+            OutStrWherePublish = csPath + SelectedSection?.Name;
             detailTree.Text    = OutStrWherePublish;
         }
 
-        private void _reportErr(string csMsg, Status e = Status.InvalidString)
+        private void _reportErr(string csMsg, Status nStatus = Status.InvalidString)
         {
-            m_csLog = csMsg + "; Error: " + e.ToString();
+            m_csLog = csMsg + "; Error: " + nStatus.ToString();
         }
 
-        private void _reportErr(string csMsg, InstantStatus e)
+        private void _reportErr(string csMsg, InstantStatus nStatus)
         {
-            m_csLog = csMsg + "; Error: " + e.ToString();
+            m_csLog = csMsg + "; Error: " + nStatus.ToString();
         }
 
         private void _createDradaRixsRoots()
         {
-            foreach(DradarixObj cEat in m_cDradarixObjs)
+            foreach(DradarixObj cDradarix in m_cDradarixObjs)
             {
-                InstantTreeItem root = new InstantTreeItem(null, cEat);
+                InstantTreeItem root = new InstantTreeItem(null, cDradarix);
                 InstantTree.Add(root);
                 
-                foreach (InstantSection cSect in cEat.Sections)
+                foreach (InstantSection cSect in cDradarix.Sections)
                 {
                     _createBranches(cSect, root);
                 }
@@ -693,9 +693,9 @@ namespace DraroVik.Instant
         /// </summary>
         private void _createBranches(InstantObject data, InstantTreeItem parent = null)
         {
-            var cTreeRet = parent == null ? InstantTree : parent.Children;
+            var cSiblings = parent == null ? InstantTree : parent.Children;
             InstantTreeItem cItem = new InstantTreeItem(parent, data);
-            cTreeRet.Add(cItem);
+            cSiblings.Add(cItem);
 
             if (data is InstantSection)
             {
@@ -743,11 +743,10 @@ namespace DraroVik.Instant
         {
             if (parentBranch == null || cInstItem == null) return null;
 
-            ItemsControl cPb = parentBranch;
-            TreeViewItem cRet = cPb.ItemContainerGenerator.ContainerFromItem(cInstItem) as TreeViewItem;
+            TreeViewItem cRet = parentBranch.ItemContainerGenerator.ContainerFromItem(cInstItem) as TreeViewItem;
 
             return  cRet == null ?
-                                _findBranch(cInstItem, _findBranch(cInstItem.Parent, cPb)) :
+                                _findBranch(cInstItem, _findBranch(cInstItem.Parent, parentBranch)) :
                                 cRet;
         }
 
@@ -861,14 +860,14 @@ namespace DraroVik.Instant
             cRootItem.Children.Add(loader);
 
             InstantSection  cInstSect = new InstantSection(csSectionName);
-            DradarixObj   cInstiEat = cRootItem.Root;
+            DradarixObj   cDradarix = cRootItem.Root;
             InstantStatus   nStatus   = await Task.Run(async () => {
                 m_csLog = "";
                 try
                 {
                     // SaveSection takes the section by ref, so the object built into the tree
                     // below is whatever the service hands back.
-                    InstantStatus n = InstantHelper.InstantService.SaveSection(ref cInstSect, cInstiEat);
+                    InstantStatus n = InstantHelper.InstantService.SaveSection(ref cInstSect, cDradarix);
                     if (n != InstantStatus.SUCCESS) { _reportErr(Locale.ErrPublishSection, n); return n; }
                 }
                 catch (Exception ex)
