@@ -70,8 +70,7 @@ namespace DraroVik
             pubs.ItemsSource = null;          
             // Ordering on a bool puts models with IsPublishedOnDradarix false before the true
             // ones.
-            var list = UserPrefs.CacheDictionary.Values.ToList().OrderBy(i => i.IsPublishedOnDradarix).ToList();
-            pubs.ItemsSource = list;
+            pubs.ItemsSource = UserPrefs.CacheDictionary.Values.ToList().OrderBy(i => i.IsPublishedOnDradarix).ToList();
         }
     }
 
