@@ -53,8 +53,7 @@ namespace RentaRo.Api.Managers
                 {
                     if (!string.IsNullOrEmpty(Settings?.RestUrl))
                     {
-                        var cCookies = Cookies.GetCookies(new Uri(Settings.RestUrl));
-                        return cCookies;
+                        return Cookies.GetCookies(new Uri(Settings.RestUrl));
                     }
                 }
 
@@ -182,10 +181,10 @@ namespace RentaRo.Api.Managers
 
             // Throws if Settings.RestUrl is null or not an absolute URI; the cookie is bound to
             // its host, so it is sent only to that host.
-            Uri s = new Uri(Settings.RestUrl);
+            Uri cUri = new Uri(Settings.RestUrl);
             
             // Path "/" makes the cookie apply to every endpoint under the host.
-            Cookie cCookie = new Cookie(csName, csValue, "/", s.Host)
+            Cookie cCookie = new Cookie(csName, csValue, "/", cUri.Host)
             {
                 Expires = (DateTime)cExpires
             };
@@ -446,9 +445,7 @@ namespace RentaRo.Api.Managers
                 csParams = JsonConvert.SerializeObject(@params, Formatting.Indented);
             }
 
-            T cRes = await PostJSONAsync<T>(csRequestPath, csParams, eResultType, nTimeout);
-
-            return cRes;
+            return await PostJSONAsync<T>(csRequestPath, csParams, eResultType, nTimeout);
         }
 
         /// <summary>
