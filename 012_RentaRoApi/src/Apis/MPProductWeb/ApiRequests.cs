@@ -116,9 +116,7 @@ namespace RentaRo.Api.Apis.MPProductWeb
         {
             try
             {
-                ApiResults.ProductsDeleteResult cResult = await m_cApiClient.RestManager.PostJSONAsync<ApiResults.ProductsDeleteResult>("admin/MPProductWeb/Product/DeleteProductsByOids", JsonConvert.SerializeObject(new { nOids = nProductOids }), ResultType.JSON);
-
-                return cResult;
+                return await m_cApiClient.RestManager.PostJSONAsync<ApiResults.ProductsDeleteResult>("admin/MPProductWeb/Product/DeleteProductsByOids", JsonConvert.SerializeObject(new { nOids = nProductOids }), ResultType.JSON);
             }
             catch (Exception cException)
             {
@@ -186,9 +184,7 @@ namespace RentaRo.Api.Apis.MPProductWeb
         {
             try
             {
-                ApiResults.ProductPersonRowsDeleteResult cResult = await m_cApiClient.RestManager.PostJSONAsync<ApiResults.ProductPersonRowsDeleteResult>("admin/MPProductWeb/ProductPersonRow/Delete", JsonConvert.SerializeObject(new { nOids = nOids }), ResultType.JSON);
-
-                return cResult;
+                return await m_cApiClient.RestManager.PostJSONAsync<ApiResults.ProductPersonRowsDeleteResult>("admin/MPProductWeb/ProductPersonRow/Delete", JsonConvert.SerializeObject(new { nOids = nOids }), ResultType.JSON);
             }
             catch (Exception cException)
             {
@@ -253,9 +249,7 @@ namespace RentaRo.Api.Apis.MPProductWeb
         {
             try
             {
-                ApiResults.ProductDownloadLinksDeleteResult cResult = await m_cApiClient.RestManager.PostJSONAsync<ApiResults.ProductDownloadLinksDeleteResult>("admin/MPProductWeb/ProductDownloadLink/Delete", JsonConvert.SerializeObject(new { nOids = nOids }), ResultType.JSON);
-
-                return cResult;
+                return await m_cApiClient.RestManager.PostJSONAsync<ApiResults.ProductDownloadLinksDeleteResult>("admin/MPProductWeb/ProductDownloadLink/Delete", JsonConvert.SerializeObject(new { nOids = nOids }), ResultType.JSON);
             }
             catch (Exception cException)
             {
@@ -321,9 +315,7 @@ namespace RentaRo.Api.Apis.MPProductWeb
         {
             try
             {
-                ApiResults.CategoryDeleteResult cResult = await m_cApiClient.RestManager.PostJSONAsync<ApiResults.CategoryDeleteResult>("admin/MPConfigWeb/Category/DeleteCategories", JsonConvert.SerializeObject(new { nOids = cOids }), ResultType.JSON);
-
-                return cResult;
+                return await m_cApiClient.RestManager.PostJSONAsync<ApiResults.CategoryDeleteResult>("admin/MPConfigWeb/Category/DeleteCategories", JsonConvert.SerializeObject(new { nOids = cOids }), ResultType.JSON);
             }
             catch (Exception cException)
             {
