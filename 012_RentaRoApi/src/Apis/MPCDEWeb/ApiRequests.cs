@@ -525,9 +525,7 @@ namespace RentaRo.Api.Apis.MPCDEWeb
 
                 // The non-OK status is not checked here, and CDEResult is never filled in; callers
                 // read the parsed Result instead.
-                var apiResult = await m_cApiClient.RestManager.UploadFileAsync<ApiResults.CDERestResult>(APICalls.CDE_MS_SPEECH_TO_TEXT, FileContent, Name, "attachments", Params, global::RentaRo.Api.Managers.ResultType.JSON, -1);
-
-                return apiResult;
+                return await m_cApiClient.RestManager.UploadFileAsync<ApiResults.CDERestResult>(APICalls.CDE_MS_SPEECH_TO_TEXT, FileContent, Name, "attachments", Params, global::RentaRo.Api.Managers.ResultType.JSON, -1);
             }
             catch (System.Exception ex)
             {
