@@ -239,10 +239,10 @@ namespace InstantCore.Managers {
 
             // This must run after languageManager is assigned, because every entry takes its
             // localized label from it.
-            initPlacehoderActionsPath();
+            initPlaceholderActionsPath();
         }
 
-        void initPlacehoderActionsPath() {
+        void initPlaceholderActionsPath() {
 
             ActionsPath = new List<ActionPath>
             {
@@ -808,13 +808,13 @@ namespace InstantCore.Managers {
 
                 // Null dates are kept as JSON nulls rather than omitted, which leaves the range
                 // open on that side.
-                var @parms = new Dictionary<string, object>() {
+                var body = new Dictionary<string, object>() {
             {"DateFrom", dateFrom },
             {"DateTo", dateTo },
             {"ActionsPath", actionPaths }
         };
 
-                @params = JsonConvert.SerializeObject(@parms);
+                @params = JsonConvert.SerializeObject(body);
             }
 
             public static void GetListingVisits(InstantCore.Search.InstantListing listing, DateTime? startDate, DateTime? endDate, out string url, out Dictionary<string, object> @params) {
@@ -857,13 +857,13 @@ namespace InstantCore.Managers {
 
                 // The trailing slash limits the match to actions under this shop. Without it, shop
                 // 7 would also match 70 and 71.
-                var ActionPathStartWith = GSE_listingShop.Replace("{CompanyOid}", listing.CompanyOid.ToString())
+                var actionPathPrefix = GSE_listingShop.Replace("{CompanyOid}", listing.CompanyOid.ToString())
                         .Replace("{ShowcaseOid}", listing.ShowcaseOid.ToString()) + "/";
   
                 @params = new Dictionary<string, object>() {
             {"DateFrom", startDate },
             {"DateTo", endDate },
-            {"ActionPathContains", ActionPathStartWith },
+            {"ActionPathContains", actionPathPrefix },
             {"DeviceIdentifier", deviceIdentifier }
         };
             }
@@ -903,12 +903,12 @@ namespace InstantCore.Managers {
                 if (listing.CompanyOid < 1 || listing.Oid < 1)
                     return;
 
-                var ActionPath = GSE_listingItem.Replace("{CompanyOid}", listing.CompanyOid.ToString())
+                var actionPath = GSE_listingItem.Replace("{CompanyOid}", listing.CompanyOid.ToString())
                                 .Replace("{ShowcaseOid}", listing.ShowcaseOid.ToString())
                                 .Replace("{Oid}", listing.Oid.ToString());
 
                 @params = new Dictionary<string, object>() {
-            {"ActionPath", ActionPath }
+            {"ActionPath", actionPath }
         };
             }
 
@@ -923,12 +923,12 @@ namespace InstantCore.Managers {
 
                 // With no trailing slash, the prefix "dradarix/1" would also match dradarix
                 // 10, 11 and so on.
-                var ActionPathStartWith = Dradarix.Replace("{Oid}", cDradarix.Oid.ToString()) + "/";
+                var actionPathPrefix = Dradarix.Replace("{Oid}", cDradarix.Oid.ToString()) + "/";
 
                 @params = new Dictionary<string, object>() {
             {"DateFrom", startDate },
             {"DateTo", endDate },
-            {"ActionPathContains", ActionPathStartWith }
+            {"ActionPathContains", actionPathPrefix }
         };
             }
         }
