@@ -109,9 +109,9 @@ namespace InstantCore
             Size = cDradarix.Size;
             Sections = new List<InstantSection>();
             VisibleSections = new List<InstantSection>();
-			foreach (var gp in cDradarix.Sections)
+			foreach (var section in cDradarix.Sections)
             {
-                Sections.Add(new InstantSection(gp));
+                Sections.Add(new InstantSection(section));
             }
             GetVisibleSections();
             Features = new List<InstantFeature>(cDradarix.Features);
@@ -225,11 +225,11 @@ namespace InstantCore
                 {
                     foreach (var p in cDynamicDradarix.Sections)
                     {
-                        InstantSection g = new InstantSection();
-                        result = g.Create(p);
+                        InstantSection section = new InstantSection();
+                        result = section.Create(p);
                         if (result.Status == InstantStatus.SUCCESS)
                         {
-                            this.Sections.Add(g);
+                            this.Sections.Add(section);
                         }
                     }
 
@@ -320,10 +320,10 @@ namespace InstantCore
         {
             string cCryptData = DradarixManager.EncryptShareString(this);
 
-            string encodedUrl = Uri.EscapeDataString(cCryptData);
+            string encodedData = Uri.EscapeDataString(cCryptData);
             string encodedName = Uri.EscapeDataString(this.Name);
 
-            return "https://app.example/api/share.php?name=" + encodedName + "&data=" + encodedUrl;
+            return "https://app.example/api/share.php?name=" + encodedName + "&data=" + encodedData;
         }
 
 		public InstantResult AddCommand(String command, params String[] @params)
@@ -343,8 +343,7 @@ namespace InstantCore
 						{
 							return result;
 						}
-						var cNewCommand = new InstantCommand("SHOW_ZONES", null);
-						Commands.Add(cNewCommand);
+						Commands.Add(new InstantCommand("SHOW_ZONES", null));
 						break;
 
 					case "DMX_RUN":
@@ -353,12 +352,10 @@ namespace InstantCore
 						{
 							Commands.Remove(cLinkCommand);
 						}
-						var cNewDmxCommand = new InstantCommand("DMX_RUN", new List<object>(@params));
-						Commands.Add(cNewDmxCommand);
+						Commands.Add(new InstantCommand("DMX_RUN", new List<object>(@params)));
 						break;
 					case "SHOW_ANALYTICS":
-						var cNewAnalyticsCommand = new InstantCommand("SHOW_ANALYTICS", new List<object>() { JsonConvert.DeserializeObject<InstantAnalytic>(@params[0])});
-						Commands.Add(cNewAnalyticsCommand);
+						Commands.Add(new InstantCommand("SHOW_ANALYTICS", new List<object>() { JsonConvert.DeserializeObject<InstantAnalytic>(@params[0])}));
 						break;
 				}
 			
@@ -463,12 +460,12 @@ namespace InstantCore
             string adminCode = "";
             using (var md5 = MD5.Create())
             {
-                byte[] bytestoreturn = Encoding.ASCII.GetBytes(Oid.ToString());
-                byte[] returnval = md5.ComputeHash(bytestoreturn);
+                byte[] inputBytes = Encoding.ASCII.GetBytes(Oid.ToString());
+                byte[] hashBytes = md5.ComputeHash(inputBytes);
                 StringBuilder sBuilder = new StringBuilder();
-                for (int i = 0; i < returnval.Length; i++)
+                for (int i = 0; i < hashBytes.Length; i++)
                 {
-                    sBuilder.Append(returnval[i].ToString("X2"));
+                    sBuilder.Append(hashBytes[i].ToString("X2"));
                 }
 
                 adminCode = sBuilder.ToString().Substring(0,5).ToLower();
@@ -731,26 +728,22 @@ namespace InstantCore
 
         public String GetColoredDirectory(String baseDirectory)
         {
-            var cPath = Path.Combine(baseDirectory, Provider.Identifier, OwnerId.ToString(), Oid.ToString());
-			return cPath;
+			return Path.Combine(baseDirectory, Provider.Identifier, OwnerId.ToString(), Oid.ToString());
         }
 
 		public String GetLegacyColoredDirectory(String baseDirectory)
 		{
-			var cPath = Path.Combine(baseDirectory, Provider.Identifier, OwnerId.ToString(), Oid.ToString());
-			return cPath;
+			return Path.Combine(baseDirectory, Provider.Identifier, OwnerId.ToString(), Oid.ToString());
 		}
 
         public String GetColoredFileName(String baseDirectory)
         {
-			var cColoredDirectory = GetColoredDirectory(baseDirectory);
-			return Path.Combine(cColoredDirectory, FILE_NAME);
+			return Path.Combine(GetColoredDirectory(baseDirectory), FILE_NAME);
         }
 
 		public String GetLegacyColoredFileName(String baseDirectory)
 		{
-			var cColoredDirectory = GetLegacyColoredDirectory(baseDirectory);
-			return Path.Combine(cColoredDirectory, FILE_NAME);
+			return Path.Combine(GetLegacyColoredDirectory(baseDirectory), FILE_NAME);
 		}
 
 		public InstantResult CreateFolder(String baseDirectory)
@@ -797,13 +790,13 @@ namespace InstantCore
                 return string.Empty;
             }
 
-            var localSplasScreenPath = GetLocalSplashScreen(baseDirectory);
-            if (string.IsNullOrEmpty(localSplasScreenPath) || !File.Exists(localSplasScreenPath))
+            var localSplashScreenPath = GetLocalSplashScreen(baseDirectory);
+            if (string.IsNullOrEmpty(localSplashScreenPath) || !File.Exists(localSplashScreenPath))
             {
                 return SplashScreen.HyperLink;
             }
 
-            return localSplasScreenPath;
+            return localSplashScreenPath;
         }
         #endregion
 
@@ -1022,8 +1015,7 @@ namespace InstantCore
 
 		public String GetIdentifier()
 		{
-			String cIdentifier = "ieat[" + Provider.Identifier + "_" + Oid.ToString() + "]";
-			return cIdentifier;
+			return "ieat[" + Provider.Identifier + "_" + Oid.ToString() + "]";
 		}
 
         public bool Equals(DradarixObj dradarix)
@@ -1264,11 +1256,11 @@ namespace InstantCore
                 dradarix.Name = name;
                 foreach (var branch in pattern.Branches)
                 {
-                    InstantSection g;
-                    result = InstantSection.CreateFromWorkflowBranch(branch, out g);
+                    InstantSection section;
+                    result = InstantSection.CreateFromWorkflowBranch(branch, out section);
                     if (result.Status != InstantStatus.SUCCESS)
                         return result;
-                    dradarix.Sections.Add(g);
+                    dradarix.Sections.Add(section);
                 }
 
                 result.Status = InstantStatus.SUCCESS;
