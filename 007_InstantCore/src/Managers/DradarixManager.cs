@@ -112,12 +112,12 @@ namespace InstantCore.Managers
                 string nameFolder = e.Dradarix.GetColoredDirectory(DradarixsFolder);
                 if (!Directory.Exists(nameFolder))
                     Directory.CreateDirectory(nameFolder);
-                string path = string.Empty;
+                string prefix = string.Empty;
                 if (e.Object is InstantItem)
-                    path = "ITM_";
+                    prefix = "ITM_";
                 else if (e.Object is InstantSection)
-                    path = "SEC_";
-                string itemFolder = Path.Combine(nameFolder, path + e.Object.Oid);
+                    prefix = "SEC_";
+                string itemFolder = Path.Combine(nameFolder, prefix + e.Object.Oid);
                 if (!Directory.Exists(itemFolder))
                     Directory.CreateDirectory(itemFolder);
 
@@ -466,11 +466,11 @@ namespace InstantCore.Managers
                 string dradarixFileName = cDradarix.GetColoredFileName(DradarixsFolder);
                 if (!File.Exists(dradarixFileName))
                 {
-                    string lagacyColoredDir = cDradarix.GetLegacyColoredDirectory(DradarixsFolder);
-                    if (!Directory.Exists(lagacyColoredDir))
+                    string legacyColoredDir = cDradarix.GetLegacyColoredDirectory(DradarixsFolder);
+                    if (!Directory.Exists(legacyColoredDir))
                         return InstantStatus.NO_ITEM_FIND;
-                    string lagacyDradarixFileName = cDradarix.GetLegacyColoredFileName(lagacyColoredDir);
-                    if (!File.Exists(lagacyDradarixFileName))
+                    string legacyDradarixFileName = cDradarix.GetLegacyColoredFileName(legacyColoredDir);
+                    if (!File.Exists(legacyDradarixFileName))
                         return InstantStatus.NO_ITEM_FIND;
                 }
 
