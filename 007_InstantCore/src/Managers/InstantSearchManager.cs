@@ -124,12 +124,12 @@ namespace InstantCore.Managers
             dataManager.AddAccess(CurrentUser);
             List<InstantFavoriteListing> favoriteListings;
             int total;
-            var favoreListingResult = service.GetUserFavoriteListings(new FavoriteListingModelSearchCriteria()
+            var favoriteListingResult = service.GetUserFavoriteListings(new FavoriteListingModelSearchCriteria()
             {
                 Take = -1,
                 From = -1
             }, out favoriteListings, out total);
-            if (favoreListingResult.Status == InstantStatus.SUCCESS)
+            if (favoriteListingResult.Status == InstantStatus.SUCCESS)
             {
                 FavoriteListings = favoriteListings.GetRange(0, favoriteListings.Count);
             }
@@ -254,14 +254,14 @@ namespace InstantCore.Managers
                     return InstantStatus.INVALID_PARAMETER;
                 }
                 dataString = Uri.UnescapeDataString(dataString);
-                String jsonDevice = CryptSupp.Decrypt(dataString);
-                if (String.IsNullOrEmpty(jsonDevice))
+                String jsonData = CryptSupp.Decrypt(dataString);
+                if (String.IsNullOrEmpty(jsonData))
                 {
                     return InstantStatus.INVALID_PARAMETER;
                 }
                 // The decrypted text must be JSON with LId, OId, Url and PId; a missing field or a
                 // non-integer id throws and is turned into FAILED by the catch below.
-                dynamic data = Newtonsoft.Json.JsonConvert.DeserializeObject(jsonDevice);
+                dynamic data = Newtonsoft.Json.JsonConvert.DeserializeObject(jsonData);
                 int lstOid = int.Parse(data.LId.ToString());
                 int ownerOid = int.Parse(data.OId.ToString());
                 provider = new InstantProvider
