@@ -139,10 +139,10 @@ namespace InstantCore.Managers
 					client.Timeout = TimeSpan.FromMilliseconds(nTimeout);
 					var task = client.GetAsync(csRequestPath);
 					task.Wait();
-					Task<string> task2 = task.Result.Content.ReadAsStringAsync();
-					task2.Wait();
+					Task<string> readTask = task.Result.Content.ReadAsStringAsync();
+					readTask.Wait();
 
-					string csResult = task2.Result;
+					string csResult = readTask.Result;
 
 					switch (eResultType)
 					{
@@ -260,16 +260,16 @@ namespace InstantCore.Managers
 						@params.Select(i => WebUtility.UrlEncode(i.Key) + "=" + WebUtility.UrlEncode(i.Value.ToString()))
 					);
 
-					var emailVerificationcontent = new StringContent(csRequest, null, "application/x-www-form-urlencoded");
+					var formContent = new StringContent(csRequest, null, "application/x-www-form-urlencoded");
 					// An absolute URL is passed here, so BaseAddress plays no part in this
 					// request.
-					var postTask = client.PostAsync(BaseUrl + requestPath, emailVerificationcontent);
+					var postTask = client.PostAsync(BaseUrl + requestPath, formContent);
 					
 					postTask.Wait();
-					Task<string> task2 = postTask.Result.Content.ReadAsStringAsync();
-					task2.Wait();
+					Task<string> readTask = postTask.Result.Content.ReadAsStringAsync();
+					readTask.Wait();
 
-					string csResult = task2.Result;
+					string csResult = readTask.Result;
 
 					switch (eResultType)
 					{
@@ -391,10 +391,10 @@ namespace InstantCore.Managers
 					var postTask = client.PostAsync(BaseUrl + remotePath, multiContent);
 					
 					postTask.Wait();
-					Task<string> task2 = postTask.Result.Content.ReadAsStringAsync();
-					task2.Wait();
+					Task<string> readTask = postTask.Result.Content.ReadAsStringAsync();
+					readTask.Wait();
 
-					string csResult = task2.Result;
+					string csResult = readTask.Result;
 
 					if (!string.IsNullOrEmpty(csResult))
 					{
