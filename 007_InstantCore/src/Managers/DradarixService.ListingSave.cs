@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 
-using OperationResult = InstantCore.InstantStatus;
-
 namespace InstantCore.Managers
 {
   public partial class DradarixService
@@ -26,7 +24,7 @@ namespace InstantCore.Managers
 
         RestResult serverResult;
 
-        if (_restManager.Get(APICalls.GetExtraFields(relatedId, tableName), ResultType.JSON, out serverResult) != OperationResult.SUCCESS)
+        if (_restManager.Get(APICalls.GetExtraFields(relatedId, tableName), ResultType.JSON, out serverResult) != InstantStatus.SUCCESS)
         {
           result.Status = InstantStatus.FAILED;
           result.Error = serverResult.Error;
@@ -67,18 +65,18 @@ namespace InstantCore.Managers
 
         if (!string.IsNullOrEmpty(listing.Description) || !string.IsNullOrEmpty(listing.Name))
         {
-          string regionCode;
+          string languageCode;
           // Description is used when it is non-null, otherwise Name; if detection fails, the
           // listing keeps its existing LanguageCode.
-          if (InstantTranslator.DetectLanguage((listing.Description ?? listing.Name), out regionCode) == InstantStatus.SUCCESS)
-            listing.LanguageCode = regionCode;
+          if (InstantTranslator.DetectLanguage((listing.Description ?? listing.Name), out languageCode) == InstantStatus.SUCCESS)
+            listing.LanguageCode = languageCode;
         }
 
         var model = listing.BuildModel();
         string json = JsonConvert.SerializeObject(model);
         RestResult serverResult;
 
-        if (_restManager.PostJSON("MPListingWeb/Listing/Save", json, ResultType.JSON, out serverResult, 10000) != OperationResult.SUCCESS)
+        if (_restManager.PostJSON("MPListingWeb/Listing/Save", json, ResultType.JSON, out serverResult, 10000) != InstantStatus.SUCCESS)
           InstantError.Throw("SERVER_ERROR", serverResult.Error);
 
         if (serverResult.Status != InstantStatus.SUCCESS)
@@ -115,7 +113,7 @@ namespace InstantCore.Managers
 
         RestResult serverResult;
 
-        if (_restManager.PostJSON("MPListingWeb/Listing/GetCurrentCompanyListings", JsonConvert.SerializeObject(searchModel), ResultType.JSON, out serverResult) != OperationResult.SUCCESS)
+        if (_restManager.PostJSON("MPListingWeb/Listing/GetCurrentCompanyListings", JsonConvert.SerializeObject(searchModel), ResultType.JSON, out serverResult) != InstantStatus.SUCCESS)
           InstantError.Throw("SERVER_ERROR", serverResult.Error);
 
         if (serverResult.Status != InstantStatus.SUCCESS)
@@ -138,7 +136,7 @@ namespace InstantCore.Managers
           foreach (var item in serverResult.Result.Listings)
           {
             // result is overwritten for each item, and items whose conversion fails are skipped
-            // without any error. Line 143 then resets the final status to SUCCESS.
+            // without any error. The reset before the return then sets the final status to SUCCESS.
             result = castToListing(item);
             if (result.Status == InstantStatus.SUCCESS)
               listings.Add(result.Result as InstantListing);
