@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Security.Principal;
 
-using RestResultCode = InstantCore.Managers.InstantError;
-
 namespace InstantCore.Managers
 {
     public partial class DradarixService
@@ -31,11 +29,11 @@ namespace InstantCore.Managers
                     // A transport failure and a server-reported failure are raised with different
                     // codes, SERVER_ERROR and OPERATION_ERROR, so the caught error tells them
                     // apart.
-                    InstantError.Throw(RestResultCode.SERVER_ERROR.ToString(), _result.Error);
+                    InstantError.Throw(InstantError.SERVER_ERROR, _result.Error);
                 }
                 if (_result.Status != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw(RestResultCode.OPERATION_ERROR.ToString(), _result.Error);
+                    InstantError.Throw(InstantError.OPERATION_ERROR, _result.Error);
                 }
                 // A successful reply without a visitor is treated as a failure (NO_USER), not as
                 // success with no user.
@@ -52,7 +50,7 @@ namespace InstantCore.Managers
                 }
                 else
                 {
-                    InstantError.Throw(RestResultCode.NO_USER.ToString());
+                    InstantError.Throw(InstantError.NO_USER);
                 }
                 result.Status = InstantStatus.SUCCESS;
                 return result;
@@ -77,13 +75,13 @@ namespace InstantCore.Managers
                 {
                     return NoConnection();
                 }
-                string controller, json;
-                APICalls.SaveUser(user, out controller, out json);
+                string url, json;
+                APICalls.SaveUser(user, out url, out json);
                 RestResult _result;
 
-                if (_restManager.PostJSON(controller, json, ResultType.JSON, out _result, -1) != InstantStatus.SUCCESS)
+                if (_restManager.PostJSON(url, json, ResultType.JSON, out _result, -1) != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw(RestResultCode.NETWORK_ERROR.ToString());
+                    InstantError.Throw(InstantError.NETWORK_ERROR);
                 }
                 if (_result.Status != InstantStatus.SUCCESS)
                 {
@@ -93,7 +91,7 @@ namespace InstantCore.Managers
                         return result;
                     }
                     else
-                        InstantError.Throw(RestResultCode.OPERATION_ERROR.ToString(), _result.Error);
+                        InstantError.Throw(InstantError.OPERATION_ERROR, _result.Error);
                 }
                 result.Status = InstantStatus.SUCCESS;
                 return result;
@@ -119,15 +117,15 @@ namespace InstantCore.Managers
                 {
                     return NoConnection();
                 }
-                string controller, json;
-                APICalls.SaveLightUser(nickname, username, deviceId, password, out controller, out json);
+                string url, json;
+                APICalls.SaveLightUser(nickname, username, deviceId, password, out url, out json);
                 RestResult _result;
 
                 // Timeout values differ per call: -1 here is passed as is for SaveUser, 10000 for
                 // light users and 3000 for devices.
-                if (_restManager.PostJSON(controller, json, ResultType.JSON, out _result, 10000) != InstantStatus.SUCCESS)
+                if (_restManager.PostJSON(url, json, ResultType.JSON, out _result, 10000) != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw(RestResultCode.NETWORK_ERROR.ToString());
+                    InstantError.Throw(InstantError.NETWORK_ERROR);
                 }
                 // KEY_EXIST is returned as its own status, not FAILED, so callers can tell an
                 // existing account from an error.
@@ -139,7 +137,7 @@ namespace InstantCore.Managers
                         return result;
                     }
                     else
-                        InstantError.Throw(RestResultCode.OPERATION_ERROR.ToString(), _result.Error);
+                        InstantError.Throw(InstantError.OPERATION_ERROR, _result.Error);
                 }
                 if (_result.Result.User != null)
                 {
@@ -153,7 +151,7 @@ namespace InstantCore.Managers
                 }
                 else
                 {
-                    InstantError.Throw(RestResultCode.NO_USER.ToString());
+                    InstantError.Throw(InstantError.NO_USER);
                 }
                 // Provider and password are set after the cast because the returned record is
                 // rebuilt from the server's reply.
@@ -182,17 +180,17 @@ namespace InstantCore.Managers
                 {
                     return NoConnection();
                 }
-                string controller, json;
-                APICalls.SaveDevice(deviceId, out controller, out json);
+                string url, json;
+                APICalls.SaveDevice(deviceId, out url, out json);
                 RestResult _result;
 
-                if (_restManager.PostJSON(controller, json, ResultType.JSON, out _result, 3000) != InstantStatus.SUCCESS)
+                if (_restManager.PostJSON(url, json, ResultType.JSON, out _result, 3000) != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw(RestResultCode.NETWORK_ERROR.ToString());
+                    InstantError.Throw(InstantError.NETWORK_ERROR);
                 }
                 if (_result.Status != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw(RestResultCode.OPERATION_ERROR.ToString(), _result.Error);
+                    InstantError.Throw(InstantError.OPERATION_ERROR, _result.Error);
                 }
                 result.Status = InstantStatus.SUCCESS;
                 return result;
@@ -227,11 +225,11 @@ namespace InstantCore.Managers
                 APICalls.LoginByDevice(deviceId, out path);
                 if (_restManager.Get(path, ResultType.JSON, out _result) != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw(RestResultCode.SERVER_ERROR.ToString(), _result.Error);
+                    InstantError.Throw(InstantError.SERVER_ERROR, _result.Error);
                 }
                 if (_result.Status != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw(RestResultCode.OPERATION_ERROR.ToString(), _result.Error);
+                    InstantError.Throw(InstantError.OPERATION_ERROR, _result.Error);
                 }
                 if (_result.Result.Visitor != null)
                 {
@@ -244,7 +242,7 @@ namespace InstantCore.Managers
                 }
                 else
                 {
-                    InstantError.Throw(RestResultCode.NO_USER.ToString());
+                    InstantError.Throw(InstantError.NO_USER);
                 }
                 result.Status = InstantStatus.SUCCESS;
                 return result;
