@@ -25,26 +25,26 @@ namespace InstantCore.Managers
                 // GetListingsCount, which posts the criteria unwrapped.
                 var jsonModel = Newtonsoft.Json.JsonConvert.SerializeObject(new { searchModel = searchModel });
 
-                RestResult request;
-                if (_restManager.PostJSON("MPListingWeb/Listing/Get", jsonModel, ResultType.JSON, out request) != InstantStatus.SUCCESS)
-                    InstantError.Throw("SERVER_ERROR", request.Error);
+                RestResult restResult;
+                if (_restManager.PostJSON("MPListingWeb/Listing/Get", jsonModel, ResultType.JSON, out restResult) != InstantStatus.SUCCESS)
+                    InstantError.Throw("SERVER_ERROR", restResult.Error);
 
-                if (request.Status != InstantStatus.SUCCESS)
+                if (restResult.Status != InstantStatus.SUCCESS)
                 {
                     // NO_ITEM_FIND is passed through as its own status with listings empty and
                     // total zero, not treated as a failure.
-                    if (request.Status == InstantStatus.NO_ITEM_FIND)
+                    if (restResult.Status == InstantStatus.NO_ITEM_FIND)
                     {
-                        result.Status = request.Status;
+                        result.Status = restResult.Status;
                         return result;
                     }
-                    InstantError.Throw("OPERATION_ERROR", request.Error);
+                    InstantError.Throw("OPERATION_ERROR", restResult.Error);
                 }
 
-                if (request.Result.Listings != null)
+                if (restResult.Result.Listings != null)
                 {
                     listings = new List<Search.InstantListing>();
-                    foreach (var item in request.Result.Listings)
+                    foreach (var item in restResult.Result.Listings)
                     {
                         // result is overwritten per item, so after the loop it holds the last
                         // cast's Result and Error; only Status is reset below, and listings that
@@ -57,8 +57,8 @@ namespace InstantCore.Managers
 
                 // Total comes back dynamic; the explicit int cast throws if the value cannot
                 // convert, which lands in the catch and reports FAILED.
-                if (request.Result.Total != null)
-                    total = (int)request.Result.Total;
+                if (restResult.Result.Total != null)
+                    total = (int)restResult.Result.Total;
 
                 result.Status = InstantStatus.SUCCESS;
 
@@ -86,15 +86,15 @@ namespace InstantCore.Managers
                 if (!RESTManager.CheckForInternet())
                     return NoConnection();
 
-                RestResult request;
-                if (_restManager.PostJSON("MPListingWeb/Listing/GetCount", Newtonsoft.Json.JsonConvert.SerializeObject(searchModel), ResultType.JSON, out request) != InstantStatus.SUCCESS)
-                    InstantError.Throw("SERVER_ERROR", request.Error);
+                RestResult restResult;
+                if (_restManager.PostJSON("MPListingWeb/Listing/GetCount", Newtonsoft.Json.JsonConvert.SerializeObject(searchModel), ResultType.JSON, out restResult) != InstantStatus.SUCCESS)
+                    InstantError.Throw("SERVER_ERROR", restResult.Error);
 
-                if (request.Status != InstantStatus.SUCCESS)
-                    InstantError.Throw("OPERATION_ERROR", request.Error);
+                if (restResult.Status != InstantStatus.SUCCESS)
+                    InstantError.Throw("OPERATION_ERROR", restResult.Error);
 
-                if (request.Result.Total != null)
-                    total = (int)request.Result.Total;
+                if (restResult.Result.Total != null)
+                    total = (int)restResult.Result.Total;
 
                 result.Status = InstantStatus.SUCCESS;
 
@@ -118,27 +118,27 @@ namespace InstantCore.Managers
                 if (!RESTManager.CheckForInternet())
                     return NoConnection();
 
-                RestResult request;
-                if (_restManager.Get(APICalls.GetListing(listingOid), ResultType.JSON, out request) != InstantStatus.SUCCESS)
-                    InstantError.Throw("SERVER_ERROR", request.Error);
+                RestResult restResult;
+                if (_restManager.Get(APICalls.GetListing(listingOid), ResultType.JSON, out restResult) != InstantStatus.SUCCESS)
+                    InstantError.Throw("SERVER_ERROR", restResult.Error);
 
-                if (request.Status != InstantStatus.SUCCESS)
+                if (restResult.Status != InstantStatus.SUCCESS)
                 {
-                    if (request.Status == InstantStatus.NO_ITEM_FIND)
+                    if (restResult.Status == InstantStatus.NO_ITEM_FIND)
                     {
                         result.Status = InstantStatus.NO_ITEM_FIND;
                         return result;
                     }
-                    InstantError.Throw("OPERATION_ERROR", request.Error);
+                    InstantError.Throw("OPERATION_ERROR", restResult.Error);
                 }
 
                 // A successful response without a listing still returns SUCCESS with listing null,
                 // so callers must check for null.
-                if (request.Result.Listing != null)
+                if (restResult.Result.Listing != null)
                 {
                     // A failed cast is reported as INVALID_CAST, keeping the cast's error details
                     // and leaving listing null.
-                    result = castToListing(request.Result.Listing);
+                    result = castToListing(restResult.Result.Listing);
                     if (result.Status != InstantStatus.SUCCESS)
                     {
                         result.Status = InstantStatus.INVALID_CAST;
