@@ -30,49 +30,49 @@ namespace InstantCore.Managers
                     return NoConnection();
                 }
 
-                RestResult account;
+                RestResult restResult;
 
                 // The criteria are wrapped as { model: ... }, so the body names the criteria
                 // "model". The first check covers transport failure; the reply's own Status is
                 // checked next.
-                if (_restManager.PostJSON("MPChatWeb/Chat/GetChats", JsonConvert.SerializeObject(new { model = searchModel }), ResultType.JSON, out account) !=
+                if (_restManager.PostJSON("MPChatWeb/Chat/GetChats", JsonConvert.SerializeObject(new { model = searchModel }), ResultType.JSON, out restResult) !=
                     InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw("SERVER_ERROR", account.Error);
+                    InstantError.Throw("SERVER_ERROR", restResult.Error);
                 }
 
-                if (account.Status != InstantStatus.SUCCESS)
+                if (restResult.Status != InstantStatus.SUCCESS)
                 {
                     // NO_ITEM_FIND is passed back as a non-error status so callers can tell
                     // "nothing there" from a failure.
-                    if (account.Status == InstantStatus.NO_ITEM_FIND)
+                    if (restResult.Status == InstantStatus.NO_ITEM_FIND)
                     {
-                        instantReturn.Status = account.Status;
+                        instantReturn.Status = restResult.Status;
                         return instantReturn;
                     }
-                    InstantError.Throw("OPERATION_ERROR", account.Error);
+                    InstantError.Throw("OPERATION_ERROR", restResult.Error);
                 }
 
                 // A null Chats collection leaves the list empty but still ends in SUCCESS.
-                if (account.Result.Chats!= null )
+                if (restResult.Result.Chats!= null )
                {
                     chats = new List<InstantChat>();
-                    foreach (var kvp in account.Result.Chats)
+                    foreach (var chatEntry in restResult.Result.Chats)
                     {
                         InstantChat item;
                         // Entries that Create rejects are skipped silently, so the list can hold
                         // fewer items than the server sent.
-                        if (InstantChat.Create(kvp, out item) == InstantStatus.SUCCESS)
+                        if (InstantChat.Create(chatEntry, out item) == InstantStatus.SUCCESS)
                         {
                             chats.Add(item);
                         }
                     }
                 }
 
-                if (account.Result.Total != null) {
+                if (restResult.Result.Total != null) {
                     // Total is converted separately from the list, so it can differ from
                     // chats.Count when entries are dropped or the result is paged.
-                    total = ((int)account.Result.Total);
+                    total = ((int)restResult.Result.Total);
                 }
 
                 instantReturn.Status = InstantStatus.SUCCESS;
@@ -109,18 +109,18 @@ namespace InstantCore.Managers
                 }
 
                 var content = JsonConvert.SerializeObject(chat);
-                RestResult account;
+                RestResult restResult;
 
                 // This call passes a 10000 timeout argument, while GetChats passes none.
-                if (_restManager.PostJSON("MPChatWeb/Chat/SaveChat", content, ResultType.JSON, out account, 10000) !=
+                if (_restManager.PostJSON("MPChatWeb/Chat/SaveChat", content, ResultType.JSON, out restResult, 10000) !=
                        InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw("SERVER_ERROR", account.Error);
+                    InstantError.Throw("SERVER_ERROR", restResult.Error);
                 }
 
-                if (account.Status != InstantStatus.SUCCESS)
+                if (restResult.Status != InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw("OPERATION_ERROR", account.Error);
+                    InstantError.Throw("OPERATION_ERROR", restResult.Error);
                 }
 
                 instantReturn.Status = InstantStatus.SUCCESS;
@@ -156,32 +156,32 @@ namespace InstantCore.Managers
                     return NoConnection();
                 }
 
-                RestResult account;
+                RestResult restResult;
 
-                if (_restManager.PostJSON("MPChatWeb/Message/GetMessages", JsonConvert.SerializeObject(new { model = searchModel}), ResultType.JSON, out account, 5000) !=
+                if (_restManager.PostJSON("MPChatWeb/Message/GetMessages", JsonConvert.SerializeObject(new { model = searchModel}), ResultType.JSON, out restResult, 5000) !=
                     InstantStatus.SUCCESS)
                 {
-                    InstantError.Throw("SERVER_ERROR", account.Error);
+                    InstantError.Throw("SERVER_ERROR", restResult.Error);
                 }
 
-                if (account.Status != InstantStatus.SUCCESS)
+                if (restResult.Status != InstantStatus.SUCCESS)
                 {
-                    if (account.Status == InstantStatus.NO_ITEM_FIND)
+                    if (restResult.Status == InstantStatus.NO_ITEM_FIND)
                     {
-                        instantReturn.Status = account.Status;
+                        instantReturn.Status = restResult.Status;
                         return instantReturn;
                     }
-                    InstantError.Throw("OPERATION_ERROR", account.Error);
+                    InstantError.Throw("OPERATION_ERROR", restResult.Error);
                 }
 
-                if (account.Result.ChatMessages != null)
+                if (restResult.Result.ChatMessages != null)
                 {
                     chatMessages = new List<InstantMessage>();
-                    foreach (var kvp in account.Result.ChatMessages)
+                    foreach (var messageEntry in restResult.Result.ChatMessages)
                     {
                         InstantMessage item = null;
                         // Here Create returns the item, and null means the entry was rejected.
-                        item = InstantMessage.Create(kvp);
+                        item = InstantMessage.Create(messageEntry);
                         if (item != null)
                         {
                             chatMessages.Add(item);
@@ -189,9 +189,9 @@ namespace InstantCore.Managers
                     }
                 }
 
-                if (account.Result.Total != null)
+                if (restResult.Result.Total != null)
                 {
-                    total = ((int)account.Result.Total);
+                    total = ((int)restResult.Result.Total);
                 }
                 instantReturn.Status = InstantStatus.SUCCESS;
 
