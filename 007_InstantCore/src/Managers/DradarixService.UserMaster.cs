@@ -15,30 +15,30 @@ namespace InstantCore.Managers
 		private InstantResult castToCompany(dynamic company)
 		{
 			InstantResult result = new InstantResult();
-			InstantCompany dyCompany = null;
-			dyCompany = company.ToObject<InstantCompany>();
-			if (dyCompany == null)
+			InstantCompany companyObj = null;
+			companyObj = company.ToObject<InstantCompany>();
+			if (companyObj == null)
 			{
 				result.Status = InstantStatus.INVALID_CAST;
 				return result;
 			}
 			// The source data may carry ZipCode under a different name than the typed Zip
 			// property, so it is copied across when present.
-			if(company.ZipCode != null){ dyCompany.Zip = company.ZipCode; }
+			if(company.ZipCode != null){ companyObj.Zip = company.ZipCode; }
 			if(company.Attachments != null){
-				dyCompany.Attachments = new List<InstantMedia>();
+				companyObj.Attachments = new List<InstantMedia>();
 				foreach (var attachment in company.Attachments)
 				{
 					InstantMedia resAttachment = new InstantMedia();
 					// The shared result is overwritten by each attachment's Create; a failed
-					// attachment is skipped rather than failing the whole cast, and line 39 resets
-					// the status to SUCCESS afterwards.
+					// attachment is skipped rather than failing the whole cast, and the reset below
+					// sets the status back to SUCCESS afterwards.
 					result = resAttachment.Create(attachment);
-					if (result.Status == InstantStatus.SUCCESS) { dyCompany.Attachments.Add(resAttachment); }
+					if (result.Status == InstantStatus.SUCCESS) { companyObj.Attachments.Add(resAttachment); }
 				}
 			}
 			result.Status = InstantStatus.SUCCESS;
-			result.Result = dyCompany;
+			result.Result = companyObj;
 			return result;
 		}
         /// <summary>
