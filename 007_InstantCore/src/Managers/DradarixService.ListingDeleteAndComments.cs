@@ -118,10 +118,10 @@ namespace InstantCore.Managers
                 if (!RESTManager.CheckForInternet())
                     return NoConnection();
 
-                var s = JsonConvert.SerializeObject(comment.BuildModel());
+                var json = JsonConvert.SerializeObject(comment.BuildModel());
 
                 RestResult restResult;
-                if (_restManager.PostJSON("admin/MPDradarixWeb/Comment/SaveComment", s, ResultType.JSON, out restResult) != InstantStatus.SUCCESS)
+                if (_restManager.PostJSON("admin/MPDradarixWeb/Comment/SaveComment", json, ResultType.JSON, out restResult) != InstantStatus.SUCCESS)
                 {
                     InstantError.Throw("SERVER_ERROR", restResult.Error);
                 }
