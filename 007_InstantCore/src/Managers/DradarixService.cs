@@ -205,14 +205,14 @@ namespace InstantCore.Managers
                     InstantError.Throw("ACCESS_FAILED",r.Error);
                 }
 
-                var user = r.Result.Visitor;
+                var visitor = r.Result.Visitor;
 
-                if(user == null)
+                if(visitor == null)
                 {
                     InstantError.Throw("ACCESS_FAILED");
                 }
                 
-                InstantUser u = user.ToObject<InstantUser>();
+                InstantUser u = visitor.ToObject<InstantUser>();
                 u.Password = password;
 
 
