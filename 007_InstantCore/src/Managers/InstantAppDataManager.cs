@@ -107,15 +107,15 @@ namespace InstantCore.Managers
                 if (string.IsNullOrEmpty(serializedDescriptor))
                     return InstantStatus.NO_ITEM_FIND;
 
-                using (var mx = new System.IO.MemoryStream(System.Text.UTF8Encoding.UTF8.GetBytes(serializedDescriptor)))
-                using (var sw = new System.IO.StreamReader(mx))
-                using (var reader = new JsonTextReader(sw))
+                using (var stream = new System.IO.MemoryStream(System.Text.UTF8Encoding.UTF8.GetBytes(serializedDescriptor)))
+                using (var streamReader = new System.IO.StreamReader(stream))
+                using (var reader = new JsonTextReader(streamReader))
                 {
 
                     var serializer = new JsonSerializer();
-                    // Deserialize<T> already returns InstantDescriptor, so the cast changes
-                    // nothing; a null result comes from JSON text that is the literal null.
-                    descriptor = serializer.Deserialize<InstantDescriptor>(reader) as InstantDescriptor;
+                    // Deserialize<T> already returns InstantDescriptor, so no cast is needed; a
+                    // null result comes from JSON text that is the literal null.
+                    descriptor = serializer.Deserialize<InstantDescriptor>(reader);
 
                     if (descriptor == null)
                         return InstantStatus.FAILED;
