@@ -31,9 +31,9 @@ namespace InstantCore.Support
         /// </summary>
         public static string EncodeStringAsMd5(string csValue)
         {
-            MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
-            byte[] bs = System.Text.Encoding.Default.GetBytes(csValue);
-            return BitConverter.ToString(x.ComputeHash(bs));
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            byte[] valueBytes = System.Text.Encoding.Default.GetBytes(csValue);
+            return BitConverter.ToString(md5.ComputeHash(valueBytes));
         }
 
         /// <summary>
