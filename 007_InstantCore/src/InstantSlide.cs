@@ -157,18 +157,18 @@ namespace InstantCore
 				}
 			}
 
-			var e = options.GetValue ( "effect" );
-			if ( e != null )
+			var effect = options.GetValue ( "effect" );
+			if ( effect != null )
 			{
 				// Enum.Parse throws on an unknown name, so a bad effect or transition stops the
 				// constructor. Bad spot values fall back to defaults instead.
-				Effect = (SlideEffect)Enum.Parse ( typeof ( SlideEffect ), e.ToString (), true );
+				Effect = (SlideEffect)Enum.Parse ( typeof ( SlideEffect ), effect.ToString (), true );
 			}
 
-			var un = options.GetValue ( "transition" );
-			if ( un != null )
+			var transition = options.GetValue ( "transition" );
+			if ( transition != null )
 			{
-				Transition = (SlideTransition)Enum.Parse ( typeof ( SlideTransition ), un.ToString (), true );
+				Transition = (SlideTransition)Enum.Parse ( typeof ( SlideTransition ), transition.ToString (), true );
 			}
 
 			// safety
