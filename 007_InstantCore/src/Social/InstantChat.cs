@@ -253,9 +253,9 @@ namespace InstantCore.Social
         public bool UpdateMessage(InstantMessage message)
         {
             if (!Messages.Any()) { return false; }
-            int csIndex = Messages.FindIndex(prop => prop.Equals(message));
-            if (csIndex < 0) { return false; }
-            Messages[csIndex] = message;
+            int index = Messages.FindIndex(prop => prop.Equals(message));
+            if (index < 0) { return false; }
+            Messages[index] = message;
             return true;
         }
 
