@@ -122,9 +122,9 @@ namespace InstantCore.Support
                 if (@object is InstantItem)
                 {
                     InstantItem instantItem = new InstantItem(@object as InstantItem);
-                    var csMedias = instantItem.GetMedias();
-                    if(csMedias!= null)
-                        medias = new List<InstantMedia>(csMedias);
+                    var itemMedias = instantItem.GetMedias();
+                    if(itemMedias!= null)
+                        medias = new List<InstantMedia>(itemMedias);
                 }
                 return medias;
             }
