@@ -282,10 +282,10 @@ namespace InstantCore.Managers {
         /// <summary>
         /// Same caching rule as the company. A failed fetch keeps the previous showcase.
         /// </summary>
-        private void SetCurrentShowcase(InstantSearchManager searchManager, int curShowcase) {
-            if (instantShowcase == null || instantShowcase.Oid != curShowcase) {
+        private void SetCurrentShowcase(InstantSearchManager searchManager, int curShowcaseId) {
+            if (instantShowcase == null || instantShowcase.Oid != curShowcaseId) {
                 InstantShowcase _instantShowcase;
-                if (searchManager.GetShowcase(curShowcase, out _instantShowcase).Status == InstantStatus.SUCCESS) {
+                if (searchManager.GetShowcase(curShowcaseId, out _instantShowcase).Status == InstantStatus.SUCCESS) {
                     instantShowcase = _instantShowcase;
                 }
             }
