@@ -1017,9 +1017,9 @@ namespace InstantCore.Managers
         {
             // Works on a copy so the caller's message keeps its state. The caller decides when to
             // apply the new state.
-            InstantMessage oldMessage = new InstantMessage(message);
-            oldMessage.State = newState;
-            return service.UpdateMessageState(ref oldMessage).Status;
+            InstantMessage updatedMessage = new InstantMessage(message);
+            updatedMessage.State = newState;
+            return service.UpdateMessageState(ref updatedMessage).Status;
         }
 
         InstantStatus sendMessage(string topic, InstantMessage message, InstantUser currentUser, DradarixService service)
