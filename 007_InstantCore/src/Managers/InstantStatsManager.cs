@@ -96,11 +96,11 @@ namespace InstantCore.Managers
 
         public string getMatomoPath()
         {
-            var builder = matomoPath;
+            var path = matomoPath;
             if (deviceSize != null)
-                builder += "&res=" + deviceSize.WidthPixels + "x" + deviceSize.HeightPixels;
-            appendLocation(ref builder);
-            return builder;
+                path += "&res=" + deviceSize.WidthPixels + "x" + deviceSize.HeightPixels;
+            appendLocation(ref path);
+            return path;
         }
 
         private string buildEvent(int idSite, InstantEvent @event)
@@ -160,9 +160,7 @@ namespace InstantCore.Managers
                         requestPath.AddRange(path.Select(prop => Regex.Replace(prop.Name, @"[^A-Za-z0-9_\.~]+", "-")));
                     requestPath.Add(Regex.Replace(section.Name, @"[^A-Za-z0-9_\.~]+", "-"));
 
-                    var actionRequest = buildPath(dradarix.StatsId, requestPath.ToArray());
-
-                    sendRequest(actionRequest);
+                    sendRequest(buildPath(dradarix.StatsId, requestPath.ToArray()));
                 }
                 catch { }
             });
@@ -194,8 +192,7 @@ namespace InstantCore.Managers
                         case MediaType.WebPage: requestPath.Add(media.Oid + " - " + media.HyperLink); break;
                     }
 
-                    var actionRequest = buildPath(dradarix.StatsId, requestPath.ToArray());
-                    sendRequest(actionRequest);
+                    sendRequest(buildPath(dradarix.StatsId, requestPath.ToArray()));
                 }
                 catch { }
             });
@@ -215,9 +212,7 @@ namespace InstantCore.Managers
                         requestPath.AddRange(path.Select(prop => Regex.Replace(prop.Name, @"[^A-Za-z0-9_\.~]+", "-")));
                     requestPath.Add(Regex.Replace(item.Label, @"[^A-Za-z0-9_\.~]+", "-"));
 
-                    var actionRequest = buildPath(dradarix.StatsId, requestPath.ToArray());
-
-                    sendRequest(actionRequest);
+                    sendRequest(buildPath(dradarix.StatsId, requestPath.ToArray()));
                 }
                 catch { }
             });
