@@ -50,9 +50,9 @@ namespace InstantCore
             this.ItemsTotal = section.ItemsTotal;
             this.ParentSectionOid = section.ParentSectionOid;
             this.SubSections = new List<InstantSection>();
-            foreach (var item in section.SubSections)
+            foreach (var subSection in section.SubSections)
             {
-                this.SubSections.Add(new InstantSection(item));
+                this.SubSections.Add(new InstantSection(subSection));
             }
             this.TypeVisibility = section.TypeVisibility;
             this.UnlockCode = section.UnlockCode;
@@ -148,9 +148,9 @@ namespace InstantCore
             if (oid == parent.Oid)
                 return parent;
 
-            foreach (var item in parent.SubSections)
+            foreach (var subSection in parent.SubSections)
             {
-                var res = Find(item, oid, root, ref path);
+                var res = Find(subSection, oid, root, ref path);
                 if (res != null)
                     return res;
                 else if (parent.Oid == root.Oid)
@@ -168,9 +168,9 @@ namespace InstantCore
             if (tag == parent.Tag)
                 return parent;
 
-            foreach (var item in parent.SubSections)
+            foreach (var subSection in parent.SubSections)
             {
-                var res = Find(item, tag, root, ref path);
+                var res = Find(subSection, tag, root, ref path);
                 if (res != null)
                     return res;
                 else if (parent.Oid == root.Oid)
