@@ -75,10 +75,10 @@ namespace InstantCore
                         {
                             const double R = 6376.5 * 1000;
 
-                            double lat0 = Coordinates[0].Latitude * (double)(Math.PI / 180); //convert to radians
-                            double lng0 = Coordinates[0].Longitude * (double)(Math.PI / 180); //convert to radians
-                            double lat1 = (point.Latitude * (double)(Math.PI / 180)); //convert to radians
-                            double lng1 = ((point.Longitude * (double)(Math.PI / 180)) - (double)lng0);
+                            double lat0 = Coordinates[0].Latitude * (Math.PI / 180); //convert to radians
+                            double lng0 = Coordinates[0].Longitude * (Math.PI / 180); //convert to radians
+                            double lat1 = (point.Latitude * (Math.PI / 180)); //convert to radians
+                            double lng1 = ((point.Longitude * (Math.PI / 180)) - lng0);
 
                             var a = Math.Pow(Math.Sin((lat1 - lat0) / 2), 2) +
                                     Math.Cos(lat0) * Math.Cos(lat1) * Math.Pow(Math.Sin(lng1 / 2),2);
