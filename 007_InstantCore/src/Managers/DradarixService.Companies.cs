@@ -46,10 +46,10 @@ namespace InstantCore.Managers
                 }
                 // Skipping a Companies field, or items that fail castToCompany, still ends in
                 // SUCCESS; a list shorter than total does not mean failure.
-                if ((res.Result as dynamic).Companies != null)
+                if (res.Result.Companies != null)
                 {
                     companies = new List<InstantCompany>();
-                    foreach (var c in (dynamic)(res.Result as dynamic).Companies)
+                    foreach (var c in res.Result.Companies)
                     {
                         // result is overwritten on each item; the SUCCESS set after the loop
                         // replaces whatever status the last cast left.
@@ -60,9 +60,9 @@ namespace InstantCore.Managers
                         }
                     }
                 }
-                if ((res.Result as dynamic).Total != null)
+                if (res.Result.Total != null)
                 {
-                    total = (int)(res.Result as dynamic).Total;
+                    total = (int)res.Result.Total;
                 }
                 result.Status = InstantStatus.SUCCESS;
                 return result;
@@ -99,9 +99,9 @@ namespace InstantCore.Managers
                     InstantError.Throw("OPERATION_ERROR", res.Error);
                 }
 
-                if ((res.Result as dynamic).Company != null)
+                if (res.Result.Company != null)
                 {
-                    result = castToCompany((res.Result as dynamic).Company);
+                    result = castToCompany(res.Result.Company);
                     if (result.Status != InstantStatus.SUCCESS)
                     {
                         // A failed cast is reported as INVALID_CAST with the cast's own result,
@@ -153,7 +153,7 @@ namespace InstantCore.Managers
 
                 // The company passed in by ref is replaced with the server's copy; on failure it
                 // keeps the caller's unsaved object.
-                company = (res.Result as dynamic).Company.ToObject<InstantCompany>();
+                company = res.Result.Company.ToObject<InstantCompany>();
                 result.Status = InstantStatus.SUCCESS;
 
                 return result;
