@@ -505,8 +505,7 @@ namespace InstantCore.Social
             var msg = CreateNewToSend(sender, "", chat);
             msg.Type = Typology.Command;
 
-            InstantCommand cmd = new InstantCommand(BLEEP_COMMAND);
-            msg.AddCommand(cmd);
+            msg.AddCommand(new InstantCommand(BLEEP_COMMAND));
 
             return msg;
         }
@@ -516,8 +515,7 @@ namespace InstantCore.Social
             var msg = CreateNewToSend(sender, "", chat);
             msg.Type = Typology.Command;
 
-            InstantCommand cmd = new InstantCommand(FLASH_COMMAND);
-            msg.AddCommand(cmd);
+            msg.AddCommand(new InstantCommand(FLASH_COMMAND));
 
             return msg;
         }
@@ -533,8 +531,7 @@ namespace InstantCore.Social
                 Sender = sender
             };
 
-            InstantCommand cmd = new InstantCommand(STATUS);
-            msg.AddCommand(cmd);
+            msg.AddCommand(new InstantCommand(STATUS));
 
             return msg;
         }
@@ -557,8 +554,7 @@ namespace InstantCore.Social
                     break;
             }
 
-            InstantCommand cmd = new InstantCommand(instantCmd);
-            msg.AddCommand(cmd);
+            msg.AddCommand(new InstantCommand(instantCmd));
 
             return msg;
         }
@@ -577,8 +573,7 @@ namespace InstantCore.Social
                     Chat = chat
                 };
 
-                InstantCommand cmd = new InstantCommand(IS_TYPING);
-                msg.AddCommand(cmd);
+                msg.AddCommand(new InstantCommand(IS_TYPING));
 
                 return msg;
             }
@@ -595,8 +590,7 @@ namespace InstantCore.Social
                 Type = Typology.Command
             };
 
-            InstantCommand cmd = new InstantCommand(JOINED);
-            msg.AddCommand(cmd);
+            msg.AddCommand(new InstantCommand(JOINED));
             return msg;
         }
 
