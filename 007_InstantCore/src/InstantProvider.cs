@@ -74,8 +74,7 @@ namespace InstantCore
         private void resolveIdentifier()
         {
             // Throws UriFormatException if the URL is not absolute, so the constructor throws too.
-            Uri url = new Uri(Url);
-            Identifier = url.Host;
+            Identifier = new Uri(Url).Host;
         }
 
         /// <summary>
