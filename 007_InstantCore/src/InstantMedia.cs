@@ -325,9 +325,7 @@ namespace InstantCore
         {
             // A null extension throws. Matching ignores case and needs the leading dot, so ".JPG"
             // gives Image and "jpg" gives null.
-            string lowerL = extension.ToLower();
-
-            switch (lowerL)
+            switch (extension.ToLower())
             {
                 case ".jpg": return MediaType.Image;
                 case ".png": return MediaType.Image;
