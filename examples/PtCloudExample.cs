@@ -18,7 +18,7 @@ namespace Examples
             Console.WriteLine("LAS: {0} points, format {1}", las.PointsCount, las.Format);
 
             string ply = Path.ChangeExtension(objPath, ".ply");
-            s = AnLAS2Mesh.ConvertToPLYMesh(las, PoissonExportationParams.DefaultPreset, ply, -1, 6, 5, (msg, i, n) => Console.WriteLine("  {0} ({1}/{2})", msg, i, n));
+            s = AnLAS2Mesh.ConvertToPLYMesh(las, PoissonExportationParams.DefaultPreset, ply, -1, cProgressCallback: (msg, i, n) => Console.WriteLine("  {0} ({1}/{2})", msg, i, n));
             PLYFile mesh = s == AnPtCloudEngineStatus.Success ? PLYFile.Load(ply, out s) : null;
             if (s == AnPtCloudEngineStatus.Success)
                 s = mesh.ConvertToOBJ(objPath);
