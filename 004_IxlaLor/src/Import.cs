@@ -338,6 +338,8 @@ namespace IxlaLor
             string g_csEDP_UM = string.Empty;
             int g_nIMPID_WBS = 0;
             double g_dEDP_Prj = 0;
+            // The file's tariff IDs, each pointing at the entry kept for its code.
+            Dictionary<int, TarVoice> cEdpByFileID = new Dictionary<int, TarVoice>();
 
 
             foreach (XmlNode xnData in xDoc.DocumentElement.ChildNodes)
@@ -635,8 +637,7 @@ namespace IxlaLor
                                 {
 
                                     // Tariff entries are deduplicated by code, not ID; a duplicate
-                                    // code keeps the first entry's ID, so movements referring to
-                                    // the second ID find nothing.
+                                    // code keeps the first entry, and its file ID leads there too.
                                     TarVoice cVoice = cWbsMng.GetEDP(g_csEDP);
 
                                     if (cVoice == null)
@@ -644,6 +645,7 @@ namespace IxlaLor
                                         cVoice = new TarVoice() { Code = g_csEDP, Descr = g_csDescr, ID = nNewHandle, Price = g_dEDP_Prj, UM = g_csEDP_UM, Voice = 1 };
                                         cWbsMng.EDP.Add(cVoice);
                                     }
+                                    cEdpByFileID[nNewHandle] = cVoice;
 
                                 }
                             }
@@ -712,7 +714,7 @@ namespace IxlaLor
                                     {
                                         cNodeAttribute = xNode2.Attributes["ID"];
                                         nIDTmp = Convert.ToInt32(cNodeAttribute.Value);
-                                        cItemEdp = cWbsMng.EDP.Find((o) => o.ID == nIDTmp);
+                                        cEdpByFileID.TryGetValue(nIDTmp, out cItemEdp);
                                         cItem.EdpVoice = cItemEdp;
                                     }
                                     else if (xNode2.Name == "QuantoMOVCATItem")

@@ -21,7 +21,7 @@ namespace IxlaLor
 
         /// <summary>
         /// Empty text, a "{" command block or a "!" give 0; a result that does not parse as a
-        /// number gives 1, and a failing formula gives 1 and clears ValueSt.
+        /// number gives 1, and a failing formula gives 1 and keeps ValueSt.
         /// </summary>
         public Double Value
         {
@@ -58,7 +58,6 @@ namespace IxlaLor
                 }
                 catch (Exception ex)
                 {
-                    ValueSt = String.Empty;
                     LastError = ex.Message;
                     return 1;
                 }
@@ -124,8 +123,7 @@ namespace IxlaLor
             }
             catch( Exception ex) 
             {
-                // On failure the formula is discarded and the error kept in LastError.
-                ValueSt = String.Empty;
+                // On failure the formula is kept, to be evaluated again, and the error kept in LastError.
                 LastError = ex.Message;
                 return false;
             }

@@ -46,6 +46,19 @@ namespace Program.Tests.IxlaLor
             Assert.Equal(240, dImporto, 6);
             Assert.Equal(640, cMng.Calc(), 6);
             Assert.Equal(new[] { 0, 1 }, cMng.WbsItems.Select(w => w.ParentID));
+
+            // A formula whose variable is not set yet is kept, and counts once the variable is there.
+            MisItem cLate = cMng.AttachMis(cWall);
+            cLate.LU = "@w";
+            cLate.MovItem.ReCalc();
+            Assert.Equal("@w", cLate.LU);
+            VarItem cW = cMng.AddVar(0, 2, "width", "@w", 0);
+            cW.TypeVar = VarItem.eType.Double;
+            cW.ValueDbl = 3;
+            cLate.MovItem.ReCalc();
+            cLate.MovItem.Calc();
+            cMng.Calc(cWall, out dQta, out _);
+            Assert.Equal(6 * 2.5 + 2 * 4.5 + 3, dQta, 6);
         }
 
         [Fact]
@@ -61,7 +74,9 @@ namespace Program.Tests.IxlaLor
             Assert.Equal(640, cIn.Calc(), 6);
             Assert.Equal(new[] { "A.01", "B.07" }, cIn.EDP.Select(e => e.Code));
 
-            // Appending the same file again keeps nodes and entries and adds the lines once more.
+            // Appending the same file again keeps nodes and entries and adds the lines once more,
+            // also when the kept entry of a code has another ID than the file's.
+            cIn.EDP[0].ID = 7;
             Assert.True(cImport.ImportXml(cIn, csXml, File.ReadAllBytes(csXml), true), cImport.LastError);
             Assert.Equal(2, cIn.WbsItems.Count);
             Assert.Equal(2, cIn.EDP.Count);
