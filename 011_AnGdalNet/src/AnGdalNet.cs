@@ -517,7 +517,7 @@ namespace AnGdalNet
 
         /// <summary>
         /// Sharpens each file in the top level of csFolder into csFolder\out with the same name;
-        /// cProgress must not be null.
+        /// cProgress must not be null. Returns FAIL when any file could not be read, sharpened or saved.
         /// </summary>
         public static Int32 UnsharpImage(String csFolder, UnsharpProgressDelegate cProgress)
         {
@@ -535,6 +535,7 @@ namespace AnGdalNet
 
             int nCount = csEnumeratedPath.Count;
             int n = 0;
+            Int32 nRet = (Int32)Status.SUCCESS;
 
             foreach (String csFilename in csEnumeratedPath)
             {
@@ -548,11 +549,9 @@ namespace AnGdalNet
                     String csName = Path.GetFileName(csFilename);
 
                     StreamReader reader = new StreamReader(csFilename);
-                    // The bitmap is read from the stream before the reader closes, since the
-                    // bitmap is used after the stream is gone.
+                    // GDI+ reads the bitmap from its stream while it is used, so the reader closes
+                    // only after the sharpened copy is saved.
                     Bitmap imgOrgRet = (Bitmap)Bitmap.FromStream(reader.BaseStream, true, true);
-
-                    reader.Close();
 
                     // The image goes onto a square canvas as wide as the image, then a 5x5 unsharp
                     // mask is applied with amount 3.
@@ -571,6 +570,7 @@ namespace AnGdalNet
                         w.Flush();
                         w.Close();
                     }
+                    reader.Close();
 
                     imgOrgRet = null;
                     imgUnsharp = null;
@@ -582,10 +582,12 @@ namespace AnGdalNet
                 }
                 catch( System.Exception )
                 {
+                    // The other files are still sharpened; the result tells that one failed.
+                    nRet = (Int32)Status.FAIL;
                 }
             }
 
-            return 0;
+            return nRet;
         }
 
         /// <summary>

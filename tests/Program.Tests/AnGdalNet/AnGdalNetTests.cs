@@ -135,13 +135,14 @@ namespace Program.Tests.AnGdalNetPart
                         bmp.SetPixel(x, y, x < 10 ? Color.FromArgb(100, 100, 100) : Color.FromArgb(150, 150, 150));
                 bmp.Save(Path.Combine(dir, "a.png"), System.Drawing.Imaging.ImageFormat.Png);
             }
-            File.WriteAllText(Path.Combine(dir, "note.txt"), "not an image");
+            File.WriteAllText(Path.Combine(dir, "note.png"), "not an image");
             var progress = new List<string>();
 
-            Assert.Equal(0, Facade.UnsharpImage(dir, (cur, tot) => progress.Add(cur + "/" + tot)));
+            // The file that can't be read is reported; the others are still sharpened.
+            Assert.Equal((int)Status.FAIL, Facade.UnsharpImage(dir, (cur, tot) => progress.Add(cur + "/" + tot)));
 
             Assert.Equal(new[] { "1/2", "2/2" }, progress);
-            Assert.False(File.Exists(Path.Combine(dir, "out", "note.txt")));
+            Assert.False(File.Exists(Path.Combine(dir, "out", "note.png")));
             using (var sharp = new Bitmap(Path.Combine(dir, "out", "a.png")))
             {
                 Assert.Equal(new Size(20, 20), sharp.Size);
