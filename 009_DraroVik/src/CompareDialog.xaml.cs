@@ -110,14 +110,13 @@ namespace DraroVik
         /// </summary>
         private void _onSelectionChanged(DataGrid a, DataGrid b)
         {
-            // Each call that skips only clears the flag, so one real change is followed by exactly
-            // one ignored echo.
+            // The flag is set only when b's selection really changes, so its one echo is ignored
+            // and the skipping call clears it.
             if (_flagSelectionChanged)
             {
                 _flagSelectionChanged = false;
                 return;
             }
-            _flagSelectionChanged = true;
 
             int selectedIndex = a.SelectedIndex;
             if (selectedIndex > -1)
@@ -125,6 +124,7 @@ namespace DraroVik
                 int lastIndex = b.Items.Count - 1;
                 if (selectedIndex <= lastIndex)
                 {
+                    _flagSelectionChanged = b.SelectedIndex != selectedIndex;
                     b.SelectedIndex = selectedIndex;
                     _onScrollChanged(a, b);
                 }

@@ -329,6 +329,8 @@ namespace DraroVik.Instant
                 }
                 catch (OperationCanceledException coex)
                 {
+                    // The items already read stay out of the tree: the newer load adds them.
+                    cItems = null;
                     m_cNotifier.ShowWarning(Locale.Aborted + coex.Message, m_cErrOptions);
                 }
                 catch (Exception ex)
@@ -388,7 +390,7 @@ namespace DraroVik.Instant
 
         /// <summary>
         /// Publishes the name and link typed in the boxes into SelectedSection. Returns true only
-        /// when the service reports Ok and nothing was logged.
+        /// when the service reports Ok: the shared log may be cleared meanwhile by a section load.
         /// </summary>
         private async Task<bool> _publishCurrentInstantItemAsync(InstantTreeItem cSection)
         {
@@ -421,6 +423,7 @@ namespace DraroVik.Instant
                     // Appends the item name to the path built by _showDetails, for example
                     // "Cat→Sec" becomes "Cat→Sec→Model".
                     OutStrWherePublish += "→" + csName;
+                    bRet = true;
                 }
                 catch (Exception ex)
                 {
@@ -436,13 +439,12 @@ namespace DraroVik.Instant
             {
                 await m_cPublishTask;
 
-                if (!string.IsNullOrEmpty(m_csLog))
+                if (!bRet)
                 {
                     m_cNotifier.ShowWarning(m_csLog, m_cErrOptions);
                     return bRet;
                 }
 
-                bRet = true;
                 m_cNotifier.ShowSuccess("'" + csName + "' " + Locale.PublishOk, m_cSuccOptions);
                 // A local node with Id -1 marks an item created here rather than one loaded from
                 // the service. It also makes the duplicate-name check catch a second publish of
@@ -471,13 +473,14 @@ namespace DraroVik.Instant
         /// <summary>
         /// Fetches the catalogue's QR as base64, saves it as a JPEG in the storage folder and shows
         /// it. On any failure other than cancellation it shows the fallback image and retries every
-        /// 7 seconds, with no limit.
+        /// 7 seconds until the window closes or another fetch starts.
         /// </summary>
         private async void _getQRAsync(int nInstId)
         {
             m_ctsQR?.Dispose();
             m_ctsQR = new CancellationTokenSource();
             m_ctQR = m_ctsQR.Token;
+            CancellationToken ctQR = m_ctQR;
             
             Exception cCaptureEx = null;
 
@@ -555,11 +558,11 @@ namespace DraroVik.Instant
                 }));
 
                 // Cancellation leaves cCaptureEx null and so stops the retry loop. Only real
-                // errors retry.
+                // errors retry, and only while the window is open and no newer fetch has started.
                 if (cCaptureEx != null)
                 {
                     await Task.Delay(7000);
-                    _getQRAsync(nInstId);
+                    if (ctQR == m_ctQR && IsVisible) _getQRAsync(nInstId);
                 }
             }
         }
