@@ -472,6 +472,7 @@ namespace InstantCore.Managers
                     string legacyDradarixFileName = cDradarix.GetLegacyColoredFileName(legacyColoredDir);
                     if (!File.Exists(legacyDradarixFileName))
                         return InstantStatus.NO_ITEM_FIND;
+                    dradarixFileName = legacyDradarixFileName;
                 }
 
                 string fileText = File.ReadAllText(dradarixFileName);

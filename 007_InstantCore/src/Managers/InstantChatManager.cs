@@ -684,8 +684,8 @@ namespace InstantCore.Managers
                     }
                     break;
                 case InstantMessage.RecipientTypology.Group:
-                    // Group messages carry their chat id directly.
-                    chat = DB.GetWithChildren<InstantChat>(id: message.ChatOid, recursive: true);
+                    // Group messages carry their chat id directly; a chat not stored here gives null.
+                    chat = DB.FindWithChildren<InstantChat>(message.ChatOid, recursive: true);
                     break;
                 default:
                     return null;
@@ -837,7 +837,8 @@ namespace InstantCore.Managers
             if (status != InstantStatus.SUCCESS)
                 return status;
 
-            if (sendMessage(chat.Identifier, message, currentAccess, service) == InstantStatus.SUCCESS)
+            status = sendMessage(chat.Identifier, message, currentAccess, service);
+            if (status == InstantStatus.SUCCESS)
             {
                 UpdateChatMessage(currentAccess, chat, message, oldOid);
                 MessageSent?.Invoke(this, new MessageSentEventArgs(message));

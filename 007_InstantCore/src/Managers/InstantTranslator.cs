@@ -329,8 +329,7 @@ namespace InstantCore.Managers
         }
 
         /// <summary>
-        /// Cached matches are added first, then every request is still sent to the service, so a
-        /// cached text can appear twice in the result.
+        /// Cached matches are added first, then only the other requests are sent to the service.
         /// </summary>
         public static async Task<TranslateMultipleResult> TranslateMultipleAsync(string csTargetLanguageCode, params string[] cRequests)
         {
@@ -342,16 +341,21 @@ namespace InstantCore.Managers
                 return null;
             }
 
+            List<string> cMissing = new List<string>();
             foreach (string cRequest in cRequests)
             {
                 InstantStatus eStatus = getTranslationFromHistory(cRequest, csTargetLanguageCode, out TranslateResult cTranslation);
                 if (eStatus == InstantStatus.SUCCESS)
                     cResult.Add(cTranslation);
+                else
+                    cMissing.Add(cRequest);
             }
+            if (cMissing.Count == 0)
+                return cResult;
 
             try
             {
-                var cResults = await _cClient.TranslateTextAsync(cRequests, csTargetLanguageCode);
+                var cResults = await _cClient.TranslateTextAsync(cMissing, csTargetLanguageCode);
                 if (cResults == null)
                 {
                     cResult.Status = InstantStatus.FAILED;

@@ -33,6 +33,8 @@ namespace InstantCore.Managers
 
         private List<TopicFilter> topics;
         private Timer reconnectTimer;
+        // Set by Disconnect, cleared by Connect: a deliberate disconnect is not reconnected.
+        private bool disconnecting;
 
         public event EventHandler<MQTTConnectionChangedEventArgs> ConnectionChanged;
         public event EventHandler<MqttApplicationMessageReceivedEventArgs> MessageReceived;
@@ -57,6 +59,8 @@ namespace InstantCore.Managers
         {
             try
             {
+                disconnecting = true;
+                stopReconnectTimer();
                 await Client.DisconnectAsync();
             }
             catch { }
@@ -95,6 +99,7 @@ namespace InstantCore.Managers
             // connects.
             if (string.IsNullOrEmpty(ClientId))
                 ClientId = GetUniqueID();
+            disconnecting = false;
             var connectionResult = checkNetConnection();
             if (connectionResult != InstantStatus.SUCCESS)
             {
@@ -144,11 +149,13 @@ namespace InstantCore.Managers
 
         /// <summary>
         /// While the network check fails this retries itself every second, also raising
-        /// Disconnected again on each pass.
+        /// Disconnected again on each pass. After Disconnect it does not reconnect.
         /// </summary>
         private async void clientDisconnected(MqttClientDisconnectedEventArgs obj)
         {
             ConnectionChanged?.Invoke(this, new MQTTConnectionChangedEventArgs(MQTTConnectionState.Disconnected));
+            if (disconnecting)
+                return;
             try
             {
                 var connectionResult = checkNetConnection();
@@ -237,7 +244,7 @@ namespace InstantCore.Managers
 
         public void ClearTopics()
         {
-            topics.Clear();
+            topics?.Clear();
         }
 
         /// <summary>

@@ -106,8 +106,6 @@ namespace InstantCore.Social
             if (oid != null)
                 Oid = (int)oid;
 
-            // The text is escaped here, so reading Message gives the escaped form, not the raw
-            // input.
             Message = FilterMessage(message);
             Entry = DateTime.Now;
 
@@ -382,9 +380,9 @@ namespace InstantCore.Social
         /// <returns></returns>
         public static string FilterMessage(string csMessage)
         {
-            // Every double quote gets a backslash in front, so a"b becomes a\"b. A null input
-            // returns null.
-            return csMessage?.Replace("\"", "\\\"");
+            // The text is kept as typed: the JSON serializer escapes its quotes for the broker
+            // and the service, and nothing unescapes a second backslash.
+            return csMessage;
         }
         #endregion
 

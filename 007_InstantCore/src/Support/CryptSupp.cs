@@ -250,21 +250,20 @@ namespace InstantCore.Support
         }
 
         /// <summary>
-        /// Tries base64 first, then AES. Any valid base64 decodes without error, so AES output,
-        /// which is itself base64, comes back as raw UTF-8 of the ciphertext and the AES path runs
-        /// only for non-base64 input.
+        /// Tries AES first, then base64: AES output is itself base64, so base64 alone would
+        /// return the ciphertext's bytes as text.
         /// </summary>
         public static string DecryptAll(string crypted)
         {
             try
             {
-                return SimpleDecrypt(crypted);
+                return Decrypt(crypted);
             }
             catch
             {
                 try
                 {
-                    return Decrypt(crypted);
+                    return SimpleDecrypt(crypted);
                 }
                 catch
                 {

@@ -112,10 +112,10 @@ namespace Program.Tests.InstantCore
 
             var chat = ann.Chat.GetChat(bob.User);
             Assert.Equal(InstantStatus.SUCCESS, await bob.Chat.JoinChat(bob.Chat.GetChat(ann.User)));
-            var sent = Send(ann, chat, "hello");
+            var sent = Send(ann, chat, "say \"hello\"");
 
             var message = Wait(received);
-            Assert.Equal("hello", message.Message);
+            Assert.Equal("say \"hello\"", message.Message);
             Assert.True(sent.Oid > 0);
             var stored = bob.Chat.GetChat(ann.User);
             Assert.Equal(chat.Identifier, stored.Identifier);
@@ -131,6 +131,16 @@ namespace Program.Tests.InstantCore
             var status = Wait(online);
             Assert.Equal(UserStatus.Online, status.Status);
             Assert.Equal(bob.User.Oid, status.User.Oid);
+
+            // A group message for a chat not stored here finds no chat instead of throwing.
+            Assert.Null(bob.Chat.GetChat(new InstantMessage { RecipientType = InstantMessage.RecipientTypology.Group, ChatOid = 999 }));
+
+            // A deliberate disconnect is not undone by the reconnect on disconnection.
+            new MQTTManager("idle").ClearTopics();
+            ann.Mqtt.Disconnect();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => !ann.Mqtt.IsConnected, 5000));
+            System.Threading.Thread.Sleep(1500);
+            Assert.False(ann.Mqtt.IsConnected);
         }
 
         [Fact]
@@ -162,6 +172,12 @@ namespace Program.Tests.InstantCore
             Assert.Equal(InstantStatus.SUCCESS, bob.Chat.UnblockUser(ann.User));
             Assert.Equal(InstantStatus.SUCCESS, bob.Chat.GetUnreceivedMessages(bob.User, out messages));
             Assert.Equal(new[] { "first", "second" }, messages.Select(m => m.Message));
+
+            // A message the service refuses to save is reported as not sent.
+            Assert.Equal(InstantStatus.SUCCESS, ann.Service.Logout().Status);
+            var refused = InstantMessage.CreateNewToSend(ann.User, "third", chat);
+            ann.Chat.AddMessageToChat(refused, chat);
+            Assert.Equal(InstantStatus.FAILED, ann.Chat.SendMessage(refused, chat));
         }
 
         [Fact]

@@ -60,6 +60,15 @@ namespace Program.Tests.InstantCore
             Assert.True(splash.Task.Wait(5000));
             Assert.Equal(IMAGE, File.ReadAllBytes(splash.Task.Result.LocalUrl));
 
+            // A menu stored only in the legacy place is read from there.
+            string legacy = local.GetLegacyColoredFileName(folder);
+            Directory.CreateDirectory(Path.GetDirectoryName(legacy));
+            File.Move(Path.Combine(folder, DradarixObj.FILE_NAME), legacy);
+            var old = new DradarixObj { Oid = menu.Oid, Provider = Provider(), OwnerId = user.Oid };
+            Assert.Equal(InstantStatus.SUCCESS, manager.GetLocalDradarix(ref old));
+            Assert.Equal(menu.Name, old.Name);
+            File.Move(legacy, Path.Combine(folder, DradarixObj.FILE_NAME));
+
             // The next page of a section brings the missing item and its thumbnail.
             var section = local.Sections[0];
             section.Items.RemoveAt(1);
@@ -182,6 +191,9 @@ namespace Program.Tests.InstantCore
             Assert.Equal("<i>a</i>", many.Single());
             var batch = InstantTranslator.TranslateMultipleAsync("es", "the bread", "the salad").Result;
             Assert.Equal(new[] { "en", "en" }, batch.Select(t => t.Translation.DetectedSourceLanguage));
+            // A cached text is answered from the cache and not sent again.
+            batch = InstantTranslator.TranslateMultipleAsync("es", "the bread", "the cheese").Result;
+            Assert.Equal(new[] { "the bread", "the cheese" }, batch.Select(t => t.Translation.OriginalText));
 
             string sentence = "fresh fish " + Guid.NewGuid();
             var fromService = InstantTranslator.TranslateTextAsync(sentence, "it").Result;

@@ -96,6 +96,8 @@ namespace Program.Tests.InstantCore
             Assert.Equal(InstantStatus.SUCCESS, InstantSearchManager.DecryptShareString(Uri.EscapeDataString(shared), out InstantListing fromShare, out InstantProvider sharedProvider));
             Assert.Equal(saved.Oid, fromShare.Oid);
             Assert.Equal(Server.BaseUrl, sharedProvider.Url);
+            Assert.Equal(CryptSupp.Decrypt(shared), CryptSupp.DecryptAll(shared));
+            Assert.Equal("menu", CryptSupp.DecryptAll(CryptSupp.SimpleCrypt("menu")));
             Ok(service.GetUsersByCompany(company.Oid, out List<InstantUser> staff));
             string topic = "/topics/" + Assert.Single(staff).GetMessagingTopic();
             search.SendNotification(saved, "New price", new InstantCommand("OPEN_LISTING"));
