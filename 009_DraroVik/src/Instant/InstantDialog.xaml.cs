@@ -309,6 +309,7 @@ namespace DraroVik.Instant
             m_csLog = "";
             Exception cCaptureEx  = null;
             List<InstantItem> cItems = null;
+            Status nStatus = Status.Success;
 
             Task cRet = Task.Run(()=> {
                 try
@@ -319,7 +320,7 @@ namespace DraroVik.Instant
                     // Cancellation is checked before and after the blocking call, because the call
                     // itself takes no token. A cancelled load throws here and adds no items.
                     if (ct.IsCancellationRequested) throw new OperationCanceledException();
-                    Status nStatus = InstantHelper.LoadSectionItems(cSection.Data as InstantSection, out cItems);
+                    nStatus = InstantHelper.LoadSectionItems(cSection.Data as InstantSection, out cItems);
                     if (ct.IsCancellationRequested) throw new OperationCanceledException();
 
                     if (nStatus != Status.Success)
@@ -349,11 +350,11 @@ namespace DraroVik.Instant
 
                 await cRet;
 
-                if (!string.IsNullOrEmpty(m_csLog))
+                if (nStatus != Status.Success)
                 {
-                    // Looks for the status name that _reportErr appends, "; Error: NoItemFound".
-                    // An empty section then shows as information, not as a warning.
-                    if (m_csLog.Contains("NoItemFound"))    m_cNotifier.ShowInformation(cSection.Name + " " + Locale.HasNoItems);
+                    // Decided on this load's own status, as a publish may write the shared log
+                    // meanwhile. An empty section shows as information, not as a warning.
+                    if (nStatus == Status.NoItemFound)      m_cNotifier.ShowInformation(cSection.Name + " " + Locale.HasNoItems);
                     else                                    m_cNotifier.ShowWarning(m_csLog, m_cErrOptions);
                 }
                 else if (cItems != null)
