@@ -55,8 +55,11 @@ namespace InstantCore.Managers
                 json = JsonConvert.SerializeObject(new { Nickname = nickname, Username = username, DeviceId = deviceId, Password = password });
             }
             public static string PasswordRecovery(string login) => "admin/Account/PasswordRecovery?csLogin=" + Escape(login);
-            public static string PasswordChange(string currentPassword, string newPassword) =>
-                "admin/Account/PasswordChange?csCurrentPassword=" + Escape(currentPassword) + "&csNewPassword=" + Escape(newPassword);
+            public static void PasswordChange(string currentPassword, string newPassword, out string url, out Dictionary<string, object> parameters)
+            {
+                url = "admin/Account/PasswordChange";
+                parameters = new Dictionary<string, object> { { "csCurrentPassword", currentPassword }, { "csNewPassword", newPassword } };
+            }
             public static void GetUsersByCompany(int companyId, out string url) => url = "admin/Account/GetUsersByCompany?nCompanyOid=" + companyId;
 
             // Menus

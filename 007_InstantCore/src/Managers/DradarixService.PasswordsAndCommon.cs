@@ -55,8 +55,10 @@ namespace InstantCore.Managers
                 if (!RESTManager.CheckForInternet()) return NoConnection();
 
                 RestResult restResult;
-                // Both passwords go through a GET call built by APICalls.
-                if (!_restManager.Get(APICalls.PasswordChange(currentPassword, newPassword), ResultType.JSON, out restResult).Check())
+                // Both passwords go in a POST form body, as the sign-in sends its password, and so
+                // stay out of URLs that servers, proxies and histories log.
+                APICalls.PasswordChange(currentPassword, newPassword, out string url, out Dictionary<string, object> parameters);
+                if (!_restManager.Post(url, parameters, ResultType.JSON, out restResult).Check())
                     InstantError.Throw("NETWORK_ERROR", restResult.Error);
                 if (!restResult.Status.Check())
                     InstantError.Throw("OPERATION_ERROR", restResult.Error);

@@ -42,6 +42,8 @@ namespace Program.Tests.InstantCore
             Assert.Equal("Robert", current.Name);
             Assert.Equal(InstantStatus.FAILED, service.PasswordChange("not-it", "pw2").Status);
             Ok(service.PasswordChange("pw1", "pw2"));
+            lock (Server.Log)
+                Assert.DoesNotContain(Server.Log, l => l.Contains("csNewPassword"));
             Ok(service.PasswordRecovery(name));
             Assert.Equal(InstantStatus.FAILED, service.PasswordRecovery("nobody").Status);
             Ok(service.SaveDevice("dev-3"));
