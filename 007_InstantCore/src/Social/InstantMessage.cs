@@ -374,14 +374,14 @@ namespace InstantCore.Social
 
         #region Integrity and Safety
         /// <summary>
-        /// Filters input message for safety.
+        /// Filters input message for safety: the text is kept as typed, since the JSON serializer
+        /// already escapes its quotes for the broker and the service, and nothing unescapes a
+        /// second backslash.
         /// </summary>
         /// <param name="csMessage"></param>
         /// <returns></returns>
         public static string FilterMessage(string csMessage)
         {
-            // The text is kept as typed: the JSON serializer escapes its quotes for the broker
-            // and the service, and nothing unescapes a second backslash.
             return csMessage;
         }
         #endregion
